@@ -1,2 +1,0 @@
-// Engine stand-in (Unity is absent): see README. This file is replaced as the stand-in grows.
-namespace UnityEngine { }
