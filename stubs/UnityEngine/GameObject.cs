@@ -147,10 +147,11 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		public Coroutine StartCoroutine(IEnumerator routine) { return StandIn.StartCoroutine(this, routine, null); }
-		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-		public Coroutine StartCoroutine(string methodName, object value)
+		public Coroutine StartCoroutine(string methodName) { return StartNamed(methodName, null, false); }
+		public Coroutine StartCoroutine(string methodName, object value) { return StartNamed(methodName, value, true); }
+		Coroutine StartNamed(string methodName, object value, bool withArg)
 		{
-			object r = StandIn.CallMethod(this, methodName, value, true);
+			object r = StandIn.CallMethod(this, methodName, value, withArg);
 			return r is IEnumerator e ? StandIn.StartCoroutine(this, e, methodName) : null;
 		}
 		public void StopCoroutine(Coroutine routine) { StandIn.StopCoroutines(this, c => c == routine); }

@@ -131,7 +131,8 @@ namespace UnityEngine
 
 		public static Camera main {
 			get {
-				Camera cam = StandIn.LiveComponents().OfType<Camera>().FirstOrDefault(c => c.enabled && c.gameObject.activeInHierarchy);
+				// The object named "Main Camera" plays the MainCamera tag.
+				Camera cam = StandIn.LiveComponents().OfType<Camera>().FirstOrDefault(c => c.enabled && c.gameObject.activeInHierarchy && c.name == "Main Camera");
 				if (cam != null) return cam;
 				var go = new GameObject("Main Camera");
 				go.transform.position = new Vector3(0f, 0f, -10f);

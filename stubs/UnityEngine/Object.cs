@@ -84,6 +84,8 @@ namespace UnityEngine
 			rt.localRotation = st.rotation;
 			rt.localScale = st.localScale;
 			root.name = srcRoot.name + "(Clone)";
+			if (srcRoot.isAsset)
+				foreach (Object o in map.Values.ToList()) if (o is MonoBehaviour mb) Fill(mb, 0);
 			if (root.activeSelf) Activate(root);
 			return map[original];
 		}

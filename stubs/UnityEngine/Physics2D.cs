@@ -188,10 +188,11 @@ namespace UnityEngine
 			foreach (Rigidbody2D rb in all.OfType<Rigidbody2D>()) if (rb.gameObject.activeInHierarchy) rb.Step(FrameTime * Time.timeScale);
 			var cols = all.OfType<Collider2D>().Where(c => c.enabled && c.gameObject.activeInHierarchy).ToList();
 			var now = new HashSet<(Collider2D, Collider2D)>();
+			var triggers = cols.Where(c => c.isTrigger).ToList();
 			foreach (Collider2D a in cols) {
 				Rigidbody2D body = a.attachedRigidbody;
 				if (body == null) continue;
-				foreach (Collider2D b in cols)
+				foreach (Collider2D b in a.isTrigger ? cols : triggers)
 					if (b != a && (a.isTrigger || b.isTrigger) && b.attachedRigidbody != body && a.Overlaps(b)) {
 						var key = a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a);
 						if (!now.Add(key) || overlaps.Contains(key)) continue;

@@ -133,7 +133,8 @@ namespace UnityEngine
 			if (c.filled || IsEngineType(c.GetType()) || depth > 3) return;
 			c.filled = true;
 			foreach (FieldInfo f in SerializedFields(c.GetType(), false)) {
-				if (f.GetValue(c) != null) continue;
+				object cur = f.GetValue(c);
+				if (cur != null && !(cur is Object o && !o)) continue;
 				object v = MakeValue(c, f.FieldType, f.Name, depth);
 				if (v != null) f.SetValue(c, v);
 			}
@@ -153,9 +154,10 @@ namespace UnityEngine
 			if (typeof(Transform).IsAssignableFrom(t)) return Child(owner, fieldName).transform;
 			if (typeof(Component).IsAssignableFrom(t)) {
 				if (!IsEngineType(t)) {
+					// A prefab takes one from its own hierarchy; its clones look in the live scene when made.
 					Component found = owner.transform.root.gameObject.GetComponentsInChildren<Component>(true).FirstOrDefault(x => t.IsInstanceOfType(x))
-						?? (owner.go.isAsset ? null : LiveComponents().FirstOrDefault(x => t.IsInstanceOfType(x) && !x.go.isAsset));
-					if (found != null) return found;
+						?? (owner.go.isAsset ? null : LiveComponents().FirstOrDefault(x => t.IsInstanceOfType(x)));
+					if (found != null || owner.go.isAsset) return found;
 				}
 				Component made = Child(owner, fieldName).AddComponent(t, false);
 				if (made is UI.Selectable) { made.go.AddComponent(typeof(UI.Image), false); made.go.AddComponent(typeof(Animator), false); }

@@ -81,6 +81,13 @@ namespace UnityEngine
 				if (mb.go.live) Send(mb, "OnLevelWasLoaded", index);
 		}
 
+		// The app going to or coming back from the background.
+		public static void SetPaused(bool paused)
+		{
+			foreach (MonoBehaviour mb in LiveComponents().OfType<MonoBehaviour>().ToList())
+				if (!mb.destroyed) Send(mb, "OnApplicationPause", paused);
+		}
+
 		public static void Step(int frames = 1)
 		{
 			for (int i = 0; i < frames; i++) {
@@ -221,7 +228,7 @@ namespace UnityEngine
 		{
 			MethodInfo m = FindMethod(target.GetType(), name, withArg ? 1 : 0);
 			if (m == null) {
-				if (withArg || !(target is Component)) Debug.LogError("Method " + name + " not found on " + target);
+				Debug.LogError("Method " + name + " not found on " + target);
 				return null;
 			}
 			var ps = m.GetParameters();
