@@ -639,7 +639,7 @@ public static class PlayerData {
         stepCurr = gemEnd - gemDisplay;
       }
 
-      AudioMgrVALDAZA.Instance.PlaySFX(sfx, 0.5f, 1f);
+      AudioMgrSGX.Instance.PlaySFX(sfx, 0.5f, 1f);
 
       gemDisplay += stepCurr;
       if (onChanged != null) {

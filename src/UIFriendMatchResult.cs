@@ -71,7 +71,7 @@ public class UIFriendMatchResult : MonoBehaviour {
 		}
 
 		QuestMgr.TriggerEvent(QuestEvent.FMatch);
-		GameUtilVALDAZA.NamedEventWithProgress("FB.Match.View");
+		GameUtilSGX.NamedEventWithProgress("FB.Match.View");
 	}
 
 	/// <summary>
@@ -107,7 +107,7 @@ public class UIFriendMatchResult : MonoBehaviour {
 		}
 
 		// 50 is passed to FixTextsIfChinese together with the share group.
-		GameUtilVALDAZA.FixTextsIfChinese(shareGroup, 50);
+		GameUtilSGX.FixTextsIfChinese(shareGroup, 50);
 	}
 
 	// called by button component
@@ -128,9 +128,9 @@ public class UIFriendMatchResult : MonoBehaviour {
 		// succeeds.
 		QuestMgr.TriggerEvent(QuestEvent.FMatchShare);
 		if (isFB) {
-			GameUtilVALDAZA.NamedEventWithProgress("FB.Match.FBShare");
+			GameUtilSGX.NamedEventWithProgress("FB.Match.FBShare");
 		} else {
-			GameUtilVALDAZA.NamedEventWithProgress("FB.Match.Universal");
+			GameUtilSGX.NamedEventWithProgress("FB.Match.Universal");
 		}
 	}
 }

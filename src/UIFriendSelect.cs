@@ -37,7 +37,7 @@ public class UIFriendSelect : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
-		GameUtilVALDAZA.NamedEventWithProgress("FB.Match.Select");
+		GameUtilSGX.NamedEventWithProgress("FB.Match.Select");
 
 		FlightHelper.onFriendSignsUpdate += PopulateFriendsList;
 		Init();
@@ -191,7 +191,7 @@ public class UIFriendSelect : MonoBehaviour {
 	}
 
 	private void OnSelect(FBHelper.User user) {
-		GameUtilVALDAZA.NamedEventWithProgress("FB.Match.Select.OK");
+		GameUtilSGX.NamedEventWithProgress("FB.Match.Select.OK");
 
 		// UIFriendItem has already stored the pick in UIFriendMatch.FriendUser before this runs.
 		UIMgr.Close(this.name);
@@ -199,7 +199,7 @@ public class UIFriendSelect : MonoBehaviour {
 
 	// called by button component to invite friends
 	public void OnButtonInvite() {
-		GameUtilVALDAZA.NamedEventWithProgress("FB.Match.Invite");
+		GameUtilSGX.NamedEventWithProgress("FB.Match.Invite");
 		SocialUtil.FBInviteFriends();
 	}
 

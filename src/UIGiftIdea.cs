@@ -54,7 +54,7 @@ public class UIGiftIdea : MonoBehaviour {
 			fbShare.SetActive(enableFbShare);
 		}
 
-		GameUtilVALDAZA.NamedEventWithProgress("FB.Gift.View");
+		GameUtilSGX.NamedEventWithProgress("FB.Gift.View");
 	}
 	
 	/// <summary>
@@ -86,7 +86,7 @@ public class UIGiftIdea : MonoBehaviour {
 			shareRT = cam.targetTexture;
 		}
 		
-		GameUtilVALDAZA.FixTextsIfChinese(shareGroup, 50);
+		GameUtilSGX.FixTextsIfChinese(shareGroup, 50);
 	}
 	
 	// called by button component
@@ -105,9 +105,9 @@ public class UIGiftIdea : MonoBehaviour {
 		SocialUtil.Share(param);
 		
 		if (isFB) {
-			GameUtilVALDAZA.NamedEventWithProgress("FB.Gift.FBShare");
+			GameUtilSGX.NamedEventWithProgress("FB.Gift.FBShare");
 		} else {
-			GameUtilVALDAZA.NamedEventWithProgress("FB.Gift.Universal");
+			GameUtilSGX.NamedEventWithProgress("FB.Gift.Universal");
 		}
 	}
 }

@@ -151,7 +151,7 @@ public class UIHoroscopePreview : MonoBehaviour {
 		//				  .Universal
 		Dictionary<string, string> parameters = new Dictionary<string, string>();
 		parameters.Add("type", type.ToString());
-		GameUtilVALDAZA.AddPayloadProgress(ref parameters);
+		GameUtilSGX.AddPayloadProgress(ref parameters);
 
 		// if share to FB
 		if(isFB)

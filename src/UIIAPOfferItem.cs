@@ -270,8 +270,8 @@ public class UIIAPOfferItem : MonoBehaviour {
 
 		Dictionary<string,string> parameters = new Dictionary<string,string>();
 		parameters.Add("source", "UIIAPOffer");
-		GameUtilVALDAZA.AddPayloadProgress2(ref parameters);
-		GameUtilVALDAZA.AddPayloadProgressDungeon(ref parameters);
+		GameUtilSGX.AddPayloadProgress2(ref parameters);
+		GameUtilSGX.AddPayloadProgressDungeon(ref parameters);
 
 		string cost = string.Empty;
 		string currency = string.Empty;

@@ -15,7 +15,7 @@ public class UIInbox : MonoBehaviour {
 	private List<GameObject> messageItems = new List<GameObject>();
     
 	private void Start() {
-		GameUtilVALDAZA.NamedEventWithProgress("Inbox.Open");
+		GameUtilSGX.NamedEventWithProgress("Inbox.Open");
 		
 		MessageMgr.onMessagesUpdate += OnMessagesUpdate;
 

@@ -134,7 +134,7 @@ public class UIFriendMatch : MonoBehaviour {
 
 	private void OnFBNotLoggedIn() {
 		if (! FBHelper.IsLoggedIn) {
-			GameUtilVALDAZA.NamedEventWithProgress("FB.Login.Match");
+			GameUtilSGX.NamedEventWithProgress("FB.Login.Match");
 
 			UIMsgBoxYesNo.Param param = new UIMsgBoxYesNo.Param();
 			if (LocConfig.Instance != null) {
@@ -147,11 +147,11 @@ public class UIFriendMatch : MonoBehaviour {
 				// it runs once per attempt.
 				FBHelper.OnUserLogin += OnUserLogin;
 				FBHelper.Login();
-				GameUtilVALDAZA.NamedEventWithProgress("FB.Login.Match.OK");
+				GameUtilSGX.NamedEventWithProgress("FB.Login.Match.OK");
 			};
 
 			param.onNo = delegate() {
-				GameUtilVALDAZA.NamedEventWithProgress("FB.Login.Match.X");
+				GameUtilSGX.NamedEventWithProgress("FB.Login.Match.X");
 			};
 			UIMgr.MsgBoxYesNo(param);
 		} else if (FlightSDK.State != SDKState.Ready) {
@@ -231,7 +231,7 @@ public class UIFriendMatch : MonoBehaviour {
 
 	// called by button component to invite friends (third tab)
 	public void OnButtonInvite() {
-		GameUtilVALDAZA.NamedEventWithProgress("FB.Match.Invite");
+		GameUtilSGX.NamedEventWithProgress("FB.Match.Invite");
 		SocialUtil.FBInviteFriends();
 	}
 
