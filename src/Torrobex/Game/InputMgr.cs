@@ -2,48 +2,27 @@ using UnityEngine;
 
 namespace Torrobex.Game {
 /// <summary>
-/// One pointer from the first touch, else the mouse.
+/// The pointer the game reads: the mouse, which Unity also drives from the first touch.
 /// </summary>
 public static class InputMgr
 {
     public static Vector3 mousePosition
     {
-        get
-        {
-            if (Input.touchCount > 0)
-            {
-                return Input.GetTouch(0).position;
-            }
-            return Input.mousePosition;
-        }
+        get { return Input.mousePosition; }
     }
 
     public static bool GetMouseButtonDown(int button)
     {
-        if (Input.touchCount > 0)
-        {
-            return Input.GetTouch(0).phase == TouchPhase.Began;
-        }
         return Input.GetMouseButtonDown(button);
     }
 
     public static bool GetMouseButton(int button)
     {
-        if (Input.touchCount > 0)
-        {
-            TouchPhase phase = Input.GetTouch(0).phase;
-            return phase != TouchPhase.Ended && phase != TouchPhase.Canceled;
-        }
         return Input.GetMouseButton(button);
     }
 
     public static bool GetMouseButtonUp(int button)
     {
-        if (Input.touchCount > 0)
-        {
-            TouchPhase phase = Input.GetTouch(0).phase;
-            return phase == TouchPhase.Ended || phase == TouchPhase.Canceled;
-        }
         return Input.GetMouseButtonUp(button);
     }
 }

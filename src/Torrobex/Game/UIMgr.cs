@@ -47,7 +47,7 @@ public static class UIMgr
         helper.SetPayload(payload);
         stack.Add(helper);
 
-        go.SendMessage("OnUIOpening", SendMessageOptions.DontRequireReceiver);
+        go.SendMessage("OnUIOpening", null, SendMessageOptions.DontRequireReceiver);
         helper.StartCoroutine(OpenCR(helper));
         return go.GetComponent<Canvas>();
     }
@@ -56,10 +56,10 @@ public static class UIMgr
     private static IEnumerator OpenCR(UIHelper helper)
     {
         yield return null;
-        helper.SendMessage("OnUIOpen", SendMessageOptions.DontRequireReceiver);
+        helper.SendMessage("OnUIOpen", null, SendMessageOptions.DontRequireReceiver);
         if (IsTop(helper))
         {
-            helper.SendMessage("OnGainFocus", SendMessageOptions.DontRequireReceiver);
+            helper.SendMessage("OnGainFocus", null, SendMessageOptions.DontRequireReceiver);
         }
     }
 
@@ -144,9 +144,9 @@ public static class UIMgr
 
     private static void Close(UIHelper helper)
     {
-        helper.SendMessage("OnUIClosing", SendMessageOptions.DontRequireReceiver);
+        helper.SendMessage("OnUIClosing", null, SendMessageOptions.DontRequireReceiver);
         stack.Remove(helper);
-        helper.SendMessage("OnUIClose", SendMessageOptions.DontRequireReceiver);
+        helper.SendMessage("OnUIClose", null, SendMessageOptions.DontRequireReceiver);
         Object.Destroy(helper.gameObject);
     }
 
@@ -154,7 +154,7 @@ public static class UIMgr
     {
         if (stack.Count > 0)
         {
-            stack[stack.Count - 1].SendMessage("OnGainFocus", SendMessageOptions.DontRequireReceiver);
+            stack[stack.Count - 1].SendMessage("OnGainFocus", null, SendMessageOptions.DontRequireReceiver);
         }
     }
 
