@@ -114,8 +114,10 @@ namespace UnityEngine
 				if (ts is RectTransform rs) ((RectTransform)dst).CopyRect(rs);
 				return;
 			}
+			(src as ISerializationCallbackReceiver)?.OnBeforeSerialize();
 			foreach (var f in SerializedFields(src.GetType(), true))
 				f.SetValue(dst, CloneValue(f.GetValue(src), map, 0));
+			(dst as ISerializationCallbackReceiver)?.OnAfterDeserialize();
 		}
 
 		static object CloneValue(object v, Dictionary<Object, Object> map, int depth)

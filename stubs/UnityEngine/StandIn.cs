@@ -19,6 +19,7 @@ namespace UnityEngine
 		static readonly Dictionary<string, Type[]> scenes = new Dictionary<string, Type[]>();
 		static readonly List<string> sceneOrder = new List<string>();
 		static string pendingScene;
+		static bool sceneLoading;
 
 		public static float FrameTime { get; set; } = 1f / 30f;
 		public static bool QuitRequested { get; internal set; }
@@ -27,13 +28,14 @@ namespace UnityEngine
 
 		public static void Reset()
 		{
-			foreach (GameObject go in gameObjects) {
-				go.destroyed = true;
-				foreach (Component c in go.components) c.destroyed = true;
+			// Cached assets go too, so singletons holding them load afresh.
+			foreach (Object o in gameObjects.Concat(prefabs.Values).Concat(resources.Values).ToList()) {
+				o.destroyed = true;
+				if (o is GameObject go) foreach (Component c in go.GetComponentsInChildren<Component>(true)) { c.destroyed = true; c.go.destroyed = true; }
 			}
 			gameObjects.Clear(); components.Clear(); pendingDestroy.Clear();
 			coroutines.Clear(); invokes.Clear(); prefabs.Clear(); resources.Clear(); overlaps.Clear();
-			pendingScene = null; ActiveScene = null;
+			pendingScene = null; ActiveScene = null; sceneLoading = false;
 			time = unscaledTime = 0; frameCount = 0;
 			Time.timeScale = 1f; FrameTime = 1f / 30f;
 			QuitRequested = false; PointerOverUI = false;
@@ -55,13 +57,19 @@ namespace UnityEngine
 
 		public static void LoadScene(string name)
 		{
-			if (stepping) pendingScene = name;
+			if (stepping || sceneLoading) pendingScene = name;
 			else DoLoadScene(name);
 		}
 
 		static void DoLoadScene(string name)
 		{
 			if (!scenes.TryGetValue(name, out Type[] types)) { Debug.LogError("Scene '" + name + "' is not registered"); return; }
+			sceneLoading = true;
+			try { MakeScene(name, types); } finally { sceneLoading = false; }
+		}
+
+		static void MakeScene(string name, Type[] types)
+		{
 			foreach (GameObject go in gameObjects.ToList())
 				if (go.live && go.transform.parent == null && !go.keep) DestroyNow(go, true);
 			ActiveScene = name;

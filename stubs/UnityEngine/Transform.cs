@@ -42,7 +42,6 @@ namespace UnityEngine
 		static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
 
 		public void Rotate(Vector3 axis, float angle) { localRotation = localRot * Quaternion.AngleAxis(angle, axis); }
-		public void Translate(Vector3 translation) { position += translation; }
 
 		public Transform parent { get { return parentT; } set { SetParent(value); } }
 		public Transform root { get { Transform t = this; while (t.parentT != null) t = t.parentT; return t; } }
@@ -69,7 +68,6 @@ namespace UnityEngine
 			StandIn.ActiveChanged(go, was);
 		}
 
-		public int GetSiblingIndex() { return parentT == null ? 0 : parentT.children.IndexOf(this); }
 		public void SetSiblingIndex(int index)
 		{
 			if (parentT == null) return;
@@ -77,7 +75,6 @@ namespace UnityEngine
 			parentT.children.Insert(Mathf.Clamp(index, 0, parentT.children.Count), this);
 		}
 		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-		public void SetAsFirstSibling() { SetSiblingIndex(0); }
 
 		// Path lookup below this transform; finds inactive children too.
 		public Transform Find(string path)
@@ -93,7 +90,6 @@ namespace UnityEngine
 			return t;
 		}
 		public Transform FindChild(string path) { return Find(path); }
-		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.parentT) if (t == p) return true; return false; }
 	}
 
 	public sealed class RectTransform : Transform
