@@ -45,7 +45,7 @@ namespace UnityEngine
 		internal Component AddComponent(Type type, bool activate)
 		{
 			foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-				if (rc.m_Type0 != null && !rc.m_Type0.IsAbstract && GetComponent(rc.m_Type0) == null) AddComponent(rc.m_Type0, activate);
+				if (GetComponent(rc.m_Type0) == null) AddComponent(StandIn.Concrete(rc.m_Type0), activate);
 			var c = (Component)Activator.CreateInstance(type, true);
 			c.go = this;
 			components.Add(c);

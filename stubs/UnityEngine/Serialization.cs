@@ -146,9 +146,12 @@ namespace UnityEngine
 			{ typeof(Behaviour), typeof(MonoBehaviour) }, { typeof(Component), typeof(MonoBehaviour) },
 		};
 
+		// The type a scene would hold for a field or requirement of a base type.
+		internal static Type Concrete(Type t) { return concrete.TryGetValue(t, out Type ct) ? ct : t; }
+
 		static object MakeValue(Component owner, Type t, string fieldName, int depth)
 		{
-			if (concrete.TryGetValue(t, out Type ct)) t = ct;
+			t = Concrete(t);
 			if (t.IsArray || t.IsGenericType || t.IsAbstract || t == typeof(string)) return null;
 			if (t == typeof(GameObject)) return Child(owner, fieldName);
 			if (typeof(Transform).IsAssignableFrom(t)) return Child(owner, fieldName).transform;
@@ -164,8 +167,8 @@ namespace UnityEngine
 				Fill(made, depth + 1);
 				return made;
 			}
-			if (typeof(ScriptableObject).IsAssignableFrom(t)) return null;
-			if (typeof(Object).IsAssignableFrom(t)) return Placeholder(t, fieldName);
+			if (typeof(ScriptableObject).IsAssignableFrom(t)) return Resources.Load(t.Name, t);
+			if (typeof(Object).IsAssignableFrom(t)) return t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null ? null : Placeholder(t, fieldName);
 			if (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && t.GetConstructor(Type.EmptyTypes) != null && !typeof(Delegate).IsAssignableFrom(t)) return Activator.CreateInstance(t);
 			return null;
 		}
