@@ -1,4 +1,3 @@
-using FullSerializer;
 using Torrobex.API;
 using Torrobex.API.Response;
 using System;

@@ -29,6 +29,7 @@ namespace UnityEngine
 		}
 		public static int targetFrameRate { get; set; } = -1;
 		public static string bundleIdentifier { get; } = "com.example.bubbles";
+		public static string version { get; } = "1.0";
 		public static void Quit() { StandIn.QuitRequested = true; }
 		public static void OpenURL(string url) { Debug.Log("Application.OpenURL " + url); }
 	}

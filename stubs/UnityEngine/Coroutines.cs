@@ -154,6 +154,9 @@ namespace UnityEngine
 		public readonly Dictionary<string, string> fields = new Dictionary<string, string>();
 		public void AddField(string fieldName, string value) { fields[fieldName] = value; }
 		public void AddField(string fieldName, int i) { fields[fieldName] = i.ToString(); }
+		// The fields url-encoded, as a request body.
+		public byte[] data { get { return System.Text.Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value)))); } }
+		public Dictionary<string, string> headers { get { return new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; } }
 	}
 
 	// A bundle over one text file: a JSON object of name -> text gives one TextAsset per name; other text is one TextAsset named after the file.
