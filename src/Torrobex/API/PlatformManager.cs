@@ -70,7 +70,7 @@ namespace Torrobex.API
           apiResponse = ToApiResponse(tokenRequest);
           if (apiResponse != ApiResponse.Success)
           {
-            Log.Debug("{0} {1}: token {2} {3}", request.method, endpoint, apiResponse, tokenRequest.exception);
+            Log.Debug("{0} {1}: token {2} {3}", request.method, endpoint, apiResponse, tokenRequest.exception?.Message);
             if (callback != null)
             {
               callback(request, apiResponse);
@@ -94,7 +94,7 @@ namespace Torrobex.API
       }
 
       apiResponse = ToApiResponse(request);
-      Log.Debug("{0} {1}: {2} {3}", request.method, endpoint, apiResponse, request.exception);
+      Log.Debug("{0} {1}: {2} {3}", request.method, endpoint, apiResponse, request.exception?.Message);
       // A refused token is dropped so the next authed request fetches a new one.
       if (apiResponse == ApiResponse.AccessTokenInvalid)
       {
