@@ -1,0 +1,25 @@
+using UnityEngine;
+using System.Collections;
+
+// The loader of the Title scene: makes the boot calls once, then sends the splash away.
+public class UITitle : MonoBehaviour
+{
+	public static bool IsDone = false;
+
+	private IEnumerator Start()
+	{
+		// The splash and its sting start first.
+		yield return null;
+
+		if (!IsDone)
+		{
+			IsDone = true;
+		}
+
+		GameObject splash = GameObject.Find("UISplash");
+		if (splash != null)
+		{
+			splash.SendMessage("OnUIClose");
+		}
+	}
+}
