@@ -32,7 +32,7 @@ public class Nemesis
 	private static bool matchRunning;
 	private static float matchStartTime;
 
-	private class Holder : MonoBehaviour { }
+	private class MatchHolder : MonoBehaviour { }
 
 	public static class Data
 	{
@@ -114,7 +114,7 @@ public class Nemesis
 		}
 		GameObject go = new GameObject("[Nemesis]");
 		UnityEngine.Object.DontDestroyOnLoad(go);
-		go.AddComponent<Holder>().StartCoroutine(StartMatchCR(go));
+		go.AddComponent<MatchHolder>().StartCoroutine(StartMatchCR(go));
 	}
 
 	private static IEnumerator StartMatchCR(GameObject go)

@@ -24,9 +24,6 @@ namespace Torrobex.Game
 				param.useFB ? "Facebook" : "native", param.locSubject, param.locMessage,
 				param.renderTexture != null ? param.renderTexture.width + "x" + param.renderTexture.height : "none",
 				ok ? "done" : "failed"));
-			string term = ok ? param.locSuccess : param.locError;
-			if (!string.IsNullOrEmpty(term))
-				UIMgr.MsgBoxOK(new UIMsgBoxOK.Param() { message = I2LocUtil.Get(term) });
 		}
 
 		public static void FBInviteFriends()

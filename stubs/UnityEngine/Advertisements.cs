@@ -14,7 +14,7 @@ namespace UnityEngine.Advertisements
 
 	public static class Advertisement
 	{
-		private class Holder : MonoBehaviour { }
+		private class AdHolder : MonoBehaviour { }
 
 		public static bool isSupported { get { return true; } }
 		public static bool isInitialized { get; private set; }
@@ -36,7 +36,7 @@ namespace UnityEngine.Advertisements
 			GameObject go = new GameObject("[Advertisement]");
 			Object.DontDestroyOnLoad(go);
 			ShowResult result = isInitialized ? ShowResult.Finished : ShowResult.Failed;
-			go.AddComponent<Holder>().StartCoroutine(FinishCR(go, options, result));
+			go.AddComponent<AdHolder>().StartCoroutine(FinishCR(go, options, result));
 		}
 
 		private static IEnumerator FinishCR(GameObject go, ShowOptions options, ShowResult result)
