@@ -84,6 +84,8 @@ namespace UnityEngine
 			rt.localRotation = st.rotation;
 			rt.localScale = st.localScale;
 			root.name = srcRoot.name + "(Clone)";
+			if (srcRoot.isAsset)
+				foreach (Object o in map.Values.ToList()) if (o is MonoBehaviour mb) Fill(mb, 0);
 			if (root.activeSelf) Activate(root);
 			return map[original];
 		}
@@ -112,8 +114,10 @@ namespace UnityEngine
 				if (ts is RectTransform rs) ((RectTransform)dst).CopyRect(rs);
 				return;
 			}
+			(src as ISerializationCallbackReceiver)?.OnBeforeSerialize();
 			foreach (var f in SerializedFields(src.GetType(), true))
 				f.SetValue(dst, CloneValue(f.GetValue(src), map, 0));
+			(dst as ISerializationCallbackReceiver)?.OnAfterDeserialize();
 		}
 
 		static object CloneValue(object v, Dictionary<Object, Object> map, int depth)

@@ -133,7 +133,8 @@ namespace UnityEngine
 			if (c.filled || IsEngineType(c.GetType()) || depth > 3) return;
 			c.filled = true;
 			foreach (FieldInfo f in SerializedFields(c.GetType(), false)) {
-				if (f.GetValue(c) != null) continue;
+				object cur = f.GetValue(c);
+				if (cur != null && !(cur is Object o && !o)) continue;
 				object v = MakeValue(c, f.FieldType, f.Name, depth);
 				if (v != null) f.SetValue(c, v);
 			}
@@ -145,25 +146,29 @@ namespace UnityEngine
 			{ typeof(Behaviour), typeof(MonoBehaviour) }, { typeof(Component), typeof(MonoBehaviour) },
 		};
 
+		// The type a scene would hold for a field or requirement of a base type.
+		internal static Type Concrete(Type t) { return concrete.TryGetValue(t, out Type ct) ? ct : t; }
+
 		static object MakeValue(Component owner, Type t, string fieldName, int depth)
 		{
-			if (concrete.TryGetValue(t, out Type ct)) t = ct;
+			t = Concrete(t);
 			if (t.IsArray || t.IsGenericType || t.IsAbstract || t == typeof(string)) return null;
 			if (t == typeof(GameObject)) return Child(owner, fieldName);
 			if (typeof(Transform).IsAssignableFrom(t)) return Child(owner, fieldName).transform;
 			if (typeof(Component).IsAssignableFrom(t)) {
 				if (!IsEngineType(t)) {
+					// A prefab takes one from its own hierarchy; its clones look in the live scene when made.
 					Component found = owner.transform.root.gameObject.GetComponentsInChildren<Component>(true).FirstOrDefault(x => t.IsInstanceOfType(x))
-						?? (owner.go.isAsset ? null : LiveComponents().FirstOrDefault(x => t.IsInstanceOfType(x) && !x.go.isAsset));
-					if (found != null) return found;
+						?? (owner.go.isAsset ? null : LiveComponents().FirstOrDefault(x => t.IsInstanceOfType(x)));
+					if (found != null || owner.go.isAsset) return found;
 				}
 				Component made = Child(owner, fieldName).AddComponent(t, false);
 				if (made is UI.Selectable) { made.go.AddComponent(typeof(UI.Image), false); made.go.AddComponent(typeof(Animator), false); }
 				Fill(made, depth + 1);
 				return made;
 			}
-			if (typeof(ScriptableObject).IsAssignableFrom(t)) return null;
-			if (typeof(Object).IsAssignableFrom(t)) return Placeholder(t, fieldName);
+			if (typeof(ScriptableObject).IsAssignableFrom(t)) return Resources.Load(t.Name, t);
+			if (typeof(Object).IsAssignableFrom(t)) return t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null ? null : Placeholder(t, fieldName);
 			if (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && t.GetConstructor(Type.EmptyTypes) != null && !typeof(Delegate).IsAssignableFrom(t)) return Activator.CreateInstance(t);
 			return null;
 		}
