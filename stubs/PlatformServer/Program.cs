@@ -103,10 +103,15 @@ static class PlatformServer
     Match m = Regex.Match(path, "^/player/([^/]+)/(verify/|is_subbed/|mbox/|notifs/|notifs/mark_read/)?$");
     if (!m.Success)
       return 404;
+    string action = m.Groups[2].Value;
+    // All but verify need a live access token.
+    string auth = req.Headers["Authorization"] ?? "";
+    JsonNode expiry = auth.StartsWith("Bearer ") ? state["tokens"][auth.Substring(7)] : null;
+    if (action != "verify/" && (expiry == null || (long)expiry < DateTimeOffset.UtcNow.ToUnixTimeSeconds()))
+      return 401;
     JsonObject player = players[m.Groups[1].Value] as JsonObject;
     if (player == null)
       return 404;
-    string action = m.Groups[2].Value;
 
     if (action == "verify/" && method == "POST")
     {
@@ -123,11 +128,7 @@ static class PlatformServer
       return 200;
     }
 
-    // Everything below needs a live access token and the player's session.
-    string auth = req.Headers["Authorization"] ?? "";
-    JsonNode expiry = auth.StartsWith("Bearer ") ? state["tokens"][auth.Substring(7)] : null;
-    if (expiry == null || (long)expiry < DateTimeOffset.UtcNow.ToUnixTimeSeconds())
-      return 401;
+    // Everything below needs the player's session.
     string sessionId = (string)player["session_id"];
     if (string.IsNullOrEmpty(sessionId) || req.Headers["X-Session-Id"] != sessionId)
       return 403;
