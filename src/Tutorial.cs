@@ -1,0 +1,21 @@
+using UnityEngine;
+
+/// <summary>
+/// One tutorial: started by TutorialMgr when its trigger fires with a matching parameter.
+/// </summary>
+public class Tutorial : ScriptableObject
+{
+	public enum Trigger
+	{
+		LevelEnter,
+		LevelExit,
+		LevelExitWithStars,
+		LevelExitNoFB,
+		FTUEMap,
+		UILevelSelectOpen,
+	}
+
+	public Trigger trigger;
+	// Empty matches any parameter.
+	public string param;
+}
