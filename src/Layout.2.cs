@@ -3,8 +3,6 @@ using System.Text;
 using System.Collections.Generic;
 
 using Altitude;
-using Altitude.SGX;
-using Altitude.SGX.UI;
 
 /// <summary>
 /// One cell on the hex grid: the packed mask holds type in bits 0-7, overlay in bits 8-11 and

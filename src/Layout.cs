@@ -1620,10 +1620,10 @@ public class Layout : MonoBehaviour
         // One frame is yielded before each Open and before each IsOpen poll, so the UI has a frame
         // to register the window before the wait loop checks it.
         yield return null;
-        Torrobex.Game.UIMgr.Open("UILevelGoalToast");
+        Torrobex.Game.UIMgr.Open("UILevelGoal");
 
         yield return null;
-        while (Torrobex.Game.UIMgr.IsOpen("UILevelGoalToast"))
+        while (Torrobex.Game.UIMgr.IsOpen("UILevelGoal"))
         {
           yield return null;
         }

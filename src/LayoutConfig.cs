@@ -3,8 +3,6 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using Altitude;
 using Torrobex.Game;
-using Altitude.SGX;
-using Altitude.SGX.UI;
 
 //============================================================================
 // LayoutConfig - Scriptable object that represent the initial bubble layout

@@ -1,8 +1,6 @@
 using UnityEngine;
 
 using Altitude;
-using Altitude.SGX;
-using Altitude.SGX.UI;
 
 //============================================================================
 // LayoutPivot - Layout arranged around a pivot bubble.

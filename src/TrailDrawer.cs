@@ -1,6 +1,5 @@
 using UnityEngine;
 using Torrobex.Game;
-using Altitude.SGX.UI;
 
 //============================================================================
 // TrailDrawer - Draws bubble trails based on user's sling position

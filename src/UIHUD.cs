@@ -3,7 +3,6 @@ using Torrobex.Game;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using Nemesis;
 
 public class UIHUD : MonoBehaviour {
   [SerializeField] GameObject boxIndicator;

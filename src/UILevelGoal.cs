@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using Torrobex.Game;
-using HeavyDutyInspector;
-using Ab.Analytics;
 
 public class UILevelGoal : MonoBehaviour {
 

@@ -2,8 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using Torrobex.Game;
-using Ab.Analytics;
-using HeavyDutyInspector;
 
 public class UILevelSelect : MonoBehaviour {
 

@@ -60,7 +60,9 @@ namespace UnityEngine
 			try {
 				go = new GameObject(name);
 				Type t = FindType(name);
-				if (t != null && typeof(MonoBehaviour).IsAssignableFrom(t)) Fill(go.AddComponent(t, false), 0);
+				Component main = t != null && typeof(MonoBehaviour).IsAssignableFrom(t) ? go.AddComponent(t, false) : null;
+				ApplyContent(LoadJsonObject("Prefabs/" + name), go, new Component[0]);
+				if (main != null) Fill(main, 0);
 			} finally { assetMode--; }
 			return prefabs[name] = go;
 		}

@@ -95,7 +95,9 @@ namespace UnityEngine
 			public override object ReadJson(JsonReader reader, Type t, object existing, JsonSerializer s)
 			{
 				JToken tok = JToken.Load(reader);
-				return tok.Type == JTokenType.String && !typeof(Component).IsAssignableFrom(t) ? Resources.Load((string)tok, t) : null;
+				if (tok.Type != JTokenType.String) return null;
+				if (ContentRef((string)tok, t, out object v)) return v;
+				return !typeof(Component).IsAssignableFrom(t) ? Resources.Load((string)tok, t) : null;
 			}
 			public override void WriteJson(JsonWriter writer, object value, JsonSerializer s)
 			{

@@ -66,16 +66,15 @@ namespace UnityEngine
 				if (go.live && go.transform.parent == null && !go.keep) DestroyNow(go, true);
 			ActiveScene = name;
 			var made = new List<Component>();
+			int first = gameObjects.Count;
 			loading++;
 			try {
 				foreach (Type t in types) made.Add(new GameObject(t.Name).AddComponent(t, false));
-				var values = LoadJsonObject("Scenes/" + name);
-				if (values != null)
-					foreach (Component c in made)
-						if (values.TryGetValue(c.GetType().Name, out var v)) Populate(v.ToString(), c);
+				ApplyContent(LoadJsonObject("Scenes/" + name), null, made);
 				foreach (Component c in made) Fill(c, 0);
 			} finally { loading--; }
-			foreach (Component c in made) if (c.gameObject.activeSelf) Activate(c.gameObject);
+			foreach (GameObject go in gameObjects.Skip(first).Where(g => g.live && g.transform.parent == null).ToList())
+				if (go.activeSelf) Activate(go);
 			int index = sceneOrder.IndexOf(name);
 			foreach (MonoBehaviour mb in LiveComponents().OfType<MonoBehaviour>().ToList())
 				if (mb.go.live) Send(mb, "OnLevelWasLoaded", index);
