@@ -1129,7 +1129,7 @@ public class GSBubbleShoot : GameState {
 
                     // A player with no sign yet gets the starting gems and full lives, then picks
                     // a sign before the horoscope opens.
-                    if (PlayerData.GetSign() == Horoscope.Type.Null) {
+                    if (PlayerData.GetSign() == Horoscope.Sign.Null) {
                         GlobalConfig gc = GlobalConfig.Instance;
                         if (gc != null) {
                             PlayerData.inventory.Set("GEM", gc.initialGem);

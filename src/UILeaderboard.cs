@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Altitude;
 using Torrobex.Game;
-using Ab.Analytics;
 
 
 

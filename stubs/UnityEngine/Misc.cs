@@ -43,14 +43,18 @@ namespace UnityEngine
 		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 		public float speed { get; set; } = 1f;
 
+		static readonly Dictionary<int, string> hashNames = new Dictionary<int, string>();
+
 		public static int StringToHash(string name)
 		{
 			uint h = 2166136261;
 			foreach (char c in name) { h ^= c; h *= 16777619; }
+			hashNames[(int)h] = name;
 			return (int)h;
 		}
 
 		public void SetTrigger(string name) { parameters[name] = true; }
+		public void SetTrigger(int id) { SetTrigger(hashNames.TryGetValue(id, out string n) ? n : id.ToString()); }
 		public void ResetTrigger(string name) { parameters[name] = false; }
 		public void SetBool(string name, bool value) { parameters[name] = value; }
 		public bool GetBool(string name) { return parameters.TryGetValue(name, out object v) && v is bool b && b; }
