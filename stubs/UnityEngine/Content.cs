@@ -13,6 +13,7 @@ namespace UnityEngine
 		// "/Child" under a prefab's root ("" is the root itself). Component references are always such paths.
 		[ThreadStatic] static bool inContent;
 		[ThreadStatic] static GameObject contentRoot;
+		[ThreadStatic] static List<Component> contentMade;
 
 		// "objects": [{ "path": "/A/B", "position": [x, y, z], "active": false, "layer": "Wall", "<Type>": { fields } }]
 		// then, in a scene, "<RootType>": { fields } for each root component. Engine components take their public properties.
@@ -21,9 +22,10 @@ namespace UnityEngine
 			if (data == null) return;
 			bool wasIn = inContent;
 			GameObject wasRoot = contentRoot;
+			List<Component> wasMade = contentMade;
 			inContent = true;
 			contentRoot = root;
-			var made = new List<Component>();
+			var made = contentMade = new List<Component>();
 			try {
 				if (data["objects"] is JArray objects)
 					foreach (JObject spec in objects.OfType<JObject>()) {
@@ -38,14 +40,14 @@ namespace UnityEngine
 								if (t == null) { Debug.LogWarning("Content: no type " + p.Name); continue; }
 								Component c = go.GetComponent(t) ?? go.AddComponent(t, false);
 								if (IsEngineType(t)) JsonConvert.PopulateObject(p.Value.ToString(), c);
-								else { Populate(p.Value.ToString(), c); made.Add(c); }
+								else { Populate(p.Value.ToString(), c); if (!made.Contains(c)) made.Add(c); }
 							}
 						}
 					}
 				foreach (Component c in roots)
 					if (data.TryGetValue(c.GetType().Name, out JToken v)) Populate(v.ToString(), c);
-				foreach (Component c in made) Fill(c, 0);
-			} finally { inContent = wasIn; contentRoot = wasRoot; }
+				foreach (Component c in made.ToList()) Fill(c, 0);
+			} finally { inContent = wasIn; contentRoot = wasRoot; contentMade = wasMade; }
 		}
 
 		// Finds the object at a path, making what is missing.
@@ -78,7 +80,12 @@ namespace UnityEngine
 			if (t == typeof(GameObject)) value = go;
 			else if (typeof(Component).IsAssignableFrom(t)) {
 				Type ct = concrete.TryGetValue(t, out Type c) ? c : t;
-				value = go.GetComponent(t) ?? go.AddComponent(ct, false);
+				Component c2 = go.GetComponent(t);
+				if (c2 == null) {
+					c2 = go.AddComponent(ct, false);
+					if (!IsEngineType(ct)) contentMade.Add(c2);
+				}
+				value = c2;
 			}
 			return true;
 		}
