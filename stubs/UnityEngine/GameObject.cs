@@ -45,7 +45,7 @@ namespace UnityEngine
 		internal Component AddComponent(Type type, bool activate)
 		{
 			foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-				if (rc.m_Type0 != null && !rc.m_Type0.IsAbstract && GetComponent(rc.m_Type0) == null) AddComponent(rc.m_Type0, activate);
+				if (GetComponent(rc.m_Type0) == null) AddComponent(StandIn.Concrete(rc.m_Type0), activate);
 			var c = (Component)Activator.CreateInstance(type, true);
 			c.go = this;
 			components.Add(c);
@@ -147,10 +147,11 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		public Coroutine StartCoroutine(IEnumerator routine) { return StandIn.StartCoroutine(this, routine, null); }
-		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-		public Coroutine StartCoroutine(string methodName, object value)
+		public Coroutine StartCoroutine(string methodName) { return StartNamed(methodName, null, false); }
+		public Coroutine StartCoroutine(string methodName, object value) { return StartNamed(methodName, value, true); }
+		Coroutine StartNamed(string methodName, object value, bool withArg)
 		{
-			object r = StandIn.CallMethod(this, methodName, value, true);
+			object r = StandIn.CallMethod(this, methodName, value, withArg);
 			return r is IEnumerator e ? StandIn.StartCoroutine(this, e, methodName) : null;
 		}
 		public void StopCoroutine(Coroutine routine) { StandIn.StopCoroutines(this, c => c == routine); }
