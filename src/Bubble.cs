@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Torrobex.Game;
 
 /// <summary>
 /// One bubble: in a cannon slot, flying after a shot, on the grid, or falling after a drop.

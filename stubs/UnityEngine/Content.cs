@@ -71,7 +71,7 @@ namespace UnityEngine
 			return t.gameObject;
 		}
 
-		// A reference read from content: an object path, or null when the string is not one.
+		// A reference read from content: false when the string is not an object path.
 		static bool ContentRef(string s, Type t, out object value)
 		{
 			value = null;
@@ -79,13 +79,12 @@ namespace UnityEngine
 			GameObject go = PathObject(s);
 			if (t == typeof(GameObject)) value = go;
 			else if (typeof(Component).IsAssignableFrom(t)) {
-				Type ct = concrete.TryGetValue(t, out Type c) ? c : t;
-				Component c2 = go.GetComponent(t);
-				if (c2 == null) {
-					c2 = go.AddComponent(ct, false);
-					if (!IsEngineType(ct)) contentMade.Add(c2);
+				Component c = go.GetComponent(t);
+				if (c == null) {
+					c = go.AddComponent(Concrete(t), false);
+					if (!IsEngineType(c.GetType())) contentMade.Add(c);
 				}
-				value = c2;
+				value = c;
 			}
 			return true;
 		}
