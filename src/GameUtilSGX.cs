@@ -4,7 +4,7 @@ using System.Collections.Generic;
 /// <summary>
 /// Game-wide helpers.
 /// </summary>
-public static class GameUtilSGX
+public static partial class GameUtilSGX
 {
     #region Background pool
 

@@ -1,3 +1,5 @@
+// UILevelGoal and UILevelSelect call Log without importing Altitude.
+global using Log = Altitude.Log;
 using System;
 using System.Runtime.CompilerServices;
 
