@@ -22,7 +22,7 @@ public static class Program
 	public static void RegisterScenes()
 	{
 		StandIn.RegisterScene("Title", "UISplash", "UITitle");
-		StandIn.RegisterScene("Map", "GSMap", "UIMap");
+		StandIn.RegisterScene("Map", "GSMap");
 		StandIn.RegisterScene("BubbleShoot", "GSBubbleShoot");
 		StandIn.RegisterScene("SevenStars", "GSDungeon");
 	}

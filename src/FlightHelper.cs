@@ -421,7 +421,7 @@ public class FlightHelper : MonoBehaviour
 			PlayerData.LoadDictionary(data);
 			// Keeps the just-loaded data from being written back locally before the restart
 			// rebuilds state from it.
-			PlayerData.Save(doSaveLocal:false);
+			PlayerData.Save(saveOnline:false);
 			
 			//Restart game to properly reload save data
 			

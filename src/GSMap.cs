@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Altitude;
+using Game = Torrobex.Game;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -13,7 +14,7 @@ public class GSMap : GameState
 	// Private variables
 
 	#region private variables
-	private const string UI_NAME = "UIMapZoned";
+	private const string UI_NAME = "UIMap";
 	private static GSMap instance;
 
 	[SerializeField] private RectTransform mapContent;
@@ -734,9 +735,9 @@ public class GSMap : GameState
 		if (!PlayerData.IsTutorialDone("Horoscope Dialogue"))
 			yield break;
 		
-		Game.UIMgr.Open("UIDailyRewards");
+		Game.UIMgr.Open("UIDailyReward");
 
-		while(Game.UIMgr.IsOpen("UIDailyRewards"))
+		while(Game.UIMgr.IsOpen("UIDailyReward"))
 		{
 			yield return new WaitForSeconds(0.1f);
 		}

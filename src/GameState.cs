@@ -14,6 +14,7 @@ public abstract class GameState : MonoBehaviour
 
 	protected virtual void Update()
 	{
+		PlayerData.Update();
 	}
 
 	public void OnApplicationPause(bool isPaused)

@@ -1,11 +1,46 @@
 using UnityEngine;
 using System.Collections.Generic;
+using Game = Torrobex.Game;
 
 /// <summary>
 /// Game-wide helpers.
 /// </summary>
 public static class GameUtilSGX
 {
+    #region Restart and analytics progress
+
+    /// <summary>
+    /// Restarts the game: screens close and the Title scene loads again, whose loader makes the
+    /// boot calls again unless UITitle.IsDone is still set.
+    /// </summary>
+    public static void Restart()
+    {
+        Game.UIMgr.CloseAll(null);
+        Game.SceneMgr.Instance.Load("Title");
+    }
+
+    /// <summary>Adds the player's map progress to an analytics payload.</summary>
+    public static void AddPayloadProgress(ref Dictionary<string, string> payload)
+    {
+        payload["levelReached"] = PlayerData.levelProgress.Reached.ToString();
+        payload["levelStars"] = PlayerData.CountStars(0, PlayerData.levelProgress.Reached).ToString();
+    }
+
+    /// <summary>Adds the event run's progress to an analytics payload.</summary>
+    public static void AddPayloadProgressDungeon(ref Dictionary<string, string> payload)
+    {
+        payload["dungeonReached"] = PlayerData.dungeonProgress.Reached.ToString();
+        payload["dungeonClaimed"] = PlayerData.dungeonClaimed.ToString();
+    }
+
+    public static void NamedEventWithProgress(string eventName)
+    {
+        Dictionary<string, string> payload = new Dictionary<string, string>();
+        AddPayloadProgress(ref payload);
+        Game.SwrveHelper.Instance.NamedEvent(eventName, payload);
+    }
+
+    #endregion
     #region Background pool
 
     static GameObject bgPrefab;

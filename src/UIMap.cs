@@ -281,7 +281,7 @@ public class UIMap : MonoBehaviour
             lifePlus.gameObject.SetActive(!isMax);
 
         // NONE means no sign chosen; the quest image then keeps whatever sprite it already has.
-        if(imageQuest != null && PlayerData.GetSign() != eZodiac.NONE)
+        if(imageQuest != null && PlayerData.GetSign() != Horoscope.Sign.Null)
             imageQuest.sprite = HoroscopeConfig.Instance.GetSprite(PlayerData.GetSign());
     }
 
@@ -501,7 +501,7 @@ public class UIMap : MonoBehaviour
             
             bool isSeen = quest.IsSeen();
             bool hasClaim = !quest.IsClaimed() && quest.IsComplete();
-            bool isHoroscope = quest.reward == QuestReward.Horoscope;
+            bool isHoroscope = quest.reward == Quest.RewardType.Horoscope;
 
             if (!isSeen)
             {

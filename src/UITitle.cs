@@ -1,18 +1,28 @@
 using UnityEngine;
 using System.Collections;
 
-// The loader of the Title scene: makes the boot calls once, then sends the splash away.
+// The loader of the Title scene: makes the boot calls once, sends the splash away and goes to the map.
 public class UITitle : MonoBehaviour
 {
 	public static bool IsDone = false;
+	private static bool booted = false;
 
 	private IEnumerator Start()
 	{
 		// The splash and its sting start first.
 		yield return null;
 
+		// The boot calls run once per run; Restart comes back here and only reloads the data.
 		if (!IsDone)
 		{
+			if (!booted)
+			{
+				booted = true;
+				FlightHelper.Init();
+				AdsUtil.Init();
+			}
+			Torrobex.API.PlatformData.Load();
+			PlayerData.Load();
 			IsDone = true;
 		}
 
@@ -21,5 +31,9 @@ public class UITitle : MonoBehaviour
 		{
 			splash.SendMessage("OnUIClose");
 		}
+
+		// The splash shows the loading screen and sets up the background pool before the map comes.
+		yield return new WaitForSeconds(0.2f);
+		Torrobex.Game.SceneMgr.Instance.Load("Map");
 	}
 }
