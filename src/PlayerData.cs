@@ -152,7 +152,7 @@ public static class PlayerData {
     GlobalConfig config = GlobalConfig.Instance;
 
     // Data
-    inventory = new Inventory(new string[] { });
+    inventory = new Inventory(new string[] { "GEM", "COIN", "BST_LINE", "BST_MOVES" });
     if(config != null) {
       life.Set(config.initialLife);
     }
