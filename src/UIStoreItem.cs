@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Altitude;
 using Torrobex.Game;
-using AltitudeJSON;
 using UnityEngine.Purchasing;
 
 #pragma warning disable 0414
