@@ -201,7 +201,7 @@ public class UIIAPOfferItem : MonoBehaviour {
 			Log.Debug(Log.Func());
 			
 			// Update Gems
-			AsyncLoader async = AsyncLoader.Instance;
+			CRHolder async = CRHolder.Instance;
 			if(async == null) {
 				PlayerData.inventory.Set("GEM", afterGems);
 			} else {

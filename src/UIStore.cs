@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Altitude;
-using AltitudeJSON;
 using Torrobex.Game;
 using UnityEngine.Purchasing;
 using System.Collections.Generic;

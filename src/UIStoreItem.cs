@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Altitude;
 using Torrobex.Game;
-using AltitudeJSON;
 using UnityEngine.Purchasing;
 
 #pragma warning disable 0414
@@ -610,10 +609,10 @@ public class UIStoreItem : MonoBehaviour {
 			//Giving rewards
 			int currency = PlayerData.inventory.Get("GEM");
 			int newCurr = currency + iapQuantity;
-			if (AsyncLoader.Instance == null) {	//Use sync version
+			if (CRHolder.Instance == null) {	//Use sync version
 				PlayerData.inventory.Set("GEM", newCurr);
 			} else {	//Async version
-				AsyncLoader.Instance.StartCoroutine (PlayerData.IAPSuccessCR(id, currency, newCurr));
+				CRHolder.Instance.StartCoroutine (PlayerData.IAPSuccessCR(id, currency, newCurr));
 			}
 
 			//Reward

@@ -1,34 +1,18 @@
-// Stand-in for the app-store billing boundary (Unity IAP wrapper). The store's catalogue comes
-// from stubs/IAP/products.json (copied to the output). A purchase answers unpaid: PurchaseFailed,
-// nothing granted. Only a test may make the next purchase paid (SetNextPurchasePaid).
+// Stand-in for the app-store billing boundary (Unity IAP wrapper). The catalogue is StoreConfig's
+// real-money items (cost in cents, USD). A purchase answers unpaid: PurchaseFailed, nothing
+// granted. Only a test may make the next purchase paid (SetNextPurchasePaid).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Purchasing;
-
-public class IAPProduct
-{
-	public string id;
-	/// <summary>JSON of what the product grants, e.g. {"GEM":100}.</summary>
-	public string payload;
-	public string customData;
-	public string locTitle;
-	public string locDesc;
-	public string violatorSpritePath;
-	public decimal price;
-	public string currency;
-
-	public string locPrice { get { return price.ToString("0.00", CultureInfo.InvariantCulture) + " " + currency; } }
-}
 
 public class IAPMgr
 {
 	public static IAPMgr Instance { get; } = new IAPMgr();
 
-	public readonly List<IAPProduct> products;
+	public readonly List<IAPProduct> products = new List<IAPProduct>();
 
 	public event Action<PurchaseEventArgs> PurchaseSuccess;
 	public event Action<Product, PurchaseFailureReason> PurchaseFailed;
@@ -38,8 +22,22 @@ public class IAPMgr
 
 	private IAPMgr()
 	{
-		string path = Path.Combine(AppContext.BaseDirectory, "stubs", "IAP", "products.json");
-		products = JsonConvert.DeserializeObject<List<IAPProduct>>(File.ReadAllText(path));
+		foreach (StoreConfig.Item item in StoreConfig.Instance.items)
+		{
+			if (item.costType != StoreConfig.Item.CostType.Real) continue;
+			products.Add(new IAPProduct {
+				id = item.id,
+				payload = "{\"GEM\":" + item.value + "}",
+				locTitle = item.locName,
+				locDesc = item.locDesc,
+				locPrice = Price(item).ToString("0.00", CultureInfo.InvariantCulture) + " USD",
+			});
+		}
+	}
+
+	private static decimal Price(StoreConfig.Item item)
+	{
+		return item.cost / 100m;
 	}
 
 	/// <summary>For tests only: the next purchase is charged and succeeds.</summary>
@@ -59,7 +57,7 @@ public class IAPMgr
 		bool paid = nextPurchasePaid && p != null;
 		nextPurchasePaid = false;
 		Product product = new Product(new ProductDefinition(id),
-			p == null ? null : new ProductMetadata(p.price, p.currency),
+			p == null ? null : new ProductMetadata(Price(StoreConfig.Instance.GetItem(id)), "USD"),
 			paid ? JsonConvert.SerializeObject(new { Store = "StandIn", TransactionID = Guid.NewGuid().ToString("N"), Payload = p.payload }) : null);
 		Debug.Log("IAP purchase " + id + ": " + (paid ? "paid" : p == null ? "unknown product" : "not paid"));
 		if (paid)
