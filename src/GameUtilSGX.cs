@@ -50,4 +50,93 @@ public static class GameUtilSGX
                 go.SetActive(active);
         }
     }
+    #region Boosts
+
+    static readonly BubbleType[] boostBubbleTypes = { BubbleType.BstFire, BubbleType.BstRainbow, BubbleType.BstBomb, BubbleType.BstNeutral };
+
+    public static BubbleType[] GetBoostBubbleTypes()
+    {
+        return boostBubbleTypes;
+    }
+
+    public static bool IsBoostBubbleType(BubbleType type)
+    {
+        return System.Array.IndexOf(boostBubbleTypes, type) >= 0;
+    }
+
+    /// <summary>
+    /// The inventory id of a boost bubble; empty for other types.
+    /// </summary>
+    public static string BoostBubbleTypeToID(BubbleType type)
+    {
+        switch (type)
+        {
+            case BubbleType.BstFire: return "BST_FIRE";
+            case BubbleType.BstRainbow: return "BST_RAINBOW";
+            case BubbleType.BstBomb: return "BST_BOMB";
+            case BubbleType.BstNeutral: return "BST_NEUTRAL";
+            default: return string.Empty;
+        }
+    }
+
+    /// <summary>
+    /// True while the running tutorial is the one named after the boost id.
+    /// </summary>
+    public static bool IsBoostTutorial(string id)
+    {
+        Tutorial tut = TutorialMgr.Instance.CurrentTutorial;
+        return tut != null && tut.name == id;
+    }
+
+    /// <summary>
+    /// Analytics of a store item bought with gems or coins: Swrve purchase and "Store.Purchase.id".
+    /// </summary>
+    public static void BuyItemEvent(string id, string source, int quantity = 1)
+    {
+        StoreConfig.Item item = StoreConfig.Instance.GetItem(id);
+        if (item == null)
+            return;
+        string currency = item.costType == StoreConfig.Item.CostType.Coins ? "COIN" : "GEM";
+        int cost = item.cost * quantity;
+        Torrobex.Game.SwrveHelper.Instance.Purchase(id, currency, cost, quantity);
+
+        Dictionary<string, string> payload = new Dictionary<string, string>();
+        payload.Add("cost", cost + currency);
+        payload.Add("quantity", quantity.ToString());
+        payload.Add("source", source);
+        AddPayloadProgress(ref payload);
+        AddPayloadProgressDungeon(ref payload);
+        Torrobex.Game.SwrveHelper.Instance.NamedEvent("Store.Purchase." + id, payload);
+    }
+
+    #endregion
+
+    #region Analytics payloads
+
+    public static void AddPayloadProgress(ref Dictionary<string, string> payload)
+    {
+        payload["level"] = (PlayerData.levelProgress.Reached + 1).ToString();
+    }
+
+    // Progress and the gem balance.
+    public static void AddPayloadProgress2(ref Dictionary<string, string> payload)
+    {
+        AddPayloadProgress(ref payload);
+        payload["gems"] = PlayerData.inventory.Get("GEM").ToString();
+    }
+
+    public static void AddPayloadProgressDungeon(ref Dictionary<string, string> payload)
+    {
+        if (PlayerData.IsDungeonActive && DungeonConfig.Instance != null)
+            payload["dungeon"] = DungeonConfig.Instance.id;
+    }
+
+    public static void NamedEventWithProgress(string name)
+    {
+        Dictionary<string, string> payload = new Dictionary<string, string>();
+        AddPayloadProgress(ref payload);
+        Torrobex.Game.SwrveHelper.Instance.NamedEvent(name, payload);
+    }
+
+    #endregion
 }
