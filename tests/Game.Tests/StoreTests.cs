@@ -104,35 +104,42 @@ public class StoreTests : World, IDisposable
 		Assert.False(UIMgr.IsOpen("UIBuyFanfare"));
 	}
 
-	static SwrveMessageFormat OfferMessage(string action)
+	// The start as the program makes it: Title, the loader, then the map and its start sequence.
+	static void StartToMap()
 	{
+		UITitle.IsDone = false;
+		StandIn.LoadScene("Title");
+		StandIn.Step(60);
+	}
+
+	// An offer message arrives on the map, which then starts and shows it.
+	static void OfferOnTheMap()
+	{
+		StartToMap();
+		PlayerData.iapOffer = new IAPOffer();
 		SwrveMessageFormat format = new SwrveMessageFormat();
-		format.Buttons.Add(new SwrveButton { Action = action });
-		return format;
+		format.Buttons.Add(new SwrveButton { Action = "IAPOffer.Gems300" });
+		PlayerData.iapOffer.OnRecvMsg(format);
+		StandIn.Step(90);
 	}
 
 	[Fact]
-	public void OfferFromAMessageStartsWithItsDurationAndExpires()
+	public void OfferFromAMessageShowsOnTheMapWithItsDurationAndExpires()
 	{
-		PlayerData.iapOffer = new IAPOffer();
-		PlayerData.iapOffer.OnRecvMsg(OfferMessage("IAPOffer.Gems300"));
-		Assert.True(PlayerData.iapOffer.HasPending());
-
-		Assert.True(PlayerData.iapOffer.Start());
-		StandIn.Step();
+		OfferOnTheMap();
 		Assert.True(UIMgr.IsOpen("UIIAPOffer"));
 		Assert.InRange(PlayerData.iapOffer.GetTimeLeft().TotalSeconds, 3590, 3600);
 
 		PlayerData.iapOffer.expire = TimeMgr.Now.AddSeconds(-1);
 		StandIn.Step(40);
-		PlayerData.iapOffer.Update();
-		StandIn.Step();
 		Assert.False(UIMgr.IsOpen("UIIAPOffer"));
 		Assert.False(PlayerData.iapOffer.started);
 		Assert.Equal("IAPOffer.Gems300", PlayerData.iapOffer.seen);
 
 		// A seen offer is not taken again.
-		PlayerData.iapOffer.OnRecvMsg(OfferMessage("IAPOffer.Gems300"));
+		SwrveMessageFormat again = new SwrveMessageFormat();
+		again.Buttons.Add(new SwrveButton { Action = "IAPOffer.Gems300" });
+		PlayerData.iapOffer.OnRecvMsg(again);
 		Assert.False(PlayerData.iapOffer.HasPending());
 	}
 
@@ -141,10 +148,9 @@ public class StoreTests : World, IDisposable
 	[InlineData(true, 310)]
 	public void OfferItemGrantsGemsAndUnlimitedLivesOnlyWhenPaid(bool paid, int gems)
 	{
-		PlayerData.iapOffer = new IAPOffer();
-		PlayerData.iapOffer.OnRecvMsg(OfferMessage("IAPOffer.Gems300"));
-		PlayerData.iapOffer.Start();
-		StandIn.Step();
+		OfferOnTheMap();
+		PlayerData.inventory.Set("GEM", 10);
+		PlayerData.unliLivesExpire = DateTime.MinValue;
 		if (paid) IAPMgr.SetNextPurchasePaid();
 		UnityEngine.Object.FindObjectOfType<UIIAPOfferItem>().OnBuy();
 		StandIn.Step(120);
@@ -155,24 +161,26 @@ public class StoreTests : World, IDisposable
 	}
 
 	[Fact]
-	public void DailyRewardGrantsTheStreakDaysPrizeOnceADay()
+	public void DailyRewardOnANewDaysStartGrantsTheStreakDaysPrizeOnce()
 	{
-		PlayerData.dailyLogin = new DailyLogin();
+		// Saved: logged in yesterday, on day 1 of the streak.
 		PlayerData.dailyLogin.LoadDictionary(new System.Collections.Hashtable {
 			{ "loginCount", 1 }, { "lastLogin", DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd") } });
-		Assert.True(PlayerData.dailyLogin.Login(TimeMgr.Today, false));
+		PlayerData.SetTutorialDone("Horoscope Dialogue");
+		PlayerData.Save();
 
-		UIMgr.Open("UIDailyReward");
-		StandIn.Step(2);
+		StartToMap();
+		Assert.True(UIMgr.IsOpen("UIDailyReward"));
 		UnityEngine.Object.FindObjectOfType<UIDailyReward>().OnButtonGet();
 		StandIn.Step();
 		Assert.Equal(12, PlayerData.inventory.Get("GEM"));   // day 2: 2 gems
 		UnityEngine.Object.FindObjectOfType<UIMysteryBoxFound>().OnButtonOK();
 		StandIn.Step(10);
 		Assert.False(UIMgr.IsOpen("UIDailyReward"));
-		Assert.Equal(12, PlayerData.inventory.Get("GEM"));
 
-		Assert.False(PlayerData.dailyLogin.Login(TimeMgr.Today, false));
-		Assert.False(PlayerData.dailyLogin.IsNewLogin);
+		// A second start the same day offers nothing.
+		StartToMap();
+		Assert.False(UIMgr.IsOpen("UIDailyReward"));
+		Assert.Equal(12, PlayerData.inventory.Get("GEM"));
 	}
 }
