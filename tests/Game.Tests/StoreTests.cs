@@ -183,4 +183,23 @@ public class StoreTests : World, IDisposable
 		Assert.False(UIMgr.IsOpen("UIDailyReward"));
 		Assert.Equal(12, PlayerData.inventory.Get("GEM"));
 	}
+
+	[Fact]
+	public void AdOnLevelSelectGivesTwoDifferentBoostsThroughTheMysteryBox()
+	{
+		StartToMap();
+		UIMgr.Open("UILevelSelect");
+		StandIn.Step(2);
+		UILevelSelect select = UnityEngine.Object.FindObjectOfType<UILevelSelect>();
+		Button ads = select.GetComponentsInChildren<Button>().Single(b => b.name == "buttonAds");
+		Assert.True(ads.gameObject.activeSelf);
+
+		select.OnButtonAds();
+		Assert.False(ads.gameObject.activeSelf);
+		StandIn.Step(2);
+		Assert.True(UIMgr.IsOpen("UIMysteryBoxFound"));
+		string[] boosts = { "BST_LINE", "BST_MOVES", "BST_SHOOTER" };
+		Assert.Equal(2, boosts.Count(b => PlayerData.inventory.Get(b) == 1));
+		Assert.Equal(1, boosts.Count(b => PlayerData.HasInInventory(b) == 0));
+	}
 }
