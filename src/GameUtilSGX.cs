@@ -5,7 +5,7 @@ using Game = Torrobex.Game;
 /// <summary>
 /// Game-wide helpers.
 /// </summary>
-public static class GameUtilSGX
+public static partial class GameUtilSGX
 {
     #region Restart and analytics progress
 
