@@ -1,11 +1,17 @@
 using UnityEngine;
 using System.Collections.Generic;
+using I2.Loc;
 
 /// <summary>
 /// Game-wide helpers.
 /// </summary>
 public static class GameUtilSGX
 {
+    /// <summary>
+    /// Set when a new day's horoscope is due, so friend photos are fetched again.
+    /// </summary>
+    public static bool IsRefreshPhotos;
+
     #region Background pool
 
     static GameObject bgPrefab;
@@ -50,4 +56,32 @@ public static class GameUtilSGX
                 go.SetActive(active);
         }
     }
+
+    #region Language
+
+    public static bool IsChinese()
+    {
+        return LocalizationManager.CurrentLanguage.StartsWith("Chinese");
+    }
+
+    /// <summary>
+    /// In Chinese, every text under root fits itself to its box, up to size.
+    /// </summary>
+    public static void FixTextsIfChinese(this GameObject root, int size)
+    {
+        if (!IsChinese())
+            return;
+        foreach (UnityEngine.UI.Text text in root.GetComponentsInChildren<UnityEngine.UI.Text>(true))
+        {
+            text.resizeTextForBestFit = true;
+            text.fontSize = size;
+        }
+    }
+
+    public static string FormatDateLong(System.DateTime date)
+    {
+        return date.ToLongDateString();
+    }
+
+    #endregion
 }

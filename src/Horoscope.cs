@@ -1,4 +1,7 @@
 using System;
+using System.Globalization;
+using UnityEngine;
+using Torrobex.Game;
 
 public static class Horoscope
 {
@@ -72,5 +75,59 @@ public static class Horoscope
             }
         }
         return result;
+    }
+
+    public static string GetLoc(Sign sign)
+    {
+        return I2LocUtil.Get(sign.ToString());
+    }
+
+    // Today's texts by sign and type, copied out of the downloaded bundle; null where it had none.
+    static string[,] texts = new string[(int)Sign.Count, Enum.GetValues(typeof(Type)).Length];
+
+    public static string GetDaily(Sign sign) { return texts[(int)sign, (int)Type.Daily]; }
+    public static string GetLove(Sign sign) { return texts[(int)sign, (int)Type.Love]; }
+    public static string GetMoney(Sign sign) { return texts[(int)sign, (int)Type.Money]; }
+
+    /// <summary>
+    /// Comma-separated lucky numbers.
+    /// </summary>
+    public static string GetNumbers(Sign sign) { return texts[(int)sign, (int)Type.Numbers]; }
+
+    const string PREF_AB_VERSION = "HoroscopeABVersion";
+
+    /// <summary>
+    /// Cache version of the last bundle downloaded.
+    /// </summary>
+    public static int GetABVersion()
+    {
+        return PlayerPrefs.GetInt(PREF_AB_VERSION, 0);
+    }
+
+    public static void IncABVersion()
+    {
+        PlayerPrefs.SetInt(PREF_AB_VERSION, GetABVersion() + 1);
+    }
+
+    public static string GetABFile()
+    {
+        return "horoscope.json";
+    }
+
+    /// <summary>
+    /// Copies today's texts out of the bundle (the caller unloads it): one asset per
+    /// "yyyy-MM-dd/Sign/Type". A day the bundle lacks leaves every text null.
+    /// </summary>
+    public static void LoadToday(AssetBundle bundle)
+    {
+        string day = TimeMgr.Today.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+        for (Sign s = Sign.Aries; s < Sign.Count; s++)
+        {
+            for (Type t = Type.Daily; t <= Type.Numbers; t++)
+            {
+                string name = day + "/" + s + "/" + t;
+                texts[(int)s, (int)t] = bundle.Contains(name) ? bundle.LoadAsset<TextAsset>(name).text : null;
+            }
+        }
     }
 }

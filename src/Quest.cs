@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 using System.Collections;
 using System.Collections.Generic;
 using Torrobex.Game;
@@ -32,6 +33,7 @@ public class Quest
     /// Horoscope kind the reward opens: "daily", "love", "money" or "numbers".
     /// </summary>
     public string rewardType;
+    public Sprite icon;
 
     [NonSerialized]
     public int evtCount;
@@ -41,6 +43,32 @@ public class Quest
     public bool IsComplete()
     {
         return evtCount >= evtTarget;
+    }
+
+    /// <summary>
+    /// A horoscope reward is taken once it has been shown.
+    /// </summary>
+    public bool IsClaimed()
+    {
+        return IsComplete() && seen;
+    }
+
+    public bool IsActive()
+    {
+        return !IsClaimed();
+    }
+
+    public Sprite GetIcon()
+    {
+        return icon;
+    }
+
+    /// <summary>
+    /// The reward's name, e.g. "Love" for rewardType "love".
+    /// </summary>
+    public string GetLocReward()
+    {
+        return I2LocUtil.Get("Horoscopes/" + CultureInfo.InvariantCulture.TextInfo.ToTitleCase(rewardType));
     }
 
     public bool IsSeen()

@@ -44,7 +44,7 @@ public class UIHoroscopeShare : MonoBehaviour {
 	}
 	
 	public void SetBG(int index) {
-		bgIndex = Mathf.Clamp(index, 0, backgrounds.Length);
+		bgIndex = Mathf.Clamp(index, 0, backgrounds.Length - 1);
 		
 		Sprite sprite = Resources.Load<Sprite>(backgrounds[bgIndex]);
 		if(sprite == null) {

@@ -13,6 +13,9 @@ public class UITitle : MonoBehaviour
 
 		if (!IsDone)
 		{
+			// The horoscope download: its root from the config, a relative one under the program's folder.
+			HoroscopeLoader.Instance.URLRoot = new System.Uri(new System.Uri(System.AppContext.BaseDirectory), HoroscopeConfig.Instance.urlRoot).AbsoluteUri;
+			HoroscopeLoader.Instance.Download(false);
 			IsDone = true;
 		}
 

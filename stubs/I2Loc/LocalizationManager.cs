@@ -9,6 +9,11 @@ namespace I2.Loc
         static Dictionary<string, object> terms;
 
         /// <summary>
+        /// The language name; the term file holds English.
+        /// </summary>
+        public static string CurrentLanguage { get; set; } = "English";
+
+        /// <summary>
         /// False for a term the file does not hold.
         /// </summary>
         public static bool TryGetTermTranslation(string Term, out string Translation, bool FixForRTL = true)

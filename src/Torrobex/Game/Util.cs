@@ -37,6 +37,18 @@ public static class Util
             UnityEngine.Object.Destroy(obj);
     }
 
+    /// <summary>
+    /// Folder name of this platform's downloads.
+    /// </summary>
+    public static string GetPlatformName()
+    {
+#if UNITY_IOS
+        return "iOS";
+#else
+        return "Android";
+#endif
+    }
+
     public static int GetEnumCount<T>()
     {
         return Enum.GetValues(typeof(T)).Length;
