@@ -6,7 +6,7 @@ using Game = Torrobex.Game;
 /// <summary>
 /// Game-wide helpers.
 /// </summary>
-public static class GameUtilSGX
+public static partial class GameUtilSGX
 {
     /// <summary>
     /// Set when a new day's horoscope is due, so friend photos are fetched again.
