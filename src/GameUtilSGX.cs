@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using I2.Loc;
 using Game = Torrobex.Game;
 
 /// <summary>
@@ -7,6 +8,11 @@ using Game = Torrobex.Game;
 /// </summary>
 public static partial class GameUtilSGX
 {
+    /// <summary>
+    /// Set when a new day's horoscope is due, so friend photos are fetched again.
+    /// </summary>
+    public static bool IsRefreshPhotos;
+
     #region Restart and analytics progress
 
     /// <summary>
@@ -85,6 +91,7 @@ public static partial class GameUtilSGX
                 go.SetActive(active);
         }
     }
+<<<<<<< HEAD
     #region Boosts
 
     static readonly BubbleType[] boostBubbleTypes = { BubbleType.BstFire, BubbleType.BstRainbow, BubbleType.BstBomb, BubbleType.BstNeutral };
@@ -153,6 +160,33 @@ public static partial class GameUtilSGX
     {
         AddPayloadProgress(ref payload);
         payload["gems"] = PlayerData.inventory.Get("GEM").ToString();
+=======
+
+    #region Language
+
+    public static bool IsChinese()
+    {
+        return LocalizationManager.CurrentLanguage.StartsWith("Chinese");
+    }
+
+    /// <summary>
+    /// In Chinese, every text under root fits itself to its box, up to size.
+    /// </summary>
+    public static void FixTextsIfChinese(this GameObject root, int size)
+    {
+        if (!IsChinese())
+            return;
+        foreach (UnityEngine.UI.Text text in root.GetComponentsInChildren<UnityEngine.UI.Text>(true))
+        {
+            text.resizeTextForBestFit = true;
+            text.fontSize = size;
+        }
+    }
+
+    public static string FormatDateLong(System.DateTime date)
+    {
+        return date.ToLongDateString();
+>>>>>>> horoscope
     }
 
     #endregion
