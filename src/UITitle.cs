@@ -23,6 +23,9 @@ public class UITitle : MonoBehaviour
 			}
 			Torrobex.API.PlatformData.Load();
 			PlayerData.Load();
+			// The horoscope download: its root from the config, a relative one under the program's folder.
+			HoroscopeLoader.Instance.URLRoot = new System.Uri(new System.Uri(System.AppContext.BaseDirectory), HoroscopeConfig.Instance.urlRoot).AbsoluteUri;
+			HoroscopeLoader.Instance.Download(false);
 			IsDone = true;
 		}
 
