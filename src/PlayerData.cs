@@ -445,6 +445,7 @@ public static class PlayerData {
     outDict["dateAskLife"] = dateAskLife;
 
     outDict["levelProgress"] = levelProgress.ToDictionary();
+    outDict["levelReached"] = levelProgress.Reached;
     outDict["dungeonProgress"] = dungeonProgress.ToDictionary();
 
     outDict["tutorialsDone"] = tutorialsDone;
