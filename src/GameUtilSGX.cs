@@ -1,18 +1,26 @@
 using UnityEngine;
 using System.Collections.Generic;
+<<<<<<< HEAD
 using I2.Loc;
 using Game = Torrobex.Game;
+=======
+using Game = Torrobex.Game;
+using I2.Loc;
+>>>>>>> friends
 
 /// <summary>
 /// Game-wide helpers.
 /// </summary>
 public static partial class GameUtilSGX
 {
+<<<<<<< HEAD
     /// <summary>
     /// Set when a new day's horoscope is due, so friend photos are fetched again.
     /// </summary>
     public static bool IsRefreshPhotos;
 
+=======
+>>>>>>> friends
     #region Restart and analytics progress
 
     /// <summary>
@@ -47,6 +55,14 @@ public static partial class GameUtilSGX
     }
 
     #endregion
+<<<<<<< HEAD
+=======
+    /// <summary>
+    /// Set when a new day's horoscope is due, so friend photos are fetched again.
+    /// </summary>
+    public static bool IsRefreshPhotos;
+
+>>>>>>> friends
     #region Background pool
 
     static GameObject bgPrefab;
