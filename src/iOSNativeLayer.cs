@@ -1,7 +1,6 @@
 using System.Runtime.InteropServices;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using FullSerializer;
 
 public class iOSNativeLayer : MonoBehaviour {
 

@@ -1,5 +1,5 @@
 // Stand-in for the Facebook SDK wrapper: a local user, friends and received app requests from
-// stubs/Facebook/facebook.json (copied to the output); Login always succeeds.
+// stubs/Facebook/facebook.json (copied to the output); Login always succeeds; sent app requests are logged and kept.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -50,6 +50,9 @@ namespace Torrobex.Game
 		public static event Action onAppRequestsReceived;
 		public static event Action<User> OnUserInfoUpdate;
 		public static event Action<User> OnPhotoUpdate;
+
+		/// <summary>App requests sent this run, kept in memory.</summary>
+		public static readonly List<RequestData> sentRequests = new List<RequestData>();
 
 		/// <summary>Requests deleted this run; a later check does not bring them back.</summary>
 		private static readonly List<string> deletedRequests = new List<string>();
@@ -113,6 +116,17 @@ namespace Torrobex.Game
 				(r.toUserId == CurrentUser.userId || r.fromUserId == CurrentUser.userId));
 			Debug.Log("FB app requests: " + requests.Count);
 			if (onAppRequestsReceived != null) onAppRequestsReceived();
+		}
+
+		/// <summary>Sends an app request to each friend; message carries the type, data the gift.</summary>
+		public static void SendAppRequest(AppRequestType type, string data, string title, IList<string> to)
+		{
+			foreach (string userId in to)
+			{
+				sentRequests.Add(new RequestData { requestId = "sent-" + (sentRequests.Count + 1), fromUserId = CurrentUser.userId,
+					toUserId = userId, message = type.ToString(), data = data, time = DateTime.Now });
+				Debug.Log("FB app request " + type + " to " + userId + ": " + title + " " + data);
+			}
 		}
 
 		public static void DeleteAppRequest(string requestId)
