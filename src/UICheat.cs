@@ -323,7 +323,7 @@ public class UICheat : MonoBehaviour
             PlayerData.levelProgress.SetPlayed(i, true);
             PlayerData.levelProgress.SetStar(i, stars);
         }
-        PlayerData.levelProgress.Current = gateLevel;
+        if (gateLevel >= 0) PlayerData.levelProgress.Current = gateLevel;
         if (GSMap.Instance != null) {
             GSMap.Instance.Reload();
         }

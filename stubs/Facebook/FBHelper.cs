@@ -54,7 +54,7 @@ namespace Torrobex.Game
 		/// <summary>App requests sent this run, kept in memory.</summary>
 		public static readonly List<RequestData> sentRequests = new List<RequestData>();
 
-		/// <summary>Requests deleted this run; a later check does not bring them back.</summary>
+		/// <summary>Requests deleted since login; a later check does not bring them back.</summary>
 		private static readonly List<string> deletedRequests = new List<string>();
 
 		private static Account ReadAccount()
@@ -70,6 +70,7 @@ namespace Torrobex.Game
 			CurrentUser = account.user;
 			friends = account.friends;
 			requests = new List<RequestData>();
+			deletedRequests.Clear();
 			IsLoggedIn = true;
 			loginInProgress = false;
 			Debug.Log("FB login: " + CurrentUser.name + ", " + friends.Count + " friends");

@@ -1,0 +1,43 @@
+// Waiting for PlayerData, UICheat and GSMap to join: move to tests/Game.Tests/ then (they passed against the union of inbox, level, map, store, friends).
+using Torrobex.Game;
+using UnityEngine;
+using Xunit;
+
+public class CheatTests : World
+{
+	static UICheat OpenCheat()
+	{
+		PlayerData.Load();
+		return UIMgr.Open("UICheat").GetComponent<UICheat>();
+	}
+
+	[Fact]
+	public void HandlersChangeThePlayerDataAndResetStartsAFreshPlayer()
+	{
+		UICheat cheat = OpenCheat();
+		PlayerData.inventory.Set("COIN", 0);
+		PlayerData.inventory.Set("GEM", 0);
+		PlayerData.SetLife(1);
+		cheat.OnAddCoin(100);
+		cheat.OnAddGem(20);
+		cheat.OnAddLife(2);
+		Assert.Equal((100, 20, 3), (PlayerData.inventory.Get("COIN"), PlayerData.inventory.Get("GEM"), PlayerData.GetLife()));
+		PlayerData.GateAdd("Zone1", 4);
+		cheat.OnSetCurrentZoneStars(5);
+		Assert.Equal((4, 3), (PlayerData.levelProgress.Current, PlayerData.GetLevelStar(2)));
+
+		cheat.OnResetData();
+		Assert.Equal((0, -1), (PlayerData.levelProgress.Current, PlayerData.inventory.Get("GEM")));
+		Assert.Equal(0, ((PlayerData.ToDictionary()["levelProgress"]) as System.Collections.IDictionary)["current"]);
+	}
+
+	[Fact]
+	public void ZoneStarsWithNoGateAheadLeaveTheCurrentLevel()
+	{
+		UICheat cheat = OpenCheat();
+		// Past every gate (gates outlive a reset).
+		PlayerData.levelProgress.Current = 50;
+		cheat.OnSetCurrentZoneStars(3);
+		Assert.Equal(50, PlayerData.levelProgress.Current);
+	}
+}

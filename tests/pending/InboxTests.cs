@@ -1,0 +1,90 @@
+// Waiting for PlayerData, UICheat and GSMap to join: move to tests/Game.Tests/ then (they passed against the union of inbox, level, map, store, friends).
+using System.Linq;
+using Torrobex.Game;
+using UnityEngine;
+using UnityEngine.SocialPlatforms.Impl;
+using Xunit;
+
+public class InboxTests : World
+{
+	UIMessage[] OpenInbox()
+	{
+		PlayerData.Load();
+		MessageMgr.Init();
+		FBHelper.Login();
+		FBHelper.CheckForAppRequests();
+		GameObject inbox = UIMgr.Open("UIInbox").gameObject;
+		StandIn.Step();
+		// Rows in message order: welcome, the life sent by Sam (req-1), Jo asking for one (req-2).
+		return inbox.GetComponentsInChildren<UIMessage>();
+	}
+
+	[Fact]
+	public void ALifeFromAFriendIsGrantedOnceAndItsRequestDeleted()
+	{
+		UIMessage[] rows = OpenInbox();
+		Assert.Equal(3, rows.Length);
+		PlayerData.SetLife(3);
+		rows[1].OnAccept();
+		rows[1].OnAccept();
+		Assert.Equal(4, PlayerData.GetLife());
+		FBHelper.CheckForAppRequests();
+		Assert.DoesNotContain(MessageMgr.messages, m => m.requestId == "req-1");
+	}
+
+	[Fact]
+	public void AcceptingAnAskSendsALifeAsAnAppRequest()
+	{
+		FBHelper.sentRequests.Clear();
+		OpenInbox()[2].OnAccept();
+		FBHelper.RequestData sent = Assert.Single(FBHelper.sentRequests);
+		Assert.Equal(("100003", "Send", "{\"LIFE\":1}"), (sent.toUserId, sent.message, sent.data));
+	}
+
+	[Fact]
+	public void TheWelcomeGiftIsGrantedOnceAcrossALoad()
+	{
+		OpenInbox()[0].OnAccept();
+		Assert.Equal(5, PlayerData.inventory.Get("GEM"));
+		PlayerData.Load();
+		Assert.DoesNotContain(MessageMgr.messages, m => m.type == Message.Type.Generic);
+	}
+
+	[Fact]
+	public void ALifeGiftWaitsWhileLivesAreFull()
+	{
+		UIMessage[] rows = OpenInbox();
+		PlayerData.SetLife(PlayerData.GetLifeMax());
+		rows[1].OnAccept();
+		Assert.Contains(MessageMgr.messages, m => m.requestId == "req-1");
+		Assert.True(UIMgr.IsOpen("UIMsgBoxOK"));
+	}
+}
+
+public class AchievementTests : World
+{
+	static LocalUser User { get { return (LocalUser)Social.localUser; } }
+
+	static void ClearLevelsUpTo(int level)
+	{
+		for (int i = 0; i <= level; i++)
+			PlayerData.levelProgress.SetStar(i, 1);
+		PlayerData.levelProgress.Current = level;
+		PlayerData.ClearedLevel(level, true);
+	}
+
+	[Fact]
+	public void ProgressKeptSignedOutIsReportedOnLoginAndOnlyOnce()
+	{
+		PlayerData.Load();
+		User.SetAuthenticated(false);
+		User.achievements.Clear();
+		ClearLevelsUpTo(4);
+		Assert.Empty(User.achievements);
+		AchievementsMgr.Login();
+		Assert.Equal(new[] { "ach_reach_level_5" }, User.achievements.Keys);
+		User.achievements.Clear();
+		AchievementsMgr.Report(Achievement.Event.ReachLevel, 6, AchievementsMgr.ReportType.Set);
+		Assert.Empty(User.achievements);
+	}
+}
