@@ -1,26 +1,18 @@
 using UnityEngine;
 using System.Collections.Generic;
-<<<<<<< HEAD
 using I2.Loc;
 using Game = Torrobex.Game;
-=======
-using Game = Torrobex.Game;
-using I2.Loc;
->>>>>>> friends
 
 /// <summary>
 /// Game-wide helpers.
 /// </summary>
 public static partial class GameUtilSGX
 {
-<<<<<<< HEAD
     /// <summary>
     /// Set when a new day's horoscope is due, so friend photos are fetched again.
     /// </summary>
     public static bool IsRefreshPhotos;
 
-=======
->>>>>>> friends
     #region Restart and analytics progress
 
     /// <summary>
@@ -55,14 +47,6 @@ public static partial class GameUtilSGX
     }
 
     #endregion
-<<<<<<< HEAD
-=======
-    /// <summary>
-    /// Set when a new day's horoscope is due, so friend photos are fetched again.
-    /// </summary>
-    public static bool IsRefreshPhotos;
-
->>>>>>> friends
     #region Background pool
 
     static GameObject bgPrefab;
@@ -107,7 +91,6 @@ public static partial class GameUtilSGX
                 go.SetActive(active);
         }
     }
-<<<<<<< HEAD
     #region Boosts
 
     static readonly BubbleType[] boostBubbleTypes = { BubbleType.BstFire, BubbleType.BstRainbow, BubbleType.BstBomb, BubbleType.BstNeutral };
@@ -176,7 +159,9 @@ public static partial class GameUtilSGX
     {
         AddPayloadProgress(ref payload);
         payload["gems"] = PlayerData.inventory.Get("GEM").ToString();
-=======
+    }
+
+    #endregion
 
     #region Language
 
@@ -202,7 +187,6 @@ public static partial class GameUtilSGX
     public static string FormatDateLong(System.DateTime date)
     {
         return date.ToLongDateString();
->>>>>>> horoscope
     }
 
     #endregion
