@@ -28,7 +28,9 @@ namespace UnityEngine
 
 		public static void Reset()
 		{
-			// Cached assets go too, so singletons holding them load afresh.
+			// Live objects go as at quit (OnDisable/OnDestroy unhook what they hooked); cached assets
+			// go too, so singletons holding them load afresh.
+			foreach (GameObject go in gameObjects.Where(g => g.live && !g.destroyed && g.transform.parent == null).ToList()) DestroyNow(go, true);
 			foreach (Object o in gameObjects.Concat(prefabs.Values).Concat(resources.Values).ToList()) {
 				o.destroyed = true;
 				if (o is GameObject go) foreach (Component c in go.GetComponentsInChildren<Component>(true)) { c.destroyed = true; c.go.destroyed = true; }
