@@ -70,7 +70,7 @@ public class UIRevive : MonoBehaviour
 
 		if (PlayerData.IsDungeonActive)
 		{
-			if (DungeonConfig.Instance != null && DungeonConfig.Instance.ruleType == DungeonConfig.RuleType.ResetOnLose)
+			if (DungeonConfig.Instance != null && DungeonConfig.Instance.ruleType == DungeonRuleType.ResetOnLose)
 			{
 				resetMessage = true;
 			}
