@@ -15,7 +15,7 @@ namespace UnityEngine
 		[ThreadStatic] static GameObject contentRoot;
 		[ThreadStatic] static List<Component> contentMade;
 
-		// "objects": [{ "path": "/A/B", "position": [x, y, z], "active": false, "layer": "Wall", "<Type>": { fields } }]
+		// "objects": [{ "path": "/A/B", "position": [x, y, z] (local), "active": false, "layer": "Wall", "<Type>": { fields } }]
 		// then, in a scene, "<RootType>": { fields } for each root component. Engine components take their public properties.
 		internal static void ApplyContent(JObject data, GameObject root, IEnumerable<Component> roots)
 		{
