@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using System.Collections.Generic;
 using Torrobex.Game;
 
 /// <summary>
@@ -13,16 +12,8 @@ public class UIResultsWin : MonoBehaviour
 
 	void Start()
 	{
-		Dictionary<string, object> payload = GetComponent<UIHelper>().GetPayload();
-		object stars;
-		if (payload != null && payload.TryGetValue("stars", out stars) && threeStars != null)
-		{
-			threeStars.Set((int)stars);
-		}
-		if (textScore != null && GSBubbleShoot.Instance != null)
-		{
-			textScore.text = GSBubbleShoot.Instance.Score.ToString();
-		}
+		threeStars.Set((int)GetComponent<UIHelper>().GetPayload()["stars"]);
+		textScore.text = GSBubbleShoot.Instance.Score.ToString();
 	}
 
 	public void OnContinue()
