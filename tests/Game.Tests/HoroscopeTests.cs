@@ -2,9 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using Flight;
 using Newtonsoft.Json;
+using Torrobex.Game;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
+using Object = UnityEngine.Object;
 
 public class HoroscopeTests : World
 {
@@ -13,18 +17,77 @@ public class HoroscopeTests : World
 		return DateTime.Today.AddDays(offset).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
 	}
 
-	// The horoscope download as a file in the test's folder, the config's root pointing at it; then the Title boot
-	// downloads it. texts null: no file there.
+	string BundleFile { get { return Path.Combine(dataDir, "horoscope", Util.GetPlatformName(), Horoscope.GetABFile()); } }
+
+	void WriteBundle(Dictionary<string, string> texts)
+	{
+		Directory.CreateDirectory(Path.GetDirectoryName(BundleFile));
+		File.WriteAllText(BundleFile, JsonConvert.SerializeObject(texts));
+	}
+
+	// The config's download root points at the test's folder (texts null: nothing there yet); the Title boot
+	// loads the player and downloads the horoscope, then the map comes.
 	void Boot(Dictionary<string, string> texts)
 	{
-		string root = Path.Combine(dataDir, "horoscope");
-		string dir = Path.Combine(root, Torrobex.Game.Util.GetPlatformName());
-		Directory.CreateDirectory(dir);
 		if (texts != null)
-			File.WriteAllText(Path.Combine(dir, Horoscope.GetABFile()), JsonConvert.SerializeObject(texts));
-		HoroscopeConfig.Instance.urlRoot = root + "/";
+			WriteBundle(texts);
+		HoroscopeConfig.Instance.urlRoot = Path.Combine(dataDir, "horoscope") + "/";
+		UITitle.IsDone = false;
+		FlightSDK.Init(false);
 		StandIn.LoadScene("Title");
-		StandIn.Step(4);
+		StandIn.Step(12);
+	}
+
+	// The screen a horoscope quest reward opens (as GSBubbleShoot does), for the player's sign.
+	UIHoroscope OpenHoroscope(string sign, string rewardType)
+	{
+		PlayerData.SetSign(sign);
+		Quest quest = QuestMgr.list.Find(q => q.rewardType == rewardType);
+		UIMgr.Open("UIHoroscope" + UIHoroscope.GetType(rewardType), new Dictionary<string, object> { { "quest", quest } });
+		StandIn.Step(2);
+		return Object.FindObjectOfType<UIHoroscope>();
+	}
+
+	static Text Child(Component ui, string name)
+	{
+		return ui.transform.Find(name).GetComponent<Text>();
+	}
+
+	[Fact]
+	public void PickingASignSavesAndSendsIt()
+	{
+		Boot(null);
+		FlightSDK.LoginAnon(null);
+		UIMgr.Open("UISignChooser");
+		StandIn.Step(2);
+
+		Object.FindObjectOfType<UISignChooser>().OnPickSign("Virgo");
+		StandIn.Step();
+
+		Assert.False(UIMgr.IsOpen("UISignChooser"));
+		PlayerData.Load();
+		Assert.Equal(Horoscope.Sign.Virgo, PlayerData.GetSign());
+		List<object> sent = null;
+		FlightSDK.Event.Query("signUpdate", true, true, "", (r, list) => sent = list);
+		Assert.Equal("Virgo", ((IDictionary<string, object>)((IDictionary<string, object>)sent[0])["data"])["value"]);
+	}
+
+	[Fact]
+	public void ABirthDateGivesItsSign()
+	{
+		Boot(null);
+		UIMgr.Open("UIDateEntry");
+		StandIn.Step(2);
+		UIDateEntry ui = Object.FindObjectOfType<UIDateEntry>();
+
+		// From January 1st back to August, then back from the 1st to the month's last day.
+		for (int i = 0; i < 5; i++)
+			ui.OnMonthDown();
+		ui.OnDayDown();
+		Assert.Equal("8/31", Child(ui, "textMonth").text + "/" + Child(ui, "textDay").text);
+		ui.OnNext();
+
+		Assert.Equal(Horoscope.Sign.Virgo, PlayerData.GetSign());
 	}
 
 	[Theory]
@@ -33,7 +96,6 @@ public class HoroscopeTests : World
 	[InlineData(1, 20, Horoscope.Sign.Aquarius)]
 	[InlineData(2, 18, Horoscope.Sign.Aquarius)]
 	[InlineData(2, 19, Horoscope.Sign.Pisces)]
-	[InlineData(2, 29, Horoscope.Sign.Pisces)]
 	[InlineData(3, 20, Horoscope.Sign.Pisces)]
 	[InlineData(3, 21, Horoscope.Sign.Aries)]
 	[InlineData(4, 19, Horoscope.Sign.Aries)]
@@ -61,15 +123,95 @@ public class HoroscopeTests : World
 	}
 
 	[Fact]
-	public void ADayTheDownloadLacksHasNoText()
+	public void AnImpossibleDayIsClampedToTheMonth()
+	{
+		Boot(null);
+		UIMgr.Open("UIDateEntry");
+		StandIn.Step(2);
+		UIDateEntry ui = Object.FindObjectOfType<UIDateEntry>();
+
+		ui.OnDayDown();
+		ui.OnMonthUp();
+		Assert.Equal("2/29", Child(ui, "textMonth").text + "/" + Child(ui, "textDay").text);
+		Assert.Equal("Pisces", Child(ui, "textSign").text);
+		ui.OnMonthUp();
+		ui.OnMonthUp();
+		Assert.Equal("4/29", Child(ui, "textMonth").text + "/" + Child(ui, "textDay").text);
+		ui.OnDayUp();
+		ui.OnDayUp();
+		Assert.Equal("1", Child(ui, "textDay").text);
+	}
+
+	[Theory]
+	[InlineData("daily", "Daily")]
+	[InlineData("love", "Love")]
+	[InlineData("money", "Money")]
+	[InlineData("numbers", "Numbers")]
+	public void AnUnlockedHoroscopeShowsTodaysText(string rewardType, string type)
+	{
+		Boot(new Dictionary<string, string> {
+			{ Day(0) + "/Leo/" + type, "7,14,21" },
+			{ Day(0) + "/Aries/" + type, "Not Leo's." },
+		});
+
+		UIHoroscope ui = OpenHoroscope("Leo", rewardType);
+
+		Assert.Equal("7,14,21", Child(ui, "textHoroscope").text);
+		Assert.False(ui.transform.Find("notAvailable").gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void ADayTheDownloadLacksIsNotAvailable()
 	{
 		Boot(new Dictionary<string, string> {
 			{ Day(-1) + "/Leo/Daily", "Yesterday's text." },
 			{ Day(1) + "/Leo/Daily", "Tomorrow's text." },
 		});
 
-		Assert.True(HoroscopeLoader.Instance.IsDone);
+		UIHoroscope ui = OpenHoroscope("Leo", "daily");
+
 		Assert.Null(HoroscopeLoader.Instance.Error);
-		Assert.Null(Horoscope.GetDaily(Horoscope.Sign.Leo));
+		Assert.False(Child(ui, "textHoroscope").gameObject.activeSelf);
+		Assert.True(ui.transform.Find("notAvailable").gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void RetryAfterAFailedDownloadDownloadsOnceAgain()
+	{
+		Boot(null);
+		UIHoroscope ui = OpenHoroscope("Leo", "daily");
+		Assert.NotNull(HoroscopeLoader.Instance.Error);
+		int version = Horoscope.GetABVersion();
+
+		WriteBundle(new Dictionary<string, string> { { Day(0) + "/Leo/Daily", "Back online." } });
+		ui.OnButtonRetry();
+		ui.OnButtonRetry();
+		StandIn.Step(5);
+
+		Assert.Equal("Back online.", Child(ui, "textHoroscope").text);
+		Assert.Equal(version + 1, Horoscope.GetABVersion());
+	}
+
+	[Fact]
+	public void SharingHandsTheCardToTheShareSheet()
+	{
+		Boot(new Dictionary<string, string> { { Day(0) + "/Leo/Numbers", "3,8,15" } });
+		OpenHoroscope("Leo", "numbers").OnButtonShare();
+		StandIn.Step(2);
+		UIHoroscopePreview preview = Object.FindObjectOfType<UIHoroscopePreview>();
+		StringWriter log = new StringWriter();
+		TextWriter stdout = Console.Out;
+		Console.SetOut(log);
+		try {
+			preview.OnButtonShare(false);
+			FBHelper.Login();
+			preview.OnButtonFacebook();
+		} finally {
+			Console.SetOut(stdout);
+		}
+
+		Assert.Contains("Share (native) subject 'Generic/ShareSubject' message 'Generic/ShareMessage' image 1024x1024: done", log.ToString());
+		Assert.Contains("Share (Facebook)", log.ToString());
+		Assert.True(QuestMgr.list.Find(q => q.evt == QuestEvent.HoroscopeShare).IsComplete());
 	}
 }
