@@ -2,8 +2,6 @@ using UnityEngine;
 using System.Collections;
 using Torrobex.Game.Nemesis;
 using UnityEngine.UI;
-using HeavyDutyInspector;
-using Ab.Analytics;
 
 public class UILevelGoalNemesis : MonoBehaviour {
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Torrobex.Game.Nemesis;
 using UnityEngine.UI;
-using HeavyDutyInspector;
 
 public class UILevelGoalNemesisModal : MonoBehaviour {
 
