@@ -165,6 +165,25 @@ public static partial class GameUtilSGX
 
     #region Language
 
+    /// <summary>
+    /// The culture of the current language: day and date names are written in it.
+    /// </summary>
+    public static System.Globalization.CultureInfo Culture = new System.Globalization.CultureInfo("en-US");
+
+    /// <summary>
+    /// Switches the texts to the language (an I2 language name such as "Spanish") and the dates to
+    /// its culture; a name with no culture keeps the current one.
+    /// </summary>
+    public static void InitLanguage(string language)
+    {
+        LocalizationManager.CurrentLanguage = language;
+        foreach (System.Globalization.CultureInfo c in System.Globalization.CultureInfo.GetCultures(System.Globalization.CultureTypes.NeutralCultures))
+        {
+            if (c.EnglishName == language)
+                Culture = c;
+        }
+    }
+
     public static bool IsChinese()
     {
         return LocalizationManager.CurrentLanguage.StartsWith("Chinese");
@@ -186,7 +205,7 @@ public static partial class GameUtilSGX
 
     public static string FormatDateLong(System.DateTime date)
     {
-        return date.ToLongDateString();
+        return date.ToString("D", Culture);
     }
 
     #endregion

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using Torrobex.Game.Nemesis;
+using Torrobex.Game;
 using UnityEngine.UI;
 
 public class UILevelGoalNemesis : MonoBehaviour {

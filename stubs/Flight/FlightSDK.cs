@@ -41,14 +41,21 @@ namespace Flight
 		public static SDKState State { get; private set; }
 		public static bool IsReady { get { return State == SDKState.Ready; } }
 
-		private static string dir;
+		// Under the data folder as it is now (each test has its own).
+		private static string dir
+		{
+			get
+			{
+				string d = Path.Combine(Application.persistentDataPath, "flight");
+				Directory.CreateDirectory(d);
+				return d;
+			}
+		}
 		private static string playerId;
 		private static string fbId = string.Empty;
 
 		public static void Init(bool debug)
 		{
-			dir = Path.Combine(Application.persistentDataPath, "flight");
-			Directory.CreateDirectory(dir);
 			State = SDKState.Initialized;
 			Debug.Log("Flight: initialized at " + dir);
 		}

@@ -1,4 +1,3 @@
-// Waiting for PlayerData, UICheat and GSMap to join: move to tests/Game.Tests/ then (they passed against the union of inbox, level, map, store, friends).
 using System.Linq;
 using Torrobex.Game;
 using UnityEngine;

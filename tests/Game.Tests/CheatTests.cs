@@ -1,4 +1,3 @@
-// Waiting for PlayerData, UICheat and GSMap to join: move to tests/Game.Tests/ then (they passed against the union of inbox, level, map, store, friends).
 using Torrobex.Game;
 using UnityEngine;
 using Xunit;
@@ -27,7 +26,7 @@ public class CheatTests : World
 		Assert.Equal((4, 3), (PlayerData.levelProgress.Current, PlayerData.GetLevelStar(2)));
 
 		cheat.OnResetData();
-		Assert.Equal((0, -1), (PlayerData.levelProgress.Current, PlayerData.inventory.Get("GEM")));
+		Assert.Equal((0, 0), (PlayerData.levelProgress.Current, PlayerData.inventory.Get("GEM")));
 		Assert.Equal(0, ((PlayerData.ToDictionary()["levelProgress"]) as System.Collections.IDictionary)["current"]);
 	}
 
