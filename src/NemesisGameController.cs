@@ -42,6 +42,7 @@ public class NemesisGameController : MonoBehaviour
 			DontDestroyOnLoad (instance);
 		} else {
 			Destroy (this.gameObject);
+			return;
 		}
 
         // All handlers are attached once, in Start. Events raised before Start runs reach none of

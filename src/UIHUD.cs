@@ -253,8 +253,8 @@ public class UIHUD : MonoBehaviour {
       textNemesisPlayerTextScore.text = "" + scoreCurr;
     }
 
-    // Assumes a head-to-head controller exists whenever scores change.
-    NemesisGameController.Instance.Score = scoreCurr;
+    // Solo play may have no head-to-head controller.
+    if (NemesisGameController.Instance != null) NemesisGameController.Instance.Score = scoreCurr;
   }
 
   void OnOpponentScoreChanged() {

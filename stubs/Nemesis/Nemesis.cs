@@ -103,7 +103,8 @@ public class Nemesis
 		Data.getPlayersData(0).score += delta;
 	}
 
-	/// <summary>The client has loaded the level: a new match starts the next frame.</summary>
+	/// <summary>The client has loaded the level: the game it joined is reported now (the names are
+	/// known before the level shows them), and the match starts the next frame.</summary>
 	public static void clientLoaded()
 	{
 		foreach (Data.PlayersData p in Data.getAllPlayersData)
@@ -112,6 +113,7 @@ public class Nemesis
 			p.isWon = 0;
 			p.IsFinished = false;
 		}
+		if (OnGameJoined != null) OnGameJoined();
 		GameObject go = new GameObject("[Nemesis]");
 		UnityEngine.Object.DontDestroyOnLoad(go);
 		go.AddComponent<MatchHolder>().StartCoroutine(StartMatchCR(go));
@@ -122,7 +124,6 @@ public class Nemesis
 		yield return null;
 		Data.RandomSeed = UnityEngine.Random.Range(0, int.MaxValue);
 		Data.IsRandomSeedArrived = true;
-		if (OnGameJoined != null) OnGameJoined();
 		if (OnGameCanPrepare != null) OnGameCanPrepare();
 		if (OnPlayerPressedReady != null) OnPlayerPressedReady();
 		if (OnOpponentPressedReady != null) OnOpponentPressedReady();

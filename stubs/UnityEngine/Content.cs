@@ -58,7 +58,7 @@ namespace UnityEngine
 			for (int i = 0; i < parts.Length; i++) {
 				Transform next = t != null
 					? t.children.FirstOrDefault(c => c.name == parts[i])
-					: gameObjects.FirstOrDefault(g => g.live && g.transform.parent == null && g.name == parts[i])?.transform;
+					: gameObjects.FirstOrDefault(g => g.live && !g.keep && g.transform.parent == null && g.name == parts[i])?.transform;
 				if (next == null) {
 					if (contentRoot != null) assetMode++;
 					try {
