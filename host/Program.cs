@@ -24,6 +24,6 @@ public static class Program
 		StandIn.RegisterScene("Title", "UISplash", "UITitle");
 		StandIn.RegisterScene("Map", "GSMap");
 		StandIn.RegisterScene("BubbleShoot", "GSBubbleShoot");
-		StandIn.RegisterScene("SevenStars", "GSDungeon");
+		StandIn.RegisterScene("SevenStars", "GSDungeon", "UISevenStars");
 	}
 }
