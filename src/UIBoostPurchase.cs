@@ -5,7 +5,7 @@ using Torrobex.Game;
 
 /// <summary>
 /// Confirms buying the store item named by "type" in the payload; Yes hands a BuyBoostParam to
-/// the "source" component's OnBuyBoostYes, which pays and grants. No buys nothing.
+/// the "source" component's OnBuyBoostYes, which pays in gems and grants. No buys nothing.
 /// </summary>
 public class UIBoostPurchase : MonoBehaviour
 {
@@ -37,6 +37,13 @@ public class UIBoostPurchase : MonoBehaviour
     public void OnButtonYes()
     {
         UIMgr.Close(name);
+        // The buyers pay in gems (level select without a check); too few opens the gem store instead.
+        StoreConfig.Item item = StoreConfig.Instance.GetItem(type);
+        if (item != null && !GameUtilSGX.IsBoostTutorial(type) && PlayerData.inventory.Get("GEM") < item.cost * quantity)
+        {
+            UIMgrHelper.OpenStore(StoreConfig.Item.Type.Gems, name);
+            return;
+        }
         if (source != null)
             source.SendMessage("OnBuyBoostYes", new BuyBoostParam { type = type, quantity = quantity });
     }

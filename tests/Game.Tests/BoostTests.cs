@@ -78,6 +78,20 @@ public class BoostTests : World, IDisposable
 		Assert.Equal(0, PlayerData.inventory.Get("BST_LINE"));
 	}
 
+	[Fact]
+	public void PreLevelBoostWithTooFewGemsBuysNothingAndOpensTheGemStore()
+	{
+		StartLevel();
+		PlayerData.inventory.Set("GEM", 1);
+		UIMgr.Open("UILevelSelect");
+		StandIn.Step(2);
+		Screen<UILevelSelect>().OnBuyBoost("BST_LINE");
+		Screen<UIBoostPurchase>().OnButtonYes();
+		Assert.Equal(1, PlayerData.inventory.Get("GEM"));
+		Assert.Equal(0, PlayerData.inventory.Get("BST_LINE"));
+		Assert.True(UIMgr.IsOpen("UIStore"));
+	}
+
 	[Theory]
 	[InlineData(20, 10, true)]
 	[InlineData(9, 9, false)]

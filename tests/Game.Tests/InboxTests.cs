@@ -66,6 +66,7 @@ public class AchievementTests : World
 
 	static void ClearLevelsUpTo(int level)
 	{
+		PlayerData.GateUnlockAll();   // gates a map built in an earlier test stay registered
 		for (int i = 0; i <= level; i++)
 			PlayerData.levelProgress.SetStar(i, 1);
 		PlayerData.levelProgress.Current = level;

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
@@ -31,8 +32,10 @@ public class MapTests : World
 
 		MapButton button = chunks[0].GetNode(0).GetComponentInChildren<MapButton>();
 		Assert.Equal("1", button.GetComponentInChildren<Text>().text);
+		SwrveHelper.Instance.events.Clear();
 		button.OnClick();
 		Assert.True(UIMgr.IsOpen("UILevelSelect"));
+		Assert.Contains(SwrveHelper.Instance.events, e => e.name == "Tutorial.Loadout.1");
 	}
 
 	[Theory]
@@ -75,6 +78,60 @@ public class MapTests : World
 		Assert.Equal(0, PlayerData.GetLevelStar(0));
 		StandIn.Step();
 		Assert.NotNull(Object.FindObjectOfType<UITitle>());
+	}
+
+	[Fact]
+	public void SettingsQuitAsksFirstThenSavesAndQuits()
+	{
+		StartToMap();
+		string file = Path.Combine(Application.persistentDataPath, "player.sav");
+		File.Delete(file);
+		UIMgr.Open("UISettings").GetComponent<UISettings>().OnButtonQuit();
+		Assert.False(StandIn.QuitRequested);
+		Object.FindObjectOfType<UIMsgBoxYesNo>().OnButtonYes();
+		Assert.True(File.Exists(file));
+		Assert.True(StandIn.QuitRequested);
+	}
+
+	[Fact]
+	public void SettingsContactAndRateOpenTheLinksOfLinksSwrve()
+	{
+		UISettings settings = UIMgr.Open("UISettings").GetComponent<UISettings>();
+		StandIn.Step();
+		StringWriter log = new StringWriter();
+		TextWriter stdout = System.Console.Out;
+		System.Console.SetOut(log);
+		try {
+			settings.OnButtonContactUs();
+			settings.OnButtonRateUs();
+		} finally {
+			System.Console.SetOut(stdout);
+		}
+		Assert.Contains("Application.OpenURL mailto:contact@support.example", log.ToString());
+		Assert.Contains("Application.OpenURL market://details?id=YOUR_PACKAGE_ID", log.ToString());
+	}
+
+	[Fact]
+	public void SettingsLoginButtonsSwitchTheirLabels()
+	{
+		StartToMap();
+		FBHelper.Logout();
+		Assert.True(Social.localUser.authenticated);   // the map logs in on its own
+		UISettings settings = UIMgr.Open("UISettings").GetComponent<UISettings>();
+		StandIn.Step();
+		Text fb = Field<Text>(settings, "textFB");
+		Text social = Field<Text>(settings, "textSocial");
+		Assert.Equal("Log in", fb.text);
+		Assert.Equal("Log out", social.text);
+
+		settings.OnButtonFB();
+		Assert.Equal("Log out", fb.text);
+		Assert.True(UIMgr.IsOpen("UIMsgBoxOK"));
+		settings.OnButtonSocial();
+		Assert.False(Social.localUser.authenticated);
+		Assert.Equal("Log in", social.text);
+		settings.OnButtonTrophies();   // signed out: trophies sign in first
+		Assert.True(Social.localUser.authenticated);
 	}
 
 	[Fact]

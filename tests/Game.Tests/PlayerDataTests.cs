@@ -76,4 +76,18 @@ public class PlayerDataTests : World
 		Assert.True(login.Login(day.AddDays(5), false));     // a gap breaks the streak
 		Assert.Equal(1, login.LoginCount);
 	}
+
+	[Theory]
+	[InlineData(6, 7)]   // yesterday's streak day 6: today the last reward's day
+	[InlineData(7, 1)]   // the last reward was yesterday: the streak starts over
+	public void LoadStartsTheStreakOverAfterTheLastReward(int saved, int today)
+	{
+		PlayerData.Load();
+		PlayerData.dailyLogin.LoadDictionary(new System.Collections.Hashtable {
+			{ "loginCount", saved }, { "lastLogin", DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd") } });
+		PlayerData.Save();
+		PlayerData.Load();
+		Assert.Equal(today, PlayerData.dailyLogin.LoginCount);
+		Assert.True(PlayerData.dailyLogin.IsNewLogin);
+	}
 }
