@@ -43,7 +43,7 @@ public class UIMsgBoxOK : MonoBehaviour
     }
 
     // Title and message may be unset when LocConfig is missing.
-    private static string Loc(string term)
+    internal static string Loc(string term)
     {
         return string.IsNullOrEmpty(term) ? string.Empty : I2LocUtil.Get(term);
     }

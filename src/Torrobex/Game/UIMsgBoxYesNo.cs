@@ -21,22 +21,16 @@ public class UIMsgBoxYesNo : MonoBehaviour
 
     private Param param;
 
-    // Title and message may be unset when LocConfig is missing.
-    private static string Loc(string term)
-    {
-        return string.IsNullOrEmpty(term) ? string.Empty : I2LocUtil.Get(term);
-    }
-
     private void OnUIOpening()
     {
         param = (Param)GetComponent<UIHelper>().GetPayload()["param"];
         if (textTitle != null)
         {
-            textTitle.text = Loc(param.title);
+            textTitle.text = UIMsgBoxOK.Loc(param.title);
         }
         if (textMessage != null)
         {
-            textMessage.text = Loc(param.message);
+            textMessage.text = UIMsgBoxOK.Loc(param.message);
         }
     }
 
