@@ -196,4 +196,22 @@ public class LevelTests : World
 		typeof(Layout).GetMethod("LocalPosToGrid", Hidden).Invoke(Board, args);
 		Assert.Equal((x, y), ((int)args[1], (int)args[2]));
 	}
+
+	// Level 4 asks to drop one ghost: the purple dropped with the first reds does not count.
+	// Level 5 turns round a pivot ghost, saved once its six cells are clear: the reds' side is not enough.
+	[Theory]
+	[InlineData(3, BubbleType.Red, 7, 2, 8, 2, BubbleType.Red, 3, 2)]
+	[InlineData(4, BubbleType.Red, 9, 12, 10, 10, BubbleType.Blue, 10, 13)]
+	public void AGoalIsMetOnlyByTheBubblesItNames(int level, BubbleType first, int x, int y, int clearedX, int clearedY, BubbleType last, int lastX, int lastY)
+	{
+		PlayFromMap(level);
+		ShootColourAt(first, x, y);
+		Assert.Equal(BubbleType.Null, Grid.Get(clearedX, clearedY));
+		Assert.Equal("0", Board.GetGoalProgressParam1());
+		Assert.False(Board.IsLevelWin());
+
+		ShootColourAt(last, lastX, lastY);
+		StandIn.Step(300);
+		Assert.True(UIMgr.IsOpen("UIResultsWin"));
+	}
 }
