@@ -17,7 +17,12 @@ public abstract class GameState : MonoBehaviour
 		PlayerData.Update();
 	}
 
+	// Progress is kept when the app goes to the background.
 	public void OnApplicationPause(bool isPaused)
 	{
+		if (isPaused)
+		{
+			PlayerData.Save();
+		}
 	}
 }

@@ -31,6 +31,20 @@ public class CheatTests : World
 	}
 
 	[Fact]
+	public void ACheatChangeOnTheMapIsSavedWhenTheAppPauses()
+	{
+		UITitle.IsDone = false;
+		StandIn.LoadScene("Title");
+		StandIn.Step(60);
+		UIMgr.Open("UICheat").GetComponent<UICheat>().OnAddGem(7);
+		int gems = PlayerData.inventory.Get("GEM");
+		StandIn.SetPaused(true);
+		PlayerData.inventory.Set("GEM", 0);
+		PlayerData.Load();
+		Assert.Equal(gems, PlayerData.inventory.Get("GEM"));
+	}
+
+	[Fact]
 	public void ZoneStarsWithNoGateAheadLeaveTheCurrentLevel()
 	{
 		UICheat cheat = OpenCheat();
