@@ -12,7 +12,6 @@ namespace UnityEngine
 		public static float deltaTime { get { return StandIn.FrameTime * timeScale; } }
 		public static float unscaledDeltaTime { get { return StandIn.FrameTime; } }
 		public static float time { get { return (float)StandIn.time; } }
-		public static float unscaledTime { get { return (float)StandIn.unscaledTime; } }
 		public static float realtimeSinceStartup { get { return (float)StandIn.unscaledTime; } }
 		public static int frameCount { get { return StandIn.frameCount; } }
 	}
@@ -39,14 +38,13 @@ namespace UnityEngine
 		public static void Log(object message) { Console.WriteLine(message); }
 		public static void LogWarning(object message) { Console.WriteLine("WARNING: " + message); }
 		public static void LogError(object message) { Console.WriteLine("ERROR: " + message); }
-		public static void LogException(Exception exception) { LogError(exception); }
 		public static void Break() { }
 		public static void DrawLine(Vector3 start, Vector3 end) { }
 	}
 
 	public static class PlayerPrefs
 	{
-		class Store { public Dictionary<string, int> ints = new Dictionary<string, int>(); public Dictionary<string, float> floats = new Dictionary<string, float>(); public Dictionary<string, string> strings = new Dictionary<string, string>(); }
+		class Store { public Dictionary<string, int> ints = new Dictionary<string, int>(); public Dictionary<string, string> strings = new Dictionary<string, string>(); }
 		static Store store;
 
 		static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
@@ -59,16 +57,13 @@ namespace UnityEngine
 		internal static void Drop() { store = null; }
 
 		public static int GetInt(string key, int defaultValue = 0) { return S.ints.TryGetValue(key, out int v) ? v : defaultValue; }
-		public static float GetFloat(string key, float defaultValue = 0f) { return S.floats.TryGetValue(key, out float v) ? v : defaultValue; }
 		public static string GetString(string key, string defaultValue = "") { return S.strings.TryGetValue(key, out string v) ? v : defaultValue; }
 		public static void SetInt(string key, int value) { Remove(key); S.ints[key] = value; Save(); }
-		public static void SetFloat(string key, float value) { Remove(key); S.floats[key] = value; Save(); }
 		public static void SetString(string key, string value) { Remove(key); S.strings[key] = value; Save(); }
-		public static bool HasKey(string key) { return S.ints.ContainsKey(key) || S.floats.ContainsKey(key) || S.strings.ContainsKey(key); }
-		public static void DeleteKey(string key) { Remove(key); Save(); }
+		public static bool HasKey(string key) { return S.ints.ContainsKey(key) || S.strings.ContainsKey(key); }
 		public static void DeleteAll() { store = new Store(); Save(); }
 		public static void Save() { File.WriteAllText(FilePath, JsonConvert.SerializeObject(S, Formatting.Indented)); }
-		static void Remove(string key) { S.ints.Remove(key); S.floats.Remove(key); S.strings.Remove(key); }
+		static void Remove(string key) { S.ints.Remove(key); S.strings.Remove(key); }
 	}
 
 	public struct Touch
