@@ -27,7 +27,6 @@ namespace UnityEngine
 	{
 		internal int readyFrame = StandIn.frameCount + 1;
 		public bool isDone { get { return Time.frameCount >= readyFrame; } }
-		public float progress { get { return isDone ? 1f : 0f; } }
 	}
 
 	public class ResourceRequest : AsyncOperation
@@ -176,9 +175,7 @@ namespace UnityEngine
 		}
 
 		public bool Contains(string name) { return assets.ContainsKey(name); }
-		public string[] GetAllAssetNames() { return assets.Keys.ToArray(); }
 		public T LoadAsset<T>(string name) where T : Object { return assets.TryGetValue(name, out TextAsset a) ? a as T : null; }
-		public T[] LoadAllAssets<T>() where T : Object { return assets.Values.OfType<T>().ToArray(); }
 
 		public void Unload(bool unloadAllLoadedObjects)
 		{

@@ -41,7 +41,6 @@ namespace UnityEngine
 		}
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T), true); }
-		public Component AddComponent(Type type) { return AddComponent(type, true); }
 		internal Component AddComponent(Type type, bool activate)
 		{
 			foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
@@ -120,14 +119,12 @@ namespace UnityEngine
 		public override string name { get { return go.name; } set { go.name = value; } }
 
 		public T GetComponent<T>() { return go.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return go.GetComponent(type); }
 		public T[] GetComponents<T>() { return go.GetComponents<T>(); }
 		public T GetComponentInChildren<T>(bool includeInactive = false) { return go.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return go.GetComponentsInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T>() { return go.GetComponentInParent<T>(); }
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { go.SendMessage(methodName, value, options); }
 		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { go.SendMessageUpwards(methodName, value, options); }
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { go.BroadcastMessage(methodName, value, options); }
 	}
 
 	public class Behaviour : Component
@@ -141,7 +138,6 @@ namespace UnityEngine
 				if (go.live && go.activeInHierarchy && awoken) StandIn.EnabledChanged(this);
 			}
 		}
-		public bool isActiveAndEnabled { get { return enabledFlag && go.activeInHierarchy; } }
 	}
 
 	public class MonoBehaviour : Behaviour
@@ -154,13 +150,8 @@ namespace UnityEngine
 			object r = StandIn.CallMethod(this, methodName, value, withArg);
 			return r is IEnumerator e ? StandIn.StartCoroutine(this, e, methodName) : null;
 		}
-		public void StopCoroutine(Coroutine routine) { StandIn.StopCoroutines(this, c => c == routine); }
-		public void StopCoroutine(IEnumerator routine) { StandIn.StopCoroutines(this, c => c.routine == routine); }
-		public void StopCoroutine(string methodName) { StandIn.StopCoroutines(this, c => c.methodName == methodName); }
 		public void StopAllCoroutines() { StandIn.StopCoroutines(this, c => true); }
 
 		public void Invoke(string methodName, float time) { StandIn.invokes.Add(new StandIn.Invocation { target = this, method = methodName, at = StandIn.time + time }); }
-		public void CancelInvoke() { StandIn.invokes.RemoveAll(i => i.target == this); }
-		public void CancelInvoke(string methodName) { StandIn.invokes.RemoveAll(i => i.target == this && i.method == methodName); }
 	}
 }

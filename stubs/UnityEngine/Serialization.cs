@@ -25,8 +25,6 @@ namespace UnityEngine
 			(obj as ISerializationCallbackReceiver)?.OnBeforeSerialize();
 			return JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, StandIn.jsonSettings);
 		}
-		public static T FromJson<T>(string json) { return JsonConvert.DeserializeObject<T>(json, StandIn.jsonSettings); }
-		public static void FromJsonOverwrite(string json, object objectToOverwrite) { StandIn.Populate(json, objectToOverwrite); }
 	}
 
 	public static partial class StandIn

@@ -15,7 +15,6 @@ namespace UnityEngine
 		public Vector3 localPosition { get { return localPos; } set { localPos = value; hasChanged = true; } }
 		public Quaternion localRotation { get { return localRot; } set { localRot = value; hasChanged = true; } }
 		public Vector3 localScale { get { return localScl; } set { localScl = value; hasChanged = true; } }
-		public Vector3 localEulerAngles { get { return localRot.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
 
 		public Vector3 position {
 			get { return parentT == null ? localPos : parentT.TransformPoint(localPos); }
@@ -25,7 +24,6 @@ namespace UnityEngine
 			get { return parentT == null ? localRot : parentT.rotation * localRot; }
 			set { localRotation = parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value; }
 		}
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 		public Vector3 lossyScale { get { return parentT == null ? localScl : Vector3.Scale(parentT.lossyScale, localScl); } }
 
 		public Vector3 TransformPoint(Vector3 p)
