@@ -9,7 +9,7 @@ using UnityEngine;
 public class Nemesis
 {
 	public enum DTYPE { NONE, DEBUGPREVIEW }
-	public enum Loglevel { INFO, DEBUG, WARNING, ERROR }
+	public enum Loglevel { INFO, DEBUG }
 
 	public static Nemesis instance = new Nemesis();
 	public DTYPE DEBUGTYPE = DTYPE.NONE;

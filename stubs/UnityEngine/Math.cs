@@ -88,19 +88,7 @@ namespace UnityEngine
 		}
 		// Unity's order: around z, then x, then y.
 		public static Quaternion Euler(float x, float y, float z) { return AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward); }
-		public static Quaternion Euler(Vector3 e) { return Euler(e.x, e.y, e.z); }
 		public static Quaternion Inverse(Quaternion q) { return new Quaternion(-q.x, -q.y, -q.z, q.w); }
-
-		public Vector3 eulerAngles {
-			get {
-				double sinX = 2.0 * (w * x - y * z);
-				double ex = Math.Abs(sinX) >= 1 ? Math.PI / 2 * Math.Sign(sinX) : Math.Asin(sinX);
-				double ey = Math.Atan2(2.0 * (w * y + x * z), 1 - 2.0 * (x * x + y * y));
-				double ez = Math.Atan2(2.0 * (w * z + x * y), 1 - 2.0 * (x * x + z * z));
-				return new Vector3(Wrap(ex), Wrap(ey), Wrap(ez));
-			}
-		}
-		static float Wrap(double rad) { float d = (float)(rad * Mathf.Rad2Deg) % 360f; return d < 0f ? d + 360f : d; }
 
 		public static Quaternion operator *(Quaternion a, Quaternion b)
 		{
@@ -181,7 +169,6 @@ namespace UnityEngine
 		public Color(float r, float g, float b) : this(r, g, b, 1f) { }
 
 		public static Color black { get { return new Color(0f, 0f, 0f); } }
-		public static Color white { get { return new Color(1f, 1f, 1f); } }
 		public static Color red { get { return new Color(1f, 0f, 0f); } }
 		public static Color green { get { return new Color(0f, 1f, 0f); } }
 		public static Color blue { get { return new Color(0f, 0f, 1f); } }

@@ -14,11 +14,11 @@ namespace UnityEngine
 	public sealed class RangeAttribute : PropertyAttribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
 	[AttributeUsage(AttributeTargets.Class)] public sealed class HelpURLAttribute : Attribute { public HelpURLAttribute(string url) { URL = url; } public string URL { get; } }
 	[AttributeUsage(AttributeTargets.Method, AllowMultiple = true)] public sealed class ContextMenu : Attribute { public readonly string menuItem; public ContextMenu(string itemName) { menuItem = itemName; } }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class CreateAssetMenuAttribute : Attribute { public string fileName { get; set; } public string menuName { get; set; } public int order { get; set; } }
+	[AttributeUsage(AttributeTargets.Class)] public sealed class CreateAssetMenuAttribute : Attribute { public string fileName { get; set; } public string menuName { get; set; } }
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute
 	{
-		public Type m_Type0, m_Type1, m_Type2;
+		public Type m_Type0;
 		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
 	}
 
@@ -30,8 +30,6 @@ namespace UnityEngine
 	{
 		public int shortNameHash { get; internal set; }
 		public float length { get; internal set; }
-		public float normalizedTime { get; internal set; }
-		public bool IsName(string name) { return Animator.StringToHash(name) == shortNameHash; }
 	}
 
 	// Keeps parameters and the current state; no playback.
@@ -41,7 +39,6 @@ namespace UnityEngine
 		int state;
 
 		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-		public float speed { get; set; } = 1f;
 
 		static readonly Dictionary<int, string> hashNames = new Dictionary<int, string>();
 
@@ -55,13 +52,10 @@ namespace UnityEngine
 
 		public void SetTrigger(string name) { parameters[name] = true; }
 		public void SetTrigger(int id) { SetTrigger(hashNames.TryGetValue(id, out string n) ? n : id.ToString()); }
-		public void ResetTrigger(string name) { parameters[name] = false; }
 		public void SetBool(string name, bool value) { parameters[name] = value; }
 		public bool GetBool(string name) { return parameters.TryGetValue(name, out object v) && v is bool b && b; }
 		public void SetInteger(string name, int value) { parameters[name] = value; }
 		public int GetInteger(string name) { return parameters.TryGetValue(name, out object v) && v is int i ? i : 0; }
-		public void SetFloat(string name, float value) { parameters[name] = value; }
-		public float GetFloat(string name) { return parameters.TryGetValue(name, out object v) && v is float f ? f : 0f; }
 		public void Play(string stateName) { state = StringToHash(stateName); }
 		public void Rebind() { parameters.Clear(); state = 0; }
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { shortNameHash = state }; }
@@ -80,7 +74,6 @@ namespace UnityEngine
 		public bool isPlaying { get { return playing && (loop || Time.time - startTime <= (clip ? clip.length : 0f)); } }
 		public void Play() { playing = true; startTime = Time.time; }
 		public void Stop() { playing = false; }
-		public void PlayOneShot(AudioClip clip) { }
 	}
 
 	public class Sprite : Object { }
@@ -107,7 +100,6 @@ namespace UnityEngine
 	public sealed class RenderTexture : Texture
 	{
 		RenderTexture() { }
-		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
 		public static RenderTexture active { get; set; }
 	}
 
@@ -126,7 +118,6 @@ namespace UnityEngine
 	// Orthographic, no rotation; screen is the target texture's size or 720x1280.
 	public sealed class Camera : Behaviour
 	{
-		public bool orthographic { get; set; } = true;
 		public float orthographicSize { get; set; } = 5f;
 		public RenderTexture targetTexture { get; set; }
 		public int pixelWidth { get { return targetTexture ? targetTexture.width : 720; } }

@@ -16,11 +16,8 @@ namespace UnityEngine
 		}
 
 		public int value;
-		public static implicit operator int(LayerMask m) { return m.value; }
-		public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
 
 		public static int NameToLayer(string layerName) { return Array.IndexOf(names, layerName); }
-		public static string LayerToName(int layer) { return layer >= 0 && layer < 32 ? names[layer] ?? "" : ""; }
 		public static int GetMask(params string[] layerNames)
 		{
 			int mask = 0;
@@ -32,12 +29,10 @@ namespace UnityEngine
 	public struct RaycastHit2D
 	{
 		public Collider2D collider { get; internal set; }
-		public Transform transform { get { return collider ? collider.transform : null; } }
 		public Vector2 point { get; internal set; }
 		public Vector2 normal { get; internal set; }
 		public float distance { get; internal set; }
 		public float fraction { get; internal set; }
-		public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
 	}
 
 	public abstract class Collider2D : Behaviour
@@ -128,9 +123,7 @@ namespace UnityEngine
 		public void AddForce(Vector2 f) { force += f; awake = true; }
 		public void AddForceAtPosition(Vector2 f, Vector2 position) { AddForce(f); }
 		public void Sleep() { awake = false; vel = Vector2.zero; force = Vector2.zero; }
-		public void WakeUp() { awake = true; }
 		public bool IsAwake() { return awake; }
-		public bool IsSleeping() { return !awake; }
 
 		internal void Step(float dt)
 		{

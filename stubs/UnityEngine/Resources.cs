@@ -9,7 +9,6 @@ namespace UnityEngine
 	public static class Resources
 	{
 		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
-		public static Object Load(string path) { return Load(path, typeof(Object)); }
 
 		public static Object Load(string path, Type systemTypeInstance)
 		{

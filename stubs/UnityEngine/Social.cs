@@ -38,8 +38,6 @@ namespace UnityEngine.SocialPlatforms.Impl
 		/// <summary>Achievement id -> reported progress (percent).</summary>
 		public readonly Dictionary<string, double> achievements = new Dictionary<string, double>();
 
-		public string userName { get { return "Local Player"; } }
-		public string id { get { return "local"; } }
 		public bool authenticated { get; private set; }
 
 		public void Authenticate(Action<bool> callback)

@@ -14,9 +14,6 @@ namespace UnityEngine.Events
 	{
 		[NonSerialized] readonly List<UnityAction> listeners = new List<UnityAction>();
 		public void AddListener(UnityAction call) { listeners.Add(call); }
-		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
-		public void RemoveAllListeners() { listeners.Clear(); }
-		public void Invoke() { foreach (UnityAction a in listeners.ToArray()) a(); }
 	}
 }
 
@@ -31,14 +28,11 @@ namespace UnityEngine.EventSystems
 
 	public class BaseEventData
 	{
-		public BaseEventData(EventSystem eventSystem) { }
 	}
 
 	public class PointerEventData : BaseEventData
 	{
-		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 		public Vector2 position { get; set; }
-		public Vector2 delta { get; set; }
 	}
 
 	public class EventSystem : UIBehaviour
@@ -54,20 +48,13 @@ namespace UnityEngine.EventSystems
 				return instance;
 			}
 		}
-		public bool IsPointerOverGameObject() { return StandIn.PointerOverUI; }
 		public bool IsPointerOverGameObject(int pointerId) { return StandIn.PointerOverUI; }
 	}
 }
 
 namespace UnityEngine.SocialPlatforms
 {
-	public interface IUserProfile
-	{
-		string userName { get; }
-		string id { get; }
-	}
-
-	public interface ILocalUser : IUserProfile
+	public interface ILocalUser
 	{
 		void Authenticate(Action<bool> callback);
 		bool authenticated { get; }
@@ -81,8 +68,6 @@ namespace UnityEngine.UI
 
 	public class Graphic : UIBehaviour
 	{
-		public Color color { get; set; } = Color.white;
-		public bool raycastTarget { get; set; } = true;
 	}
 	public class MaskableGraphic : Graphic { }
 
@@ -107,7 +92,7 @@ namespace UnityEngine.UI
 	[Serializable]
 	public class AnimationTriggers
 	{
-		public string normalTrigger = "Normal", highlightedTrigger = "Highlighted", pressedTrigger = "Pressed", disabledTrigger = "Disabled";
+		public string normalTrigger = "Normal";
 	}
 
 	public class Selectable : UIBehaviour
@@ -116,8 +101,6 @@ namespace UnityEngine.UI
 		public bool interactable { get; set; } = true;
 		public AnimationTriggers animationTriggers { get { return m_AnimationTriggers; } set { m_AnimationTriggers = value; } }
 		public Animator animator { get { return GetComponent<Animator>(); } }
-		public Graphic targetGraphic { get; set; }
-		public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
 	}
 
 	public class Button : Selectable
@@ -131,16 +114,13 @@ namespace UnityEngine.UI
 
 	public class ScrollRect : UIBehaviour
 	{
-		public RectTransform content { get; set; }
 		public Vector2 normalizedPosition { get; set; }
-		public float horizontalNormalizedPosition { get { return normalizedPosition.x; } set { normalizedPosition = new Vector2(value, normalizedPosition.y); } }
 		public float verticalNormalizedPosition { get { return normalizedPosition.y; } set { normalizedPosition = new Vector2(normalizedPosition.x, value); } }
 	}
 
 	public abstract class LayoutGroup : UIBehaviour { }
 	public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
 	{
-		public float spacing { get; set; }
 	}
 	public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 }
