@@ -14,6 +14,7 @@ namespace UnityEngine.Events
 	{
 		[NonSerialized] readonly List<UnityAction> listeners = new List<UnityAction>();
 		public void AddListener(UnityAction call) { listeners.Add(call); }
+		public void Invoke() { foreach (UnityAction call in listeners.ToArray()) call(); }
 	}
 }
 

@@ -45,6 +45,15 @@ public class CheatTests : World
 	}
 
 	[Fact]
+	public void AnOpenButtonOfTheListOpensItsScreen()
+	{
+		OpenCheat();
+		StandIn.Step();
+		GameObject.Find("OpenUIUIDailyReward").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Assert.True(UIMgr.IsOpen("UIDailyReward"));
+	}
+
+	[Fact]
 	public void ZoneStarsWithNoGateAheadLeaveTheCurrentLevel()
 	{
 		UICheat cheat = OpenCheat();
