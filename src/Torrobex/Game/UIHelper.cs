@@ -20,5 +20,16 @@ public class UIHelper : MonoBehaviour
     {
         this.payload = payload;
     }
+
+    // Buttons of a screen that has no handler of its own for them.
+    public void OnButtonClose()
+    {
+        UIMgr.Close(this.name);
+    }
+
+    public void OpenUI(string uiName)
+    {
+        UIMgr.Open(uiName);
+    }
 }
 }
