@@ -55,6 +55,12 @@ public class AudioMgrSGX : MonoBehaviour
         bgmSource = gameObject.AddComponent<AudioSource>();
         sfxSource = gameObject.AddComponent<AudioSource>();
         stingSource = gameObject.AddComponent<AudioSource>();
+        OnLevelWasLoaded(0);
+    }
+
+    // Read again on each scene load: the data reset turns both back on, then restarts.
+    private void OnLevelWasLoaded(int level)
+    {
         bgmSource.mute = PlayerPrefs.GetInt("BGM", 1) == 0;
         sfxSource.mute = stingSource.mute = PlayerPrefs.GetInt("SFX", 1) == 0;
     }

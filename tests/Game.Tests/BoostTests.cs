@@ -73,7 +73,7 @@ public class BoostTests : World, IDisposable
 		Assert.Equal(18, PlayerData.inventory.Get("GEM"));
 		Assert.Equal(1, PlayerData.inventory.Get("BST_LINE"));
 
-		UIMgr.Close("UILevelSelect");
+		Screen<UILevelSelect>().GetComponent<UIHelper>().OnButtonClose();
 		Assert.Equal(20, PlayerData.inventory.Get("GEM"));
 		Assert.Equal(0, PlayerData.inventory.Get("BST_LINE"));
 	}
@@ -112,7 +112,7 @@ public class BoostTests : World, IDisposable
 	}
 
 	[Fact]
-	public void GivingUpLosesTheLevelAndALife()
+	public void GivingUpLosesTheLevelAndALifeAndTheLoseScreenGoesBackToTheMap()
 	{
 		StartLevel();
 		UIMgr.Open("UIRevive");
@@ -122,6 +122,10 @@ public class BoostTests : World, IDisposable
 
 		Assert.Equal(PlayerData.GetLifeMax() - 1, PlayerData.GetLife());
 		Assert.True(UIMgr.IsOpen("UIResultsLose"));
+
+		Screen<UILevelSelect>().OnReturnToMap();
+		StandIn.Step(2);
+		Assert.Equal("Map", StandIn.ActiveScene);
 	}
 
 	[Theory]

@@ -36,7 +36,8 @@ public class CheatTests : World
 		UITitle.IsDone = false;
 		StandIn.LoadScene("Title");
 		StandIn.Step(60);
-		UIMgr.Open("UICheat").GetComponent<UICheat>().OnAddGem(7);
+		Object.FindObjectOfType<UIMap>().GetComponent<UIHelper>().OpenUI("UICheat");
+		Object.FindObjectOfType<UICheat>().OnAddGem(7);
 		int gems = PlayerData.inventory.Get("GEM");
 		StandIn.SetPaused(true);
 		PlayerData.inventory.Set("GEM", 0);
@@ -45,11 +46,14 @@ public class CheatTests : World
 	}
 
 	[Fact]
-	public void AnOpenButtonOfTheListOpensItsScreen()
+	public void StatsAreListedAndAnOpenButtonOfTheListOpensItsScreen()
 	{
-		OpenCheat();
+		UICheat cheat = OpenCheat();
 		StandIn.Step();
-		GameObject.Find("OpenUIUIDailyReward").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Assert.Contains(cheat.GetComponentsInChildren<UnityEngine.UI.Text>(), t => t.text == "levelCurrent:\t\t\t\t0");
+		GameObject button = GameObject.Find("OpenUIUIDailyReward");
+		Assert.Equal("Open UIDailyReward", button.GetComponentInChildren<UnityEngine.UI.Text>().text);
+		button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 		Assert.True(UIMgr.IsOpen("UIDailyReward"));
 	}
 

@@ -116,6 +116,8 @@ public class DungeonTests : World, IDisposable
 		EnterDungeon();
 		UISevenStarsLevel[] levels = Screen<UISevenStars>().GetComponentsInChildren<UISevenStarsLevel>().ToArray();
 		Assert.Equal(7, levels.Length);
+		ThreeStars stars = Field<ThreeStars>(levels.Single(l => Field<int>(l, "index") == (today + 1) % 7), "threeStars");
+		Assert.Equal(1, Field<GameObject[]>(stars, "stars").Count(s => s.activeSelf));
 
 		levels.Single(l => Field<Button>(l, "buttonPlay").interactable).OnButtonPlay();
 		Assert.Equal(today, PlayerData.dungeonProgress.Current);

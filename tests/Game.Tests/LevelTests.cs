@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using Torrobex.Game;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class LevelTests : World
@@ -85,12 +86,30 @@ public class LevelTests : World
 		}
 		Assert.True(UIMgr.IsOpen("UIResultsWin"));
 		int score = GSBubbleShoot.Instance.Score;
+		int stars = LevelsConfig.GetLayout(level).scoreStar.Count(s => score >= s);
+		GameObject[] shown = (GameObject[])typeof(ThreeStars).GetField("stars", Hidden).GetValue(Object.FindObjectOfType<UIResultsWin>().GetComponentInChildren<ThreeStars>());
+		Assert.Equal((3, stars), (shown.Length, shown.Count(s => s.activeSelf)));
 
 		Object.FindObjectOfType<UIResultsWin>().OnContinue();
 		StandIn.Step(30);
 		Assert.Equal("Map", StandIn.ActiveScene);
-		Assert.Equal(LevelsConfig.GetLayout(level).scoreStar.Count(s => score >= s), PlayerData.GetLevelStar(level));
+		Assert.Equal(stars, PlayerData.GetLevelStar(level));
 		Assert.Equal(level + 1, PlayerData.levelProgress.Current);
+	}
+
+	// Winning the fourth level shows the bomb bubble (levelUnlock 4) for a while, then the results.
+	[Fact]
+	public void WinningTheLevelBeforeAStoreUnlockShowsTheUnlockedBubble()
+	{
+		PlayFromMap(3);
+		GSBubbleShoot.Instance.CheatWin();
+		for (int i = 0; i < 300 && !UIMgr.IsOpen("UIBubbleUnlocked"); i++) StandIn.Step();
+		StandIn.Step();
+		Text name = Object.FindObjectOfType<UIBubbleUnlocked>().GetComponentInChildren<Text>();
+		Assert.Equal(I2LocUtil.Get(StoreConfig.Instance.GetItem("BST_BOMB").locName), name.text);
+		StandIn.Step(90);
+		Assert.False(UIMgr.IsOpen("UIBubbleUnlocked"));
+		Assert.True(UIMgr.IsOpen("UIResultsWin"));
 	}
 
 	[Fact]

@@ -21,6 +21,13 @@ public class MapTests : World
 		return (T)o.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(o);
 	}
 
+	// A map button with no handler in UIMap: the map screen's UIHelper opens the screen it names.
+	static T OpenFromMap<T>(string uiName) where T : Component
+	{
+		Object.FindObjectOfType<UIMap>().GetComponent<UIHelper>().OpenUI(uiName);
+		return GameObject.Find(uiName).GetComponent<T>();
+	}
+
 	[Fact]
 	public void StartReachesTheMapAndALevelClickOpensLevelSelect()
 	{
@@ -36,6 +43,22 @@ public class MapTests : World
 		button.OnClick();
 		Assert.True(UIMgr.IsOpen("UILevelSelect"));
 		Assert.Contains(SwrveHelper.Instance.events, e => e.name == "Tutorial.Loadout.1");
+	}
+
+	// Screens of the map's buttons (README), each left by the close button of its UIHelper.
+	[Theory]
+	[InlineData("UISettings")]
+	[InlineData("UIInbox")]
+	[InlineData("UIBuyLives")]
+	[InlineData("UICheat")]
+	public void AMapButtonOpensItsScreenAndItsCloseButtonLeavesIt(string uiName)
+	{
+		StartToMap();
+		UIHelper screen = OpenFromMap<UIHelper>(uiName);
+		Assert.True(UIMgr.IsTopLayerUI(uiName));
+		StandIn.Step();
+		screen.OnButtonClose();
+		Assert.True(UIMgr.IsTopLayerUI("UIMap"));
 	}
 
 	[Theory]
@@ -57,17 +80,22 @@ public class MapTests : World
 			gate.OnButtonAccept();
 			Assert.Equal(gems + 10, PlayerData.inventory.Get("GEM"));
 			Assert.True(PlayerData.inventory.Get("Zone1") > 0);
-			Assert.False(UIMgr.IsOpen("UIMapZoneGate"));
 		}
+		else
+		{
+			gate.GetComponent<UIHelper>().OnButtonClose();
+		}
+		Assert.False(UIMgr.IsOpen("UIMapZoneGate"));
 	}
 
 	[Fact]
 	public void SettingsKeepAudioAndResetAsksFirst()
 	{
 		StartToMap();
-		UISettings settings = UIMgr.Open("UISettings").GetComponent<UISettings>();
+		UISettings settings = OpenFromMap<UISettings>("UISettings");
 		settings.OnMusicChanged(false);
 		settings.OnSFXChanged(true);
+		Assert.True(Field<AudioSource>(AudioMgrSGX.Instance, "bgmSource").mute);
 		Assert.Equal(0, PlayerPrefs.GetInt("BGM", 1));
 		Assert.Equal(1, PlayerPrefs.GetInt("SFX", 0));
 
@@ -78,6 +106,7 @@ public class MapTests : World
 		Assert.Equal(0, PlayerData.GetLevelStar(0));
 		StandIn.Step();
 		Assert.NotNull(Object.FindObjectOfType<UITitle>());
+		Assert.False(Field<AudioSource>(AudioMgrSGX.Instance, "bgmSource").mute);
 	}
 
 	[Fact]
@@ -86,7 +115,7 @@ public class MapTests : World
 		StartToMap();
 		string file = Path.Combine(Application.persistentDataPath, "player.sav");
 		File.Delete(file);
-		UIMgr.Open("UISettings").GetComponent<UISettings>().OnButtonQuit();
+		OpenFromMap<UISettings>("UISettings").OnButtonQuit();
 		Assert.False(StandIn.QuitRequested);
 		Object.FindObjectOfType<UIMsgBoxYesNo>().OnButtonYes();
 		Assert.True(File.Exists(file));
@@ -117,7 +146,7 @@ public class MapTests : World
 		StartToMap();
 		FBHelper.Logout();
 		Assert.True(Social.localUser.authenticated);   // the map logs in on its own
-		UISettings settings = UIMgr.Open("UISettings").GetComponent<UISettings>();
+		UISettings settings = OpenFromMap<UISettings>("UISettings");
 		StandIn.Step();
 		Text fb = Field<Text>(settings, "textFB");
 		Text social = Field<Text>(settings, "textSocial");
