@@ -1,11 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Altitude;
 using Torrobex.Game;
 
 /// <summary>
-/// Item id to amount. Get gives -1 for an id that was never added. A max above 0 caps the amount.
+/// Item id to amount. An id that was never set reads as 0. A max above 0 caps the amount.
 /// </summary>
 public class Inventory
 {
@@ -34,7 +33,7 @@ public class Inventory
     public int Get(string id)
     {
         Item item = Find(id);
-        return item == null ? -1 : item.amount.Get();
+        return item == null ? 0 : item.amount.Get();
     }
 
     public void AddItem(string id, int amt, int max)
@@ -64,17 +63,11 @@ public class Inventory
     }
 
     /// <summary>
-    /// Negative amounts spend. An unknown id is left out (add it with AddItem).
+    /// Negative amounts spend. An unknown id is added, as with Set.
     /// </summary>
     public void Inc(string id, int amt)
     {
-        Item item = Find(id);
-        if (item == null)
-        {
-            Log.Warning("Inventory: Inc of unknown item {0}", id);
-            return;
-        }
-        Store(item, item.amount.Get() + amt);
+        Set(id, Get(id) + amt);
     }
 
     void Store(Item item, int amt)

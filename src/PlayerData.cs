@@ -152,7 +152,7 @@ public static class PlayerData {
     GlobalConfig config = GlobalConfig.Instance;
 
     // Data
-    inventory = new Inventory(new string[] { "GEM", "COIN", "BST_LINE", "BST_MOVES" });
+    inventory = new Inventory(new string[] { });
     if(config != null) {
       life.Set(config.initialLife);
     }

@@ -190,7 +190,7 @@ public class UIStoreItem : MonoBehaviour {
 			//Unlocked, Display regular smile buy button
 
 			//Accessing children for code business
-			Text 				costText		= buyBtnObjSet.GetComponentInChildren<Text>();
+			Text 				costText		= buyBtnObjSet.GetComponentInChildren<Text>(true);	//also while hidden (early unlock refresh)
 			Image 		costIcon			= null;
 			Transform costIconTransform= buyBtnObjSet.transform.FindChild("Image");
 			if (costIconTransform != null) {
@@ -404,7 +404,7 @@ public class UIStoreItem : MonoBehaviour {
 
 			//Prepare payload
 			Dictionary<string, object> data = new Dictionary<string, object>();
-			data.Add("type", 		item.id);
+			data.Add("type", 		id);
 			data.Add("source",	this);
 			UIMgr.Open("UIBoostPurchase", data);
 		}
@@ -421,31 +421,12 @@ public class UIStoreItem : MonoBehaviour {
 	/// </summary>
 	/// <param name="param">Param.</param>
 	public void OnBuyBoostYes(BuyBoostParam param){
-		//Sound
-		AudioMgrSGX.Instance.PlaySFX(sfxBuySuccess);
+		//Early unlock comes back with its own id (OnEarlyUnlock) and pays the early unlock cost
+		bool early = param.type != item.id;
+		StoreConfig.Item.CostType costType = early ? item.earlyUnlockCostType : item.costType;
 
-
-		//Item
-		StoreConfig cfg = StoreConfig.Instance;
-		if(cfg == null) return;
-		StoreConfig.Item item = cfg.GetItem(param.type);
-		if(item == null) return;
-
-		//Multiply cost by quantity
-		int quantity = param.quantity;
-		int cost = (int)item.cost * quantity;
-
-
-
-		//Use gems
-		PlayerData.inventory.Inc("GEM", -cost);
-		PlayerData.gemsSpent.Increment(cost);
-
-		//Receive boost
-		PlayerData.inventory.Inc(item.id, quantity);
-
-		//Swrve
-		GameUtilSGX.BuyItemEvent(param.type, name, quantity);
+		//Pay, receive what the item gives, Swrve
+		ConfirmBuy(costType, early ? item.earlyUnlockCost : item.cost, param.type, costType == StoreConfig.Item.CostType.Coins ? "COIN" : "GEM");
 
 		//Refresh
 		Init(this.item, IconConfig.Instance.iconGem, IconConfig.Instance.iconCoin);

@@ -23,6 +23,8 @@ public class UITitle : MonoBehaviour
 			}
 			Torrobex.API.PlatformData.Load();
 			PlayerData.Load();
+			// The analytics service's in-app messages bring the limited-time offer.
+			Torrobex.Game.SwrveHelper.Instance.SetMessageListener(PlayerData.iapOffer.OnRecvMsg);
 			// The horoscope download: its root from the config, a relative one under the program's folder.
 			HoroscopeLoader.Instance.URLRoot = new System.Uri(new System.Uri(System.AppContext.BaseDirectory), HoroscopeConfig.Instance.urlRoot).AbsoluteUri;
 			HoroscopeLoader.Instance.Download(false);

@@ -1,10 +1,12 @@
 // Stand-in for the Swrve analytics / remote-config SDK wrapper: events are logged and kept,
-// resource attributes come from stubs/Swrve/resources.json (copied to the output), else the caller's default.
+// resource attributes come from stubs/Swrve/resources.json (copied to the output), else the caller's default;
+// the in-app messages of stubs/Swrve/messages.json go to the message listener when it is set.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using Newtonsoft.Json;
+using Swrve.Messaging;
 using UnityEngine;
 
 namespace Torrobex.Game
@@ -32,6 +34,7 @@ namespace Torrobex.Game
 		public int boxLevels;
 
 		private Dictionary<string, Dictionary<string, string>> resources;
+		private List<SwrveMessageFormat> messages;
 
 		private SwrveHelper()
 		{
@@ -39,6 +42,10 @@ namespace Torrobex.Game
 			resources = File.Exists(path)
 				? JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(File.ReadAllText(path))
 				: new Dictionary<string, Dictionary<string, string>>();
+			path = Path.Combine(AppContext.BaseDirectory, "stubs", "Swrve", "messages.json");
+			messages = File.Exists(path)
+				? JsonConvert.DeserializeObject<List<SwrveMessageFormat>>(File.ReadAllText(path))
+				: new List<SwrveMessageFormat>();
 			IsReady = true;
 		}
 
@@ -64,6 +71,16 @@ namespace Torrobex.Game
 			NamedEvent("purchase", new Dictionary<string, string> {
 				{ "item", itemId }, { "currency", currency },
 				{ "cost", cost.ToString() }, { "quantity", quantity.ToString() } });
+		}
+
+		/// <summary>Delivers each configured in-app message to the listener, as at a session start.</summary>
+		public void SetMessageListener(Action<SwrveMessageFormat> listener)
+		{
+			foreach (SwrveMessageFormat message in messages)
+			{
+				Debug.Log("Swrve message " + JsonConvert.SerializeObject(message));
+				listener(message);
+			}
 		}
 
 		public T GetResourceAttribute<T>(string resourceUid, string attr, T defaultValue = default(T))

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Swrve.Messaging;
 using Torrobex.Game;
 using UnityEngine;
 using UnityEngine.UI;
@@ -10,6 +9,7 @@ public class StoreTests : World, IDisposable
 {
 	public StoreTests()
 	{
+		PlayerData.iapOffer = new IAPOffer();   // as a new run has it
 		PlayerData.Reset();
 		PlayerData.inventory.Set("GEM", 10);
 		PlayerData.unliLivesExpire = DateTime.MinValue;
@@ -73,18 +73,28 @@ public class StoreTests : World, IDisposable
 		Assert.Equal(0, PlayerData.inventory.Get("BST_FIRE"));
 	}
 
-	// As the code says: the confirmation grants the item itself at its regular cost, and the
-	// item stays locked (the EARLY_UNLOCK_ entry is never set).
 	[Fact]
-	public void EarlyUnlockConfirmsAndGrantsTheItemAtItsRegularCost()
+	public void CoinPackBoughtWithGemsGivesItsCoinsOnce()
+	{
+		OpenStoreAt(StoreConfig.Item.Type.Coins, "COINS_100").OnBuy();
+		Confirm();
+
+		Assert.Equal(5, PlayerData.inventory.Get("GEM"));
+		Assert.Equal(100, PlayerData.inventory.Get("COIN"));
+		Assert.Equal(0, PlayerData.inventory.Get("COINS_100"));
+	}
+
+	[Fact]
+	public void EarlyUnlockChargesItsCostAndUnlocksTheItem()
 	{
 		UIStoreItem bomb = OpenStoreAt(StoreConfig.Item.Type.Bubbles, "BST_BOMB");
 		bomb.OnEarlyUnlock();
 		Confirm();
 
-		Assert.Equal(7, PlayerData.inventory.Get("GEM"));
-		Assert.Equal(1, PlayerData.inventory.Get("BST_BOMB"));
-		Assert.Equal(0, PlayerData.HasInInventory("EARLY_UNLOCK_BST_BOMB"));
+		Assert.Equal(0, PlayerData.inventory.Get("GEM"));
+		Assert.Equal(0, PlayerData.inventory.Get("BST_BOMB"));
+		Assert.Equal(1, PlayerData.HasInInventory("EARLY_UNLOCK_BST_BOMB"));
+		Assert.True(bomb.transform.FindChild("BuyButton").gameObject.activeSelf);
 	}
 
 	[Theory]
@@ -112,23 +122,25 @@ public class StoreTests : World, IDisposable
 		StandIn.Step(60);
 	}
 
-	// An offer message arrives on the map, which then starts and shows it.
+	// The configured offer message arrives at the start; the map then starts and shows it.
 	static void OfferOnTheMap()
 	{
 		StartToMap();
-		PlayerData.iapOffer = new IAPOffer();
-		SwrveMessageFormat format = new SwrveMessageFormat();
-		format.Buttons.Add(new SwrveButton { Action = "IAPOffer.Gems300" });
-		PlayerData.iapOffer.OnRecvMsg(format);
 		StandIn.Step(90);
 	}
 
 	[Fact]
-	public void OfferFromAMessageShowsOnTheMapWithItsDurationAndExpires()
+	public void OfferFromTheConfiguredMessageShowsOnTheMapReopensAndExpires()
 	{
 		OfferOnTheMap();
 		Assert.True(UIMgr.IsOpen("UIIAPOffer"));
 		Assert.InRange(PlayerData.iapOffer.GetTimeLeft().TotalSeconds, 3590, 3600);
+
+		// The map's offer button opens it again.
+		UnityEngine.Object.FindObjectOfType<UIIAPOffer>().OnButtonClose();
+		StandIn.Step();
+		UnityEngine.Object.FindObjectOfType<UIMap>().GetComponent<UIHelper>().OpenUI("UIIAPOffer");
+		Assert.True(UIMgr.IsOpen("UIIAPOffer"));
 
 		PlayerData.iapOffer.expire = TimeMgr.Now.AddSeconds(-1);
 		StandIn.Step(40);
@@ -136,11 +148,11 @@ public class StoreTests : World, IDisposable
 		Assert.False(PlayerData.iapOffer.started);
 		Assert.Equal("IAPOffer.Gems300", PlayerData.iapOffer.seen);
 
-		// A seen offer is not taken again.
-		SwrveMessageFormat again = new SwrveMessageFormat();
-		again.Buttons.Add(new SwrveButton { Action = "IAPOffer.Gems300" });
-		PlayerData.iapOffer.OnRecvMsg(again);
+		// Seen, the offer is not taken again at the next start.
+		StandIn.SetPaused(true);
+		OfferOnTheMap();
 		Assert.False(PlayerData.iapOffer.HasPending());
+		Assert.False(UIMgr.IsOpen("UIIAPOffer"));
 	}
 
 	[Theory]
