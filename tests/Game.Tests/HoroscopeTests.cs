@@ -214,4 +214,48 @@ public class HoroscopeTests : World
 		Assert.Contains("Share (Facebook)", log.ToString());
 		Assert.True(QuestMgr.list.Find(q => q.evt == QuestEvent.HoroscopeShare).IsComplete());
 	}
+
+	// The map's quest badge counts unseen quests; a Money horoscope earned by a friend match on the map is read
+	// from the quest list, and then no longer counted.
+	[Fact]
+	public void AHoroscopeEarnedOnTheMapIsReadFromTheQuestList()
+	{
+		Boot(new Dictionary<string, string> { { Day(0) + "/Leo/Money", "Save a little today." } });
+		UIHelper map = GameObject.Find("UIMap").GetComponent<UIHelper>();
+		Text badge = GameObject.Find("UIMap").transform.Find("newQuestGroup/textCount").GetComponent<Text>();
+		FlightSDK.LoginWithFB("100003", null, null);
+		FlightHelper.SendSign("Aries", true);
+		FBHelper.Login();
+		StandIn.Step();
+		Object.FindObjectOfType<UIMsgBoxOK>().OnButtonOK();
+		PlayerData.SetSign("Leo");
+		map.OpenUI("UIFriendMatch");
+		StandIn.Step(2);
+		UIFriendMatch match = Object.FindObjectOfType<UIFriendMatch>();
+		match.OnButtonSelectFriend();
+		StandIn.Step(2);
+		Object.FindObjectOfType<UIFriendItem>().OnSelect();
+		StandIn.Step(2);
+		match.OnButtonMatch();
+		StandIn.Step(2);
+		GameObject.Find("UIFriendMatchResult").GetComponent<UIHelper>().OnButtonClose();
+		match.GetComponent<UIHelper>().OnButtonClose();
+		StandIn.Step(2);
+		Assert.Equal("4", badge.text);
+
+		map.OpenUI("UIQuestList");
+		StandIn.Step(2);
+		UIQuestItem[] items = GameObject.Find("UIQuestList").GetComponentsInChildren<UIQuestItem>();
+		Assert.Equal(new[] { "0/3", "0/2", "1/1", "0/1" }, Array.ConvertAll(items, i => Child(i, "textProgress").text));
+		items[2].OnSelect();
+		StandIn.Step(2);
+		Assert.Equal("Save a little today.", Child(Object.FindObjectOfType<UIHoroscope>(), "textHoroscope").text);
+
+		GameObject.Find("UIHoroscopeMoney").GetComponent<UIHelper>().OnButtonClose();
+		StandIn.Step(2);
+		Assert.Equal(3, GameObject.Find("UIQuestList").GetComponentsInChildren<UIQuestItem>().Length);
+		GameObject.Find("UIQuestList").GetComponent<UIHelper>().OnButtonClose();
+		StandIn.Step();
+		Assert.Equal("3", badge.text);
+	}
 }
