@@ -3,7 +3,8 @@ using UnityEngine.UI;
 using Torrobex.Game;
 
 /// <summary>
-/// Duel results: both scores and the match result. Continue closes it, which ends the results flow.
+/// Duel results: both scores and the match result. Continue hands back to the platform: it
+/// quits the app, as practice ends.
 /// </summary>
 public class UIResultsNemesis : MonoBehaviour
 {
@@ -31,6 +32,6 @@ public class UIResultsNemesis : MonoBehaviour
 
 	public void OnContinue()
 	{
-		UIMgr.Close(gameObject.name);
+		Application.Quit();
 	}
 }

@@ -1,7 +1,8 @@
 using UnityEngine;
 using System.Collections;
 
-// The loader of the Title scene: makes the boot calls once, sends the splash away and goes to the map.
+// The loader of the Title scene: makes the boot calls once, sends the splash away and goes to the map
+// (into the level when the platform launched a duel or practice).
 public class UITitle : MonoBehaviour
 {
 	public static bool IsDone = false;
@@ -37,6 +38,6 @@ public class UITitle : MonoBehaviour
 
 		// The splash shows the loading screen and sets up the background pool before the map comes.
 		yield return new WaitForSeconds(0.2f);
-		Torrobex.Game.SceneMgr.Instance.Load("Map");
+		Torrobex.Game.SceneMgr.Instance.Load(NemesisUtil.IsActive() ? "BubbleShoot" : "Map");
 	}
 }

@@ -1,6 +1,8 @@
 // Stand-in for the Nemesis multiplayer match SDK: a local match against an opponent whose score a
 // run sets (SetOpponentScore); the match starts the frame after clientLoaded and ends once the
-// player has finished and the opponent has finished or the time is up.
+// player has finished and the opponent has finished or the time is up. The platform's launch is
+// read from the environment: NEMESIS_MODE (MULTIPLAYER: a duel, PRACTICE; unset: the game on its
+// own) and NEMESIS_OPPONENT_SCORE (the opponent's score, sent when the match starts).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,7 +21,9 @@ public class Nemesis
 	public static event Action<int> OnGameStarted;
 	public static event Action OnOpponentStateChanged;
 	public static event Action OnGameOver;
-	public static event Action OnGameModeChanged;
+	/// <summary>The frame after the game hooks this, the launch's mode is set (which raises it).</summary>
+	public static event Action OnGameModeChanged { add { onGameModeChanged += value; Later(Launch); } remove { onGameModeChanged -= value; } }
+	private static Action onGameModeChanged;
 	public static event Action OnPlayerPressedReady;
 	public static event Action OnOpponentPressedReady;
 	public static event Action<string> OnMessageArrived;
@@ -58,7 +62,7 @@ public class Nemesis
 				if (gameMode == value)
 					return;
 				gameMode = value;
-				if (OnGameModeChanged != null) OnGameModeChanged();
+				if (onGameModeChanged != null) onGameModeChanged();
 			}
 		}
 
@@ -103,8 +107,15 @@ public class Nemesis
 		Data.getPlayersData(0).score += delta;
 	}
 
-	/// <summary>The client has loaded the level: the game it joined is reported now (the names are
-	/// known before the level shows them), and the match starts the next frame.</summary>
+	/// <summary>The platform's launch: its mode, and for a duel the game it joined (the names).</summary>
+	private static void Launch()
+	{
+		string mode = Environment.GetEnvironmentVariable("NEMESIS_MODE");
+		if (!string.IsNullOrEmpty(mode)) Data.GameMode = (Data.NemesisGameMode)Enum.Parse(typeof(Data.NemesisGameMode), mode, true);
+		if (Data.GameMode == Data.NemesisGameMode.MULTIPLAYER && OnGameJoined != null) OnGameJoined();
+	}
+
+	/// <summary>The client has loaded the level: a new match starts the next frame.</summary>
 	public static void clientLoaded()
 	{
 		foreach (Data.PlayersData p in Data.getAllPlayersData)
@@ -113,15 +124,26 @@ public class Nemesis
 			p.isWon = 0;
 			p.IsFinished = false;
 		}
-		if (OnGameJoined != null) OnGameJoined();
-		GameObject go = new GameObject("[Nemesis]");
-		UnityEngine.Object.DontDestroyOnLoad(go);
-		go.AddComponent<MatchHolder>().StartCoroutine(StartMatchCR(go));
+		Later(StartMatch);
 	}
 
-	private static IEnumerator StartMatchCR(GameObject go)
+	// The SDK answers a frame later.
+	private static void Later(Action action)
+	{
+		GameObject go = new GameObject("[Nemesis]");
+		UnityEngine.Object.DontDestroyOnLoad(go);
+		go.AddComponent<MatchHolder>().StartCoroutine(LaterCR(go, action));
+	}
+
+	private static IEnumerator LaterCR(GameObject go, Action action)
 	{
 		yield return null;
+		action();
+		UnityEngine.Object.Destroy(go);
+	}
+
+	private static void StartMatch()
+	{
 		Data.RandomSeed = UnityEngine.Random.Range(0, int.MaxValue);
 		Data.IsRandomSeedArrived = true;
 		if (OnGameCanPrepare != null) OnGameCanPrepare();
@@ -131,7 +153,8 @@ public class Nemesis
 		matchStartTime = Time.time;
 		Log("match started, " + Data.GameTime + "s", Loglevel.INFO);
 		if (OnGameStarted != null) OnGameStarted(0);
-		UnityEngine.Object.Destroy(go);
+		string opponentScore = Environment.GetEnvironmentVariable("NEMESIS_OPPONENT_SCORE");
+		if (!string.IsNullOrEmpty(opponentScore)) SetOpponentScore(int.Parse(opponentScore), false);
 	}
 
 	/// <summary>What the opponent's client would send: its score and whether it has finished.</summary>

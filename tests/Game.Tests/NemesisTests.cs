@@ -18,24 +18,21 @@ public class NemesisTests : World, IDisposable
 
 	void IDisposable.Dispose()
 	{
+		Environment.SetEnvironmentVariable("NEMESIS_MODE", null);
+		Environment.SetEnvironmentVariable("NEMESIS_OPPONENT_SCORE", null);
 		Nemesis.Data.GameMode = Mode.SINGLEPLAYER;
 		Nemesis.Data.GameTime = 60;
 		Dispose();
 	}
 
-	// A level as the map's Play loads it (the scene brings the controller); the Nemesis host then
-	// picks the mode and loads the level again.
-	static void StartLevel(Mode mode)
+	// The platform's launch, as the README's start: the stand-in's settings, then the title goes to the level.
+	static void Launch(string mode, string opponentScore = null)
 	{
+		Environment.SetEnvironmentVariable("NEMESIS_MODE", mode);
+		Environment.SetEnvironmentVariable("NEMESIS_OPPONENT_SCORE", opponentScore);
 		UITitle.IsDone = false;
 		StandIn.LoadScene("Title");
-		StandIn.Step(60);
-		PlayerData.levelProgress.Current = 0;
-		SceneMgr.Instance.Load("BubbleShoot");
-		StandIn.Step(2);
-		Nemesis.Data.GameMode = mode;
-		SceneMgr.Instance.Load("BubbleShoot");
-		StandIn.Step(3);
+		StandIn.Step(15);
 	}
 
 	static Text HudText(string path)
@@ -44,20 +41,17 @@ public class NemesisTests : World, IDisposable
 	}
 
 	[Fact]
-	public void DuelStartsWhenLoadedAndSendsAndShowsScores()
+	public void DuelFromTheLaunchShowsBothNamesAndSendsAndShowsScores()
 	{
-		StartLevel(Mode.MULTIPLAYER);
+		Launch("MULTIPLAYER", "300");
 		Assert.True(Nemesis.Data.GameIsRunning);
-		// One intro toast: the reloaded scene's duplicate controller is not hooked to the service.
 		Assert.Equal("Get the highest score to win!", UnityEngine.Object.FindObjectOfType<UILevelGoalNemesis>().toastMessage.text);
-		UIMgr.Close("UILevelGoalToastNemesis");
-		Assert.False(UIMgr.IsOpen("UILevelGoalToastNemesis"));
-		Assert.False(GameObject.Find("Cannon/Canvas/BallsLeft").transform.Find("Text").gameObject.activeSelf);
+		Assert.Equal("Player", HudText("TopBar/NemesisUITop/NemesisPlayerName").text);
 		Assert.Equal("Opponent", HudText("TopBar/NemesisUITop/NemesisOpponentName").text);
+		Assert.False(GameObject.Find("Cannon/Canvas/BallsLeft").transform.Find("Text").gameObject.activeSelf);
 
 		GSBubbleShoot.Instance.Score = 120;
 		GSBubbleShoot.Instance.Score = 150;
-		Nemesis.SetOpponentScore(300, false);
 		StandIn.Step(31);
 
 		Assert.Equal(150, Nemesis.getPlayerScore(0));
@@ -67,32 +61,33 @@ public class NemesisTests : World, IDisposable
 		Assert.True(timeLeft.GetComponent<Animator>().GetBool("startCount"));
 	}
 
-	// The timer runs out with the opponent still playing: "Time's Up!", then the result by score.
+	// The timer runs out with the opponent still playing: "Time's Up!", then the result by score;
+	// Continue hands back to the platform.
 	[Theory]
 	[InlineData(300, "You won!")]
 	[InlineData(100, "You Lost")]
 	[InlineData(200, "Draw")]
 	public void TimerEndsTheDuelAndTheHigherScoreWins(int score, string result)
 	{
-		StartLevel(Mode.MULTIPLAYER);
+		Launch("MULTIPLAYER", "200");
 		GSBubbleShoot.Instance.Score = score;
-		Nemesis.SetOpponentScore(200, false);
 		StandIn.Step(30 * 6);
 		Assert.Equal("Time's Up!", UnityEngine.Object.FindObjectOfType<UILevelGoalNemesis>().toastMessage.text);
 
 		StandIn.Step(30 * 3);
 		UIResultsNemesis results = UnityEngine.Object.FindObjectOfType<UIResultsNemesis>();
 		Assert.Equal(result, results.transform.Find("textResult").GetComponent<Text>().text);
+		Assert.Equal(score + " 200", results.transform.Find("textScore").GetComponent<Text>().text + " " + results.transform.Find("textOpponentScore").GetComponent<Text>().text);
+		Assert.False(StandIn.QuitRequested);
 		results.OnContinue();
-		StandIn.Step();
-		Assert.False(UIMgr.IsOpen("UIResultsNemesis"));
+		Assert.True(StandIn.QuitRequested);
 	}
 
 	// Finishing the board first earns 200 a second left, then waits for the opponent to finish.
 	[Fact]
 	public void FinishingFirstWaitsForTheOpponent()
 	{
-		StartLevel(Mode.MULTIPLAYER);
+		Launch("MULTIPLAYER");
 		StandIn.Step(30 * 2);
 		GSBubbleShoot.Instance.CheatWin();
 		StandIn.Step(2);
@@ -107,12 +102,15 @@ public class NemesisTests : World, IDisposable
 		Assert.Equal("You won!", results.transform.Find("textResult").GetComponent<Text>().text);
 	}
 
+	// Practice: its clock counts on from -10 until a win sets it to 2, then quits at 0.
 	[Fact]
-	public void PracticePlaysAloneAndQuitsAfterAWin()
+	public void PracticeFromTheLaunchRunsItsClockAndQuitsAfterAWin()
 	{
-		StartLevel(Mode.PRACTICE);
+		Launch("PRACTICE");
+		Assert.Equal("Your Score", HudText("TopBar/NemesisUITop/NemesisPlayerName").text);
 		Assert.False(HudText("TopBar/NemesisUITop/NemesisOpponentName").gameObject.activeSelf);
 		StandIn.Step(30 * 3);
+		Assert.Equal(-13, GSBubbleShoot.Instance.GSGameTime);
 		Assert.False(StandIn.QuitRequested);
 
 		// The win shoots the cannon's remaining bubbles first.
@@ -125,11 +123,15 @@ public class NemesisTests : World, IDisposable
 		Assert.True(StandIn.QuitRequested);
 	}
 
-	// Solo play: the scene's controller is idle, nothing goes to the service and the duel HUD stays hidden.
+	// A launch without a mode goes to the map, and its Play to solo play: the controller is idle,
+	// nothing goes to the service and the duel HUD stays hidden.
 	[Fact]
 	public void SoloPlayIsNotTouchedByTheDuel()
 	{
-		StartLevel(Mode.SINGLEPLAYER);
+		Launch(null);
+		StandIn.Step(45);
+		UIMgr.Open("UILevelSelect").GetComponent<UILevelSelect>().OnPlay();
+		StandIn.Step(5);
 		int sent = Nemesis.getPlayerScore(0);
 
 		GSBubbleShoot.Instance.Score = 100;
