@@ -153,11 +153,11 @@ public class PlatformApiTests : World, IClassFixture<PlatformServerProcess>
 
 	[Theory]
 	[InlineData(ApiResponse.Success, null)]
-	[InlineData(ApiResponse.AccessTokenInvalid, "Lantevia/ErrInvalidAccessToken")]
-	[InlineData(ApiResponse.SessionInvalid, "Lantevia/ErrInvalidSession")]
-	[InlineData(ApiResponse.GatewayTimeout, "Lantevia/ErrGatewayTimeout")]
-	[InlineData(ApiResponse.ServerMaintenance, "Lantevia/ErrServerMaintenance")]
-	[InlineData(ApiResponse.IncompatibleVersion, "Lantevia/ErrIncompatibleVer")]
+	[InlineData(ApiResponse.AccessTokenInvalid, "Your login has expired. The game will restart.")]
+	[InlineData(ApiResponse.SessionInvalid, "Your session has ended. The game will restart.")]
+	[InlineData(ApiResponse.GatewayTimeout, "The server did not answer. The game will restart.")]
+	[InlineData(ApiResponse.ServerMaintenance, "The server is down for maintenance. The game will restart.")]
+	[InlineData(ApiResponse.IncompatibleVersion, "A new version is out. Please update the game.")]
 	public void EachFailedStatusShowsItsErrorBoxAndOKRestarts(ApiResponse status, string message)
 	{
 		APIMgr.HandleApiError(status);
@@ -205,7 +205,7 @@ public class PlatformApiTests : World, IClassFixture<PlatformServerProcess>
 
 		APIMgr.HandleApiError(statuses[0]);
 		StandIn.Step();
-		Assert.Equal("Lantevia/ErrGenericFailure", ErrorBox());
+		Assert.Equal("Something went wrong. The game will restart.", ErrorBox());
 		GameObject.Find("UIMsgBoxOK").GetComponent<UIMsgBoxOK>().OnButtonOK();
 		Assert.Equal("Title", StandIn.ActiveScene);
 	}
