@@ -17,12 +17,12 @@ public abstract class GameState : MonoBehaviour
 		PlayerData.Update();
 	}
 
-	// Progress is kept when the app goes to the background.
+	// Progress is kept, locally and online, when the app goes to the background.
 	public void OnApplicationPause(bool isPaused)
 	{
 		if (isPaused)
 		{
-			PlayerData.Save();
+			PlayerData.Save(true);
 		}
 	}
 }

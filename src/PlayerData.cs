@@ -300,8 +300,6 @@ public static class PlayerData {
     QuestMgr.LoadList(queList);
 
     IList msgList = SaveUtil.Get<IList>(dict, "message");
-    // Messages are re-initialized before loading so earlier messages don't stay.
-    MessageMgr.Init();
     MessageMgr.LoadList(msgList);
 
     IList appList = SaveUtil.Get<IList>(dict, "appointments");

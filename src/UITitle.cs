@@ -20,9 +20,12 @@ public class UITitle : MonoBehaviour
 				booted = true;
 				FlightHelper.Init();
 				AdsUtil.Init();
+				MessageMgr.Init();
 			}
 			Torrobex.API.PlatformData.Load();
 			PlayerData.Load();
+			// Flight starts anonymous, after the load (a first start's reset logs it out).
+			FlightHelper.LoginAnon();
 			// The horoscope download: its root from the config, a relative one under the program's folder.
 			HoroscopeLoader.Instance.URLRoot = new System.Uri(new System.Uri(System.AppContext.BaseDirectory), HoroscopeConfig.Instance.urlRoot).AbsoluteUri;
 			HoroscopeLoader.Instance.Download(false);

@@ -50,22 +50,34 @@ public class FriendsTests : World, System.IDisposable
 		send();
 	}
 
-	[Fact]
-	public void ProgressSavedOnlineIsOfferedAndLoadedAfterAFreshStart()
+	// A Facebook login on the map, then level 1 played from Level Select and won, back on the map.
+	static void LogInAndWinTheFirstLevel()
 	{
-		Boot();
 		FBHelper.Login();
 		StandIn.Step();
-		Assert.True(FlightSDK.IsReady);
 		PressOK();
-		PlayerData.levelProgress.SetHighScore(0, 1234);
-		PlayerData.Save(true);
+		UIMgr.Open("UILevelSelect").GetComponent<UILevelSelect>().OnPlay();
+		StandIn.Step(200);
+		GSBubbleShoot.Instance.CheatWin();
+		for (int i = 0; i < 600 && !UIMgr.IsOpen("UIResultsWin"); i++) StandIn.Step();
+		Find<UIResultsWin>("UIResultsWin").OnContinue();
+		StandIn.Step(60);
+	}
 
-		File.Delete(Path.Combine(dataDir, "player.sav"));
+	[Fact]
+	public void APauseAfterAWinSavesOnlineAndAFreshDataFolderLoadsItBackOnLogin()
+	{
+		Boot();
+		PlayerData.SetSign("Aries");
+		LogInAndWinTheFirstLevel();
+		StandIn.SetPaused(true);
+
+		// A new device: only the Flight server's folder stays.
 		StandIn.Reset();
+		foreach (string file in Directory.GetFiles(dataDir)) File.Delete(file);
 		Program.RegisterScenes();
 		Boot();
-		Assert.Equal(0, PlayerData.levelProgress.GetHighScore(0));
+		Assert.Equal((0, Horoscope.Sign.Null), (PlayerData.levelProgress.Current, PlayerData.GetSign()));
 
 		FBHelper.Login();
 		StandIn.Step();
@@ -73,7 +85,24 @@ public class FriendsTests : World, System.IDisposable
 		StandIn.Step();
 		PressOK();
 		StandIn.Step(10);
-		Assert.Equal(1234, PlayerData.levelProgress.GetHighScore(0));
+		Assert.Equal((1, Horoscope.Sign.Aries), (PlayerData.levelProgress.Current, PlayerData.GetSign()));
+		Assert.True(PlayerData.GetLevelStar(0) > 0);
+	}
+
+	[Fact]
+	public void PassingAFriendOnTheMapBragsOnceThenLevelSelectOpens()
+	{
+		Boot();
+		As("100002", () => FlightHelper.SendLevelReached(0));
+		LogInAndWinTheFirstLevel();
+		Assert.True(UIMgr.IsOpen("UIBragLevel"));
+		Assert.Equal(new[] { "Alex", "Sam" }, Texts("UIBragLevel", "TextName"));
+		Assert.Equal(new[] { "Level 2", "Level 1" }, Texts("UIBragLevel", "TextLevel"));
+
+		Find<UIBragLevel>("UIBragLevel").OnButtonBrag();
+		StandIn.Step(3);
+		Assert.False(UIMgr.IsOpen("UIBragLevel"));
+		Assert.True(UIMgr.IsOpen("UILevelSelect"));
 	}
 
 	[Fact]
@@ -120,6 +149,8 @@ public class FriendsTests : World, System.IDisposable
 		items[0].OnSelect();
 		StandIn.Step(2);
 		Assert.False(UIMgr.IsOpen("UIFriendSelect"));
+		Assert.Equal(new[] { "Alex", "Jo" }, Texts("UIFriendMatch", "TextName"));
+		Assert.Equal(new[] { "Aries", "Leo" }, Texts("UIFriendMatch", "TextSign"));
 
 		match.OnButtonMatch();
 		StandIn.Step(2);

@@ -6,12 +6,15 @@ using Xunit;
 
 public class InboxTests : World
 {
+	// A first start to the map, a Facebook login, then back to the map, which checks the requests on its start.
 	UIMessage[] OpenInbox()
 	{
-		PlayerData.Load();
-		MessageMgr.Init();
+		UITitle.IsDone = false;
+		StandIn.LoadScene("Title");
+		StandIn.Step(60);
 		FBHelper.Login();
-		FBHelper.CheckForAppRequests();
+		SceneMgr.Instance.Load("Map");
+		StandIn.Step(60);
 		GameObject inbox = UIMgr.Open("UIInbox").gameObject;
 		StandIn.Step();
 		// Rows in message order: welcome, the life sent by Sam (req-1), Jo asking for one (req-2).

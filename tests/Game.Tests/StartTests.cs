@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using Flight;
 using UnityEngine;
 using Xunit;
 
@@ -18,5 +20,17 @@ public class StartTests : World
 		StandIn.Step(2);
 		Assert.True(UITitle.IsDone);
 		Assert.NotNull(GameObject.Find("UILoading(Clone)"));
+	}
+
+	[Fact]
+	public void TheBootLogsFlightInAnonymouslyAndStartsASession()
+	{
+		UITitle.IsDone = false;
+		StandIn.LoadScene("Title");
+		StandIn.Step(4);
+		List<object> sessions = null;
+		FlightSDK.Event.Query("SESSION_START", false, true, "", (fr, list) => sessions = list);
+		Assert.Single(sessions);
+		Assert.True(FlightSDK.User.IsAnonymous);
 	}
 }
