@@ -21,11 +21,14 @@ public class UITitle : MonoBehaviour
 				booted = true;
 				FlightHelper.Init();
 				AdsUtil.Init();
+				MessageMgr.Init();
 			}
 			Torrobex.API.PlatformData.Load();
 			PlayerData.Load();
 			// The analytics service's in-app messages bring the limited-time offer.
 			Torrobex.Game.SwrveHelper.Instance.SetMessageListener(PlayerData.iapOffer.OnRecvMsg);
+			// Flight starts anonymous, after the load (a first start's reset logs it out).
+			FlightHelper.LoginAnon();
 			// The horoscope download: its root from the config, a relative one under the program's folder.
 			HoroscopeLoader.Instance.URLRoot = new System.Uri(new System.Uri(System.AppContext.BaseDirectory), HoroscopeConfig.Instance.urlRoot).AbsoluteUri;
 			HoroscopeLoader.Instance.Download(false);
