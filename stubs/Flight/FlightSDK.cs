@@ -1,6 +1,6 @@
 // Stand-in for the Flight game-backend SDK: login, cloud metadata, event log and query, kept as
 // JSON files in <persistentDataPath>/flight/ so a later start sees what an earlier one saved.
-// Callbacks are called at once.
+// Callbacks are called at once. A Facebook login from an anonymous session links that session's events.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -79,7 +79,10 @@ namespace Flight
 		public static void LoginWithFB(string fbUserId, object options, Action<FlightResponse, bool> callback)
 		{
 			string previous = playerId;
+			bool wasAnonymous = previous != null && User.IsAnonymous;
 			Login("fb-" + fbUserId, fbUserId);
+			if (wasAnonymous)
+				Event.Link(previous);
 			if (callback != null)
 				callback(Ok(new { player = playerId }), previous != playerId);
 		}
@@ -168,6 +171,18 @@ namespace Flight
 				File.WriteAllText(LogPath, JsonConvert.SerializeObject(all));
 				if (callback != null)
 					callback(Ok(new { logged = eventName }));
+			}
+
+			/// <summary>A Facebook login from an anonymous session links it: its events become the Facebook player's.</summary>
+			internal static void Link(string anonId)
+			{
+				List<object> all = ReadAll();
+				foreach (Dictionary<string, object> e in all.Where(e => (string)((IDictionary)e)["player"] == anonId))
+				{
+					e["player"] = playerId;
+					e["fbuserid"] = fbId;
+				}
+				File.WriteAllText(LogPath, JsonConvert.SerializeObject(all));
 			}
 
 			/// <summary>

@@ -46,6 +46,7 @@ public class FriendsTests : World, System.IDisposable
 	// Logs an event to Flight as the user with that Facebook id.
 	static void As(string fbId, System.Action send)
 	{
+		FlightSDK.Logout();
 		FlightSDK.LoginWithFB(fbId, null, null);
 		send();
 	}
@@ -71,6 +72,9 @@ public class FriendsTests : World, System.IDisposable
 		PlayerData.SetSign("Aries");
 		LogInAndWinTheFirstLevel();
 		StandIn.SetPaused(true);
+		// The sign picked before the login reaches friends under the user's Facebook id.
+		FlightSDK.Event.Query("signUpdate", true, true, "fbuserid," + FBHelper.CurrentUser.userId,
+			(r, list) => Assert.Equal("Aries", ((System.Collections.IDictionary)((System.Collections.IDictionary)Assert.Single(list))["data"])["value"]));
 
 		// A new device: only the Flight server's folder stays.
 		StandIn.Reset();
