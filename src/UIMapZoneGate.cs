@@ -110,6 +110,7 @@ public class UIMapZoneGate : MonoBehaviour {
         PlayerData.levelAdvanced = true;
         GSMap.Instance.RefreshLevels(false);
 
+        TriggerMapUnlock(); // the unlock close animation's event (UIMgr plays no animation)
         UIMgr.Close(name);
     }
 

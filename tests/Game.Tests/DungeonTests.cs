@@ -81,6 +81,7 @@ public class DungeonTests : World, IDisposable
 		PlayAndWin();
 		Assert.True(PlayerData.dungeonCompleted);
 		Assert.True(UIMgr.IsOpen("UIDungeonClear"));
+		Assert.True(((UnityEngine.SocialPlatforms.Impl.LocalUser)Social.localUser).achievements.ContainsKey("ach_clear_dungeon_2016xmas"));
 
 		int gems = PlayerData.inventory.Get("GEM");
 		Screen<UIDungeonClear>().OnButtonClaim();
@@ -98,11 +99,12 @@ public class DungeonTests : World, IDisposable
 	{
 		PlayerData.dungeonShowPopup = true;
 		StartToMapInEvent();
+		StandIn.Step(60);
 		Assert.True(UIMgr.IsOpen("UIEventPopup"));
 		Screen<UIEventPopup>().OnButtonClose();
 
 		StandIn.LoadScene("Map");
-		StandIn.Step(60);
+		StandIn.Step(120);
 		Assert.False(UIMgr.IsOpen("UIEventPopup"));
 	}
 

@@ -72,11 +72,11 @@ public class LevelTests : World
 	}
 
 	// Each shot joins the cannon's colour to the biggest group it can reach, until the goal is met:
-	// level 1 pops all, level 3 pops six of the top row.
+	// level 1 pops all, level 3 (boxTutLevel) pops six of the top row and finds its box.
 	[Theory]
-	[InlineData(0)]
-	[InlineData(2)]
-	public void ALevelIsWonByShotsAndTheMapRecordsItsStars(int level)
+	[InlineData(0, false)]
+	[InlineData(2, true)]
+	public void ALevelIsWonByShotsAndTheMapRecordsItsStars(int level, bool boxFound)
 	{
 		PlayFromMap(level);
 		for (int shot = 0; shot < 10 && !UIMgr.IsOpen("UIResultsWin"); shot++)
@@ -88,6 +88,12 @@ public class LevelTests : World
 
 		Object.FindObjectOfType<UIResultsWin>().OnContinue();
 		StandIn.Step(30);
+		Assert.Equal(boxFound, UIMgr.IsOpen("UIMysteryBoxFound"));
+		if (boxFound)
+		{
+			Object.FindObjectOfType<UIMysteryBoxFound>().OnButtonOK();
+			StandIn.Step(30);
+		}
 		Assert.Equal("Map", StandIn.ActiveScene);
 		Assert.Equal(LevelsConfig.GetLayout(level).scoreStar.Count(s => score >= s), PlayerData.GetLevelStar(level));
 		Assert.Equal(level + 1, PlayerData.levelProgress.Current);

@@ -28,6 +28,7 @@ public class MapTests : World
 		Assert.True(UIMgr.IsTopLayerUI("UIMap"));
 		List<MapChunk> chunks = GSMap.Instance.GetChunks();
 		Assert.Equal(new[] { "Zone1", "Zone2", "MapEnd" }, chunks.Select(c => c.name));
+		Assert.Equal(LevelsConfig.GetLevelCount(), chunks.Sum(c => c.NodeCount));
 		Assert.Same(chunks[0], GSMap.Instance.GetChunkCurrent());
 
 		MapButton button = chunks[0].GetNode(0).GetComponentInChildren<MapButton>();
@@ -57,8 +58,41 @@ public class MapTests : World
 			gate.OnButtonAccept();
 			Assert.Equal(gems + 10, PlayerData.inventory.Get("GEM"));
 			Assert.True(PlayerData.inventory.Get("Zone1") > 0);
+			Assert.True(((UnityEngine.SocialPlatforms.Impl.LocalUser)Social.localUser).achievements.ContainsKey("ach_clear_aries"));
 			Assert.False(UIMgr.IsOpen("UIMapZoneGate"));
 		}
+	}
+
+	// Level 2, the last of Zone1, won from the map: its stars fly to the zone counter and the gate opens by
+	// itself, short of stars with Close only; with enough, Accept unlocks the fog and the marker walks into
+	// Zone2, the map taking input again.
+	[Theory]
+	[InlineData(0, false)]
+	[InlineData(3, true)]
+	public void WinningAZonesLastLevelOpensItsGateAndAcceptWalksIntoTheNextZone(int starsBefore, bool unlocks)
+	{
+		StartToMap();
+		PlayerData.SetLevelStar(0, starsBefore);
+		PlayerData.levelProgress.Current = 1;
+		UIMgr.Open("UILevelSelect").GetComponent<UILevelSelect>().OnPlay();
+		StandIn.Step(90);
+		GSBubbleShoot.Instance.CheatWin();
+		for (int i = 0; i < 300 && !UIMgr.IsOpen("UIResultsWin"); i++) StandIn.Step();
+		Object.FindObjectOfType<UIResultsWin>().OnContinue();
+		StandIn.Step(150);
+		Assert.Equal(0, PlayerData.levelNewStars);
+		UIMapZoneGate gate = Object.FindObjectOfType<UIMapZoneGate>();
+		Assert.Equal(unlocks, Field<Button>(gate, "buttonAccept").gameObject.activeSelf);
+		if (!unlocks)
+			return;
+
+		gate.OnButtonAccept();
+		StandIn.Step(300);
+		Assert.Equal(2, PlayerData.levelProgress.Current);
+		Assert.Same(GSMap.Instance.GetChunks()[1].transform, Field<RectTransform>(GSMap.Instance, "mapMarker").parent);
+		Assert.True(Object.FindObjectOfType<UIMap>().GetComponent<CanvasGroup>().interactable);
+		Assert.True(Field<CanvasGroup>(GSMap.Instance, "mapCanvasGroup").blocksRaycasts);
+		Assert.True(UIMgr.IsOpen("UILevelSelect"));
 	}
 
 	[Fact]

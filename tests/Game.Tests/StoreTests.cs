@@ -109,7 +109,7 @@ public class StoreTests : World, IDisposable
 	{
 		UITitle.IsDone = false;
 		StandIn.LoadScene("Title");
-		StandIn.Step(60);
+		StandIn.Step(120);
 	}
 
 	// An offer message arrives on the map, which then starts and shows it.
@@ -167,6 +167,7 @@ public class StoreTests : World, IDisposable
 		PlayerData.dailyLogin.LoadDictionary(new System.Collections.Hashtable {
 			{ "loginCount", 1 }, { "lastLogin", DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd") } });
 		PlayerData.SetTutorialDone("Horoscope Dialogue");
+		PlayerData.dungeonShowPopup = false;   // the event's popup turned off
 		PlayerData.Save();
 
 		StartToMap();
