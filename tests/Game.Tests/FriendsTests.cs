@@ -62,7 +62,7 @@ public class FriendsTests : World, System.IDisposable
 		GSBubbleShoot.Instance.CheatWin();
 		for (int i = 0; i < 600 && !UIMgr.IsOpen("UIResultsWin"); i++) StandIn.Step();
 		Find<UIResultsWin>("UIResultsWin").OnContinue();
-		StandIn.Step(60);
+		StandIn.Step(150);
 	}
 
 	[Fact]
