@@ -18,4 +18,7 @@ public class Tutorial : ScriptableObject
 	public Trigger trigger;
 	// Empty matches any parameter.
 	public string param;
+	// Shown in a message box while it runs; its OK ends the tutorial.
+	[I2Term]
+	public string text;
 }

@@ -2,8 +2,8 @@ using UnityEngine;
 using Altitude;
 
 /// <summary>
-/// Starts a tutorial when its trigger fires and it is not done yet; EndTutorial marks it done.
-/// One tutorial runs at a time.
+/// Starts a tutorial when its trigger fires and it is not done yet: its text shows in a message box
+/// whose OK calls EndTutorial, which marks it done. One tutorial runs at a time.
 /// </summary>
 public class TutorialMgr : MonoBehaviour
 {
@@ -82,5 +82,6 @@ public class TutorialMgr : MonoBehaviour
 	{
 		Log.Debug("Tutorial start: {0}", t.name);
 		CurrentTutorial = t;
+		Torrobex.Game.UIMsgBoxOK.Open(t.text, EndTutorial);
 	}
 }

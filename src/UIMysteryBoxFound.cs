@@ -6,8 +6,8 @@ using Torrobex.Game;
 /// <summary>
 /// Grants a box's prizes as it opens. Payload: "prizes" (List of BoxPrizeResult), or "type" with
 /// "count" (and "typeNext", a second prize of the same count); "showClose" (default true) and
-/// "allowAd" (default false: no button to watch an ad for another box). No payload: a dropped box,
-/// drawn from boxPrizes.
+/// "allowAd" (default false: no button to watch an ad for another box). No payload: a box's prize
+/// drawn from boxPrizes (a dropped box, counted when it fell, or the timed chest).
 /// </summary>
 public class UIMysteryBoxFound : MonoBehaviour
 {
@@ -26,7 +26,6 @@ public class UIMysteryBoxFound : MonoBehaviour
         if (payload == null)
         {
             AddBoxPrize();
-            PlayerData.boxesLifetime.Increment(1);
         }
         else
         {

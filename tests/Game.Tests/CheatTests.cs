@@ -53,6 +53,25 @@ public class CheatTests : World
 		Assert.True(UIMgr.IsOpen("UIDailyReward"));
 	}
 
+	// A done tutorial's button shows its dialogue again; the OK ends it.
+	[Fact]
+	public void ATutorialButtonShowsItsDialogueEvenWhenDone()
+	{
+		UITitle.IsDone = false;
+		StandIn.LoadScene("Title");
+		StandIn.Step(60);
+		Object.FindObjectOfType<UIMsgBoxOK>().OnButtonOK();
+		Assert.True(PlayerData.IsTutorialDone("Horoscope Dialogue"));
+		UIMgr.Open("UICheat");
+		StandIn.Step();
+		GameObject.Find("Tutorial Horoscope Dialogue").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Assert.False(UIMgr.IsOpen("UICheat"));
+		Assert.True(UIMgr.IsTopLayerUI("UIMsgBoxOK"));
+		Assert.Equal("Horoscope Dialogue", TutorialMgr.Instance.CurrentTutorial.name);
+		Object.FindObjectOfType<UIMsgBoxOK>().OnButtonOK();
+		Assert.Null(TutorialMgr.Instance.CurrentTutorial);
+	}
+
 	[Fact]
 	public void ZoneStarsWithNoGateAheadLeaveTheCurrentLevel()
 	{

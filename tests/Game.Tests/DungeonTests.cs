@@ -30,6 +30,13 @@ public class DungeonTests : World, IDisposable
 		PlayerData.SetLife(PlayerData.GetLifeMax());
 	}
 
+	// The map's first visit shows the tutorial dialogue; its OK lets the start sequence go on.
+	static void DismissTutorial()
+	{
+		Screen<UIMsgBoxOK>().OnButtonOK();
+		StandIn.Step(60);
+	}
+
 	// The map's dungeon button, as pressed once the map is up.
 	static void EnterDungeon()
 	{
@@ -98,6 +105,7 @@ public class DungeonTests : World, IDisposable
 	{
 		PlayerData.dungeonShowPopup = true;
 		StartToMapInEvent();
+		DismissTutorial();
 		Assert.True(UIMgr.IsOpen("UIEventPopup"));
 		Screen<UIEventPopup>().OnButtonClose();
 

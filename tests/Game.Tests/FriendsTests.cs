@@ -100,6 +100,7 @@ public class FriendsTests : World, System.IDisposable
 	public void FriendMatchPicksAFriendThenShowsTheMatchAndAGiftIdea()
 	{
 		Boot();
+		PressOK();   // the map's tutorial dialogue
 		As("100003", () => FlightHelper.SendSign("Leo", true));
 		FBHelper.Login();
 		StandIn.Step();

@@ -16,6 +16,13 @@ public class MapTests : World
 		StandIn.Step(60);
 	}
 
+	// The map's first visit shows the tutorial dialogue; its OK lets the start sequence go on.
+	static void DismissTutorial()
+	{
+		Object.FindObjectOfType<UIMsgBoxOK>().OnButtonOK();
+		StandIn.Step(60);
+	}
+
 	static T Field<T>(object o, string name)
 	{
 		return (T)o.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(o);
@@ -25,6 +32,7 @@ public class MapTests : World
 	public void StartReachesTheMapAndALevelClickOpensLevelSelect()
 	{
 		StartToMap();
+		DismissTutorial();
 		Assert.True(UIMgr.IsTopLayerUI("UIMap"));
 		List<MapChunk> chunks = GSMap.Instance.GetChunks();
 		Assert.Equal(new[] { "Zone1", "Zone2", "MapEnd" }, chunks.Select(c => c.name));
@@ -36,6 +44,38 @@ public class MapTests : World
 		button.OnClick();
 		Assert.True(UIMgr.IsOpen("UILevelSelect"));
 		Assert.Contains(SwrveHelper.Instance.events, e => e.name == "Tutorial.Loadout.1");
+	}
+
+	// The chest comes with the level the config names: the map's reward button opens it.
+	[Fact]
+	public void TimedChestGivesOnePrizeForAnAdThenShowsTheTimeLeft()
+	{
+		PlayerData.Load();
+		for (int i = 0; i < GlobalConfig.Instance.timedRewardLevel; i++) PlayerData.SetLevelStar(i, 1);
+		PlayerData.Save();
+		StartToMap();
+		DismissTutorial();
+		UIMap map = Object.FindObjectOfType<UIMap>();
+		Assert.True(Field<Button>(map, "rewardButton").gameObject.activeSelf);
+		map.OnRewardBtn();
+		StandIn.Step();
+		UITimedReward chest = Object.FindObjectOfType<UITimedReward>();
+		GameObject ad = Field<GameObject>(chest, "buttonAd");
+		Assert.True(ad.activeSelf);
+		Assert.Equal("", Field<Text>(chest, "textTimeLeft").text);
+
+		chest.OnButtonAd();
+		StandIn.Step(2);
+		UIMysteryBoxFound box = Object.FindObjectOfType<UIMysteryBoxFound>();
+		Assert.Single(Field<List<BoxPrizeResult>>(box, "prizes"));
+		Assert.Equal(0, PlayerData.boxesLifetime.Get());   // only a fallen box counts
+		box.OnButtonOK();
+		StandIn.Step(30);
+		Assert.False(ad.activeSelf);
+		Assert.NotEqual("", Field<Text>(chest, "textTimeLeft").text);
+		chest.OnButtonAd();
+		StandIn.Step(2);
+		Assert.False(UIMgr.IsOpen("UIMysteryBoxFound"));
 	}
 
 	[Theory]

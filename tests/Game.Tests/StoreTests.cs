@@ -112,10 +112,18 @@ public class StoreTests : World, IDisposable
 		StandIn.Step(60);
 	}
 
+	// The map's first visit shows the tutorial dialogue; its OK lets the start sequence go on.
+	static void DismissTutorial()
+	{
+		UnityEngine.Object.FindObjectOfType<UIMsgBoxOK>().OnButtonOK();
+		StandIn.Step(60);
+	}
+
 	// An offer message arrives on the map, which then starts and shows it.
 	static void OfferOnTheMap()
 	{
 		StartToMap();
+		DismissTutorial();
 		PlayerData.iapOffer = new IAPOffer();
 		SwrveMessageFormat format = new SwrveMessageFormat();
 		format.Buttons.Add(new SwrveButton { Action = "IAPOffer.Gems300" });
@@ -163,17 +171,22 @@ public class StoreTests : World, IDisposable
 	[Fact]
 	public void DailyRewardOnANewDaysStartGrantsTheStreakDaysPrizeOnce()
 	{
-		// Saved: logged in yesterday, on day 1 of the streak.
+		// The first day: the map's tutorial dialogue is dismissed; no reward on a first login.
+		StartToMap();
+		Assert.True(UIMgr.IsTopLayerUI("UIMsgBoxOK"));
+		DismissTutorial();
+		Assert.False(UIMgr.IsOpen("UIDailyReward"));
+		// That login becomes yesterday's, day 1 of the streak.
 		PlayerData.dailyLogin.LoadDictionary(new System.Collections.Hashtable {
 			{ "loginCount", 1 }, { "lastLogin", DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd") } });
-		PlayerData.SetTutorialDone("Horoscope Dialogue");
 		PlayerData.Save();
 
 		StartToMap();
 		Assert.True(UIMgr.IsOpen("UIDailyReward"));
+		int gems = PlayerData.inventory.Get("GEM");
 		UnityEngine.Object.FindObjectOfType<UIDailyReward>().OnButtonGet();
 		StandIn.Step();
-		Assert.Equal(12, PlayerData.inventory.Get("GEM"));   // day 2: 2 gems
+		Assert.Equal(gems + 2, PlayerData.inventory.Get("GEM"));   // day 2: 2 gems
 		UnityEngine.Object.FindObjectOfType<UIMysteryBoxFound>().OnButtonOK();
 		StandIn.Step(10);
 		Assert.False(UIMgr.IsOpen("UIDailyReward"));
@@ -181,7 +194,7 @@ public class StoreTests : World, IDisposable
 		// A second start the same day offers nothing.
 		StartToMap();
 		Assert.False(UIMgr.IsOpen("UIDailyReward"));
-		Assert.Equal(12, PlayerData.inventory.Get("GEM"));
+		Assert.Equal(gems + 2, PlayerData.inventory.Get("GEM"));
 	}
 
 	[Fact]
