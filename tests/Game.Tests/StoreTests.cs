@@ -122,10 +122,18 @@ public class StoreTests : World, IDisposable
 		StandIn.Step(120);
 	}
 
+	// The map's first visit shows the tutorial dialogue; its OK lets the start sequence go on.
+	static void DismissTutorial()
+	{
+		UnityEngine.Object.FindObjectOfType<UIMsgBoxOK>().OnButtonOK();
+		StandIn.Step(60);
+	}
+
 	// The configured offer message arrives at the start; the map then starts and shows it.
 	static void OfferOnTheMap()
 	{
 		StartToMap();
+		DismissTutorial();
 		StandIn.Step(90);
 	}
 
@@ -150,7 +158,8 @@ public class StoreTests : World, IDisposable
 
 		// Seen, the offer is not taken again at the next start.
 		StandIn.SetPaused(true);
-		OfferOnTheMap();
+		StartToMap();
+		StandIn.Step(90);
 		Assert.False(PlayerData.iapOffer.HasPending());
 		Assert.False(UIMgr.IsOpen("UIIAPOffer"));
 	}
@@ -175,18 +184,23 @@ public class StoreTests : World, IDisposable
 	[Fact]
 	public void DailyRewardOnANewDaysStartGrantsTheStreakDaysPrizeOnce()
 	{
-		// Saved: logged in yesterday, on day 1 of the streak.
+		// The first day: the map's tutorial dialogue is dismissed; no reward on a first login.
+		StartToMap();
+		Assert.True(UIMgr.IsTopLayerUI("UIMsgBoxOK"));
+		DismissTutorial();
+		Assert.False(UIMgr.IsOpen("UIDailyReward"));
+		// That login becomes yesterday's, day 1 of the streak.
 		PlayerData.dailyLogin.LoadDictionary(new System.Collections.Hashtable {
 			{ "loginCount", 1 }, { "lastLogin", DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd") } });
-		PlayerData.SetTutorialDone("Horoscope Dialogue");
 		PlayerData.dungeonShowPopup = false;   // the event's popup turned off
 		PlayerData.Save();
 
 		StartToMap();
 		Assert.True(UIMgr.IsOpen("UIDailyReward"));
+		int gems = PlayerData.inventory.Get("GEM");
 		UnityEngine.Object.FindObjectOfType<UIDailyReward>().OnButtonGet();
 		StandIn.Step();
-		Assert.Equal(12, PlayerData.inventory.Get("GEM"));   // day 2: 2 gems
+		Assert.Equal(gems + 2, PlayerData.inventory.Get("GEM"));   // day 2: 2 gems
 		UnityEngine.Object.FindObjectOfType<UIMysteryBoxFound>().OnButtonOK();
 		StandIn.Step(10);
 		Assert.False(UIMgr.IsOpen("UIDailyReward"));
@@ -194,7 +208,7 @@ public class StoreTests : World, IDisposable
 		// A second start the same day offers nothing.
 		StartToMap();
 		Assert.False(UIMgr.IsOpen("UIDailyReward"));
-		Assert.Equal(12, PlayerData.inventory.Get("GEM"));
+		Assert.Equal(gems + 2, PlayerData.inventory.Get("GEM"));
 	}
 
 	[Fact]
