@@ -221,6 +221,7 @@ public class HoroscopeTests : World
 	public void AHoroscopeEarnedOnTheMapIsReadFromTheQuestList()
 	{
 		Boot(new Dictionary<string, string> { { Day(0) + "/Leo/Money", "Save a little today." } });
+		Object.FindObjectOfType<UIMsgBoxOK>().OnButtonOK();   // the map's tutorial dialogue
 		UIHelper map = GameObject.Find("UIMap").GetComponent<UIHelper>();
 		Text badge = GameObject.Find("UIMap").transform.Find("newQuestGroup/textCount").GetComponent<Text>();
 		FlightSDK.LoginWithFB("100003", null, null);
