@@ -40,6 +40,9 @@ public class MapTests : World
 	{
 		StartToMap();
 		DismissTutorial();
+		Assert.True(UIMgr.IsTopLayerUI("UIIAPOffer"));   // the offer the analytics service sent
+		Object.FindObjectOfType<UIIAPOffer>().OnButtonClose();
+		StandIn.Step();
 		Assert.True(UIMgr.IsTopLayerUI("UIMap"));
 		List<MapChunk> chunks = GSMap.Instance.GetChunks();
 		Assert.Equal(new[] { "Zone1", "Zone2", "MapEnd" }, chunks.Select(c => c.name));

@@ -9,7 +9,6 @@ public class StoreTests : World, IDisposable
 {
 	public StoreTests()
 	{
-		PlayerData.iapOffer = new IAPOffer();   // as a new run has it
 		PlayerData.Reset();
 		PlayerData.inventory.Set("GEM", 10);
 		PlayerData.unliLivesExpire = DateTime.MinValue;

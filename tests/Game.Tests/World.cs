@@ -15,6 +15,11 @@ public abstract class World : IDisposable
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
 		StandIn.Reset();
 		Program.RegisterScenes();
+		// The game's statics that a map start reads, as a new run has them.
+		PlayerData.dungeonShowPopup = true;
+		PlayerData.levelAdvanced = false;
+		PlayerData.iapOffer = new IAPOffer();
+		PlayerData.dailyLogin = new DailyLogin();
 	}
 
 	public void Dispose()
