@@ -230,7 +230,7 @@ public class HoroscopeTests : World
 		StandIn.Step();
 		Object.FindObjectOfType<UIMsgBoxOK>().OnButtonOK();
 		PlayerData.SetSign("Leo");
-		map.OpenUI("UIFriendMatch");
+		Object.FindObjectOfType<UIMap>().OnFriendMatchBtn();
 		StandIn.Step(2);
 		UIFriendMatch match = Object.FindObjectOfType<UIFriendMatch>();
 		match.OnButtonSelectFriend();
