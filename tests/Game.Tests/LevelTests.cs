@@ -118,6 +118,31 @@ public class LevelTests : World
 		Assert.True(UIMgr.IsOpen("UIResultsWin"));
 	}
 
+	// Winning the fourth level moves the player to the fifth, which reports "Reach level 5" once.
+	[Fact]
+	public void ReachingLevelFiveFromTheMapReportsItsAchievementOnce()
+	{
+		System.IO.StringWriter log = new System.IO.StringWriter();
+		System.IO.TextWriter stdout = System.Console.Out;
+		System.Console.SetOut(log);
+		try {
+			PlayFromMap(3);
+			GSBubbleShoot.Instance.CheatWin();
+			for (int i = 0; i < 400 && !UIMgr.IsOpen("UIResultsWin"); i++) StandIn.Step();
+			Object.FindObjectOfType<UIResultsWin>().OnContinue();
+			StandIn.Step(30);
+			Object.FindObjectOfType<UISignChooser>().OnPickSign("Leo");   // the level's horoscope quest asks a new player's sign
+			StandIn.Step(60);
+			Object.FindObjectOfType<UIHoroscope>().GetComponent<UIHelper>().OnButtonClose();
+			StandIn.Step(60);
+		} finally {
+			System.Console.SetOut(stdout);
+		}
+		Assert.Equal(("Map", 4), (StandIn.ActiveScene, PlayerData.levelProgress.Current));
+		Assert.Single(log.ToString().Split('\n'), l => l.Contains("Social.ReportProgress ach_reach_level_"));
+		Assert.Contains("Social.ReportProgress ach_reach_level_5 100", log.ToString());
+	}
+
 	[Fact]
 	public void RunningOutOfBubblesLosesAndOpensRevive()
 	{
