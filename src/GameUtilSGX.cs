@@ -130,16 +130,18 @@ public static partial class GameUtilSGX
     }
 
     /// <summary>
-    /// Analytics of a store item bought with gems or coins: Swrve purchase and "Store.Purchase.id".
+    /// Analytics of a store item bought with gems or coins: Swrve purchase (unless the caller sent it) and
+    /// "Store.Purchase.id".
     /// </summary>
-    public static void BuyItemEvent(string id, string source, int quantity = 1)
+    public static void BuyItemEvent(string id, string source, int quantity = 1, bool purchase = true)
     {
         StoreConfig.Item item = StoreConfig.Instance.GetItem(id);
         if (item == null)
             return;
         string currency = item.costType == StoreConfig.Item.CostType.Coins ? "COIN" : "GEM";
         int cost = item.cost * quantity;
-        Torrobex.Game.SwrveHelper.Instance.Purchase(id, currency, cost, quantity);
+        if (purchase)
+            Torrobex.Game.SwrveHelper.Instance.Purchase(id, currency, cost, quantity);
 
         Dictionary<string, string> payload = new Dictionary<string, string>();
         payload.Add("cost", cost + currency);

@@ -16,6 +16,8 @@ public class UIBoostPurchase : MonoBehaviour
     private string type;
     private Component source;
     private int quantity = 1;
+    private StoreConfig.Item item;
+    private int cost;
 
     private void OnUIOpening()
     {
@@ -23,13 +25,16 @@ public class UIBoostPurchase : MonoBehaviour
         type = (string)payload["type"];
         source = payload["source"] as Component;
 
-        StoreConfig.Item item = StoreConfig.Instance.GetItem(type);
+        // An early unlock ("EARLY_UNLOCK_" + id) names its item and costs the item's early unlock cost.
+        bool early = type.StartsWith("EARLY_UNLOCK_");
+        item = StoreConfig.Instance.GetItem(early ? type.Substring("EARLY_UNLOCK_".Length) : type);
         if (item == null)
             return;
+        cost = early ? item.earlyUnlockCost : item.cost * quantity;
         if (textTitle != null)
             textTitle.text = I2LocUtil.Get(item.locName);
         if (textCost != null)
-            textCost.text = (item.cost * quantity).ToString();
+            textCost.text = cost.ToString();
         if (icon != null)
             icon.sprite = item.icon;
     }
@@ -38,8 +43,7 @@ public class UIBoostPurchase : MonoBehaviour
     {
         UIMgr.Close(name);
         // The buyers pay in gems (level select without a check); too few opens the gem store instead.
-        StoreConfig.Item item = StoreConfig.Instance.GetItem(type);
-        if (item != null && !GameUtilSGX.IsBoostTutorial(type) && PlayerData.inventory.Get("GEM") < item.cost * quantity)
+        if (item != null && !GameUtilSGX.IsBoostTutorial(type) && PlayerData.inventory.Get("GEM") < cost)
         {
             UIMgrHelper.OpenStore(StoreConfig.Item.Type.Gems, name);
             return;

@@ -427,6 +427,7 @@ public class UIStoreItem : MonoBehaviour {
 
 		//Pay, receive what the item gives, Swrve
 		ConfirmBuy(costType, early ? item.earlyUnlockCost : item.cost, param.type, costType == StoreConfig.Item.CostType.Coins ? "COIN" : "GEM");
+		GameUtilSGX.BuyItemEvent(param.type, name, param.quantity, false);	//ConfirmBuy sent the Swrve purchase
 
 		//Refresh
 		Init(this.item, IconConfig.Instance.iconGem, IconConfig.Instance.iconCoin);

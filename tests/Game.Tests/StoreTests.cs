@@ -37,10 +37,14 @@ public class StoreTests : World, IDisposable
 	[Fact]
 	public void BuyingWithGemsConfirmsThenAddsTheItemAndChargesOnce()
 	{
+		SwrveHelper.Instance.events.Clear();
 		OpenStoreAt(StoreConfig.Item.Type.Bubbles, "BST_FIRE").OnBuy();
 		Assert.True(UIMgr.IsOpen("UIBoostPurchase"));
 		Confirm();
 		StandIn.Step();
+
+		Assert.Single(SwrveHelper.Instance.events, e => e.name == "Store.Purchase.BST_FIRE");
+		Assert.Single(SwrveHelper.Instance.events, e => e.name == "purchase");
 
 		Assert.Equal(7, PlayerData.inventory.Get("GEM"));
 		Assert.Equal(3, PlayerData.gemsSpent.Get());
@@ -88,6 +92,8 @@ public class StoreTests : World, IDisposable
 	{
 		UIStoreItem bomb = OpenStoreAt(StoreConfig.Item.Type.Bubbles, "BST_BOMB");
 		bomb.OnEarlyUnlock();
+		Transform confirmation = UnityEngine.Object.FindObjectOfType<UIBoostPurchase>().transform;
+		Assert.Equal((I2LocUtil.Get("Store/BstBomb"), "10"), (confirmation.Find("textTitle").GetComponent<Text>().text, confirmation.Find("textCost").GetComponent<Text>().text));
 		Confirm();
 
 		Assert.Equal(0, PlayerData.inventory.Get("GEM"));
