@@ -34,7 +34,8 @@ public class HoroscopeConfig : ScriptableObject
 
     public Sprite GetSprite(Horoscope.Sign sign)
     {
-        return signSprites[(int)sign - 1];
+        // No sign, no sprite.
+        return sign == Horoscope.Sign.Null ? null : signSprites[(int)sign - 1];
     }
 
     public GameObject GetSharePrefab(Horoscope.Type type)

@@ -9,8 +9,6 @@ public class UIBragLevel : MonoBehaviour {
 
 	[SerializeField] private UIFriendMatchUser		user;
 	[SerializeField] private UIFriendMatchUser		friend;
-	// The image that the brag shares.
-	[SerializeField] private RenderTexture			shareRT;
 
 	void Start () {
 		Dictionary<string, object> payload = GetComponent<UIHelper>().GetPayload();
@@ -18,11 +16,10 @@ public class UIBragLevel : MonoBehaviour {
 		friend.Fill(FBHelper.GetUser((string)payload["friendId"]), (int)payload["friendLevel"]);
 	}
 
-	// called by button component
+	// called by button component; the brag shares its texts, without a picture
 	public void OnButtonBrag() {
 		SocialUtil.ShareParam param = new SocialUtil.ShareParam();
 		param.useFB = true;
-		param.renderTexture = shareRT;
 		param.locSubject = LocConfig.Instance.shareSubject;
 		param.locMessage = LocConfig.Instance.shareMessage;
 		param.locError = LocConfig.Instance.shareError;

@@ -19,7 +19,9 @@ public class UIMessage : MonoBehaviour {
 
 	public void Fill(Message m) {
 		message = m;
-		if(textMessage != null) textMessage.text = I2LocUtil.Get(m.text);
+		// A friend's request reads as its kind: a life sent or a life asked for.
+		string text = m.type == Message.Type.Send ? LocConfig.Instance.facebookSendLifeMsg : m.type == Message.Type.AskFor ? LocConfig.Instance.facebookAskForLifeMsg : m.text;
+		if(textMessage != null) textMessage.text = I2LocUtil.Get(text);
 		if(textName != null) textName.text = m.GetFriendName();
 		if(textCount != null) textCount.text = m.itemCount.ToString();
 		if(imagePhoto != null) imagePhoto.sprite = m.GetFriendPhoto();

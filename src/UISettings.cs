@@ -78,6 +78,7 @@ public class UISettings : MonoBehaviour
 			{
 				APIMgr.SyncSetDirty(true);
 			}
+			UITitle.IsDone = false;
 			GameUtilSGX.Restart();
 		};
 		UIMgr.MsgBoxYesNo(arg);

@@ -1,5 +1,6 @@
 // Stand-in for the Facebook SDK wrapper: a local user, friends and received app requests from
-// stubs/Facebook/facebook.json (copied to the output); Login always succeeds; sent app requests are logged and kept.
+// stubs/Facebook/facebook.json (copied to the output); Login always succeeds; sent app requests are logged and kept;
+// deleted requests are kept in <persistentDataPath>/facebook-deleted.txt so a later start does not bring them back.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -54,8 +55,8 @@ namespace Torrobex.Game
 		/// <summary>App requests sent this run, kept in memory.</summary>
 		public static readonly List<RequestData> sentRequests = new List<RequestData>();
 
-		/// <summary>Requests deleted since login; a later check does not bring them back.</summary>
-		private static readonly List<string> deletedRequests = new List<string>();
+		/// <summary>Requests deleted, one id a line; a later check does not bring them back.</summary>
+		private static string DeletedPath { get { return Path.Combine(Application.persistentDataPath, "facebook-deleted.txt"); } }
 
 		private static Account ReadAccount()
 		{
@@ -70,7 +71,6 @@ namespace Torrobex.Game
 			CurrentUser = account.user;
 			friends = account.friends;
 			requests = new List<RequestData>();
-			deletedRequests.Clear();
 			IsLoggedIn = true;
 			loginInProgress = false;
 			Debug.Log("FB login: " + CurrentUser.name + ", " + friends.Count + " friends");
@@ -113,7 +113,8 @@ namespace Torrobex.Game
 		{
 			if (!IsLoggedIn)
 				return;
-			requests = ReadAccount().requests.FindAll(r => !deletedRequests.Contains(r.requestId) &&
+			List<string> deleted = File.Exists(DeletedPath) ? new List<string>(File.ReadAllLines(DeletedPath)) : new List<string>();
+			requests = ReadAccount().requests.FindAll(r => !deleted.Contains(r.requestId) &&
 				(r.toUserId == CurrentUser.userId || r.fromUserId == CurrentUser.userId));
 			Debug.Log("FB app requests: " + requests.Count);
 			if (onAppRequestsReceived != null) onAppRequestsReceived();
@@ -132,7 +133,7 @@ namespace Torrobex.Game
 
 		public static void DeleteAppRequest(string requestId)
 		{
-			deletedRequests.Add(requestId);
+			File.AppendAllLines(DeletedPath, new[] { requestId });
 			if (requests != null)
 				requests.RemoveAll(r => r.requestId == requestId);
 			Debug.Log("FB app request deleted: " + requestId);

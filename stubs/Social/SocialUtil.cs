@@ -16,10 +16,10 @@ namespace Torrobex.Game
 			public string locSuccess;
 		}
 
-		/// <summary>A Facebook share needs a logged-in user; a share needs an image.</summary>
+		/// <summary>A Facebook share needs a logged-in user; without an image the texts are shared.</summary>
 		public static void Share(ShareParam param)
 		{
-			bool ok = param.renderTexture != null && (!param.useFB || FBHelper.IsLoggedIn);
+			bool ok = !param.useFB || FBHelper.IsLoggedIn;
 			Debug.Log(string.Format("Share ({0}) subject '{1}' message '{2}' image {3}: {4}",
 				param.useFB ? "Facebook" : "native", param.locSubject, param.locMessage,
 				param.renderTexture != null ? param.renderTexture.width + "x" + param.renderTexture.height : "none",

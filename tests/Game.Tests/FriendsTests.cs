@@ -103,7 +103,15 @@ public class FriendsTests : World, System.IDisposable
 		Assert.Equal(new[] { "Alex", "Sam" }, Texts("UIBragLevel", "TextName"));
 		Assert.Equal(new[] { "Level 2", "Level 1" }, Texts("UIBragLevel", "TextLevel"));
 
-		Find<UIBragLevel>("UIBragLevel").OnButtonBrag();
+		StringWriter log = new StringWriter();
+		TextWriter stdout = System.Console.Out;
+		System.Console.SetOut(log);
+		try {
+			Find<UIBragLevel>("UIBragLevel").OnButtonBrag();
+		} finally {
+			System.Console.SetOut(stdout);
+		}
+		Assert.Contains("Share (Facebook) subject 'Generic/ShareSubject' message 'Generic/ShareMessage' image none: done", log.ToString());
 		StandIn.Step(3);
 		Assert.False(UIMgr.IsOpen("UIBragLevel"));
 		Assert.True(UIMgr.IsOpen("UILevelSelect"));
@@ -199,6 +207,17 @@ public class FriendsTests : World, System.IDisposable
 		UIMgr.Open("UIFriendMatchResult");
 		StandIn.Step(2);
 		Assert.StartsWith(result, Texts("UIFriendMatchResult", "TextResult")[0]);
+	}
+
+	[Fact]
+	public void APlayerWithoutASignOpensTheFriendMatchFromTheMap()
+	{
+		Boot();
+		PressOK();   // the map's tutorial dialogue
+		Object.FindObjectOfType<UIMap>().OnFriendMatchBtn();
+		StandIn.Step(2);
+		Assert.Equal(new[] { "", "" }, Texts("UIFriendMatch", "TextSign"));
+		Assert.False(GameObject.Find("UIFriendMatch").transform.Find("Friend/ImagePhoto").gameObject.activeSelf);   // the end of its Start
 	}
 
 	[Fact]

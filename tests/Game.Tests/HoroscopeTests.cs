@@ -54,6 +54,23 @@ public class HoroscopeTests : World
 	}
 
 	[Fact]
+	public void AfterTheSettingsResetAPickedSignReachesTheBackend()
+	{
+		Boot(null);
+		Object.FindObjectOfType<UIMap>().GetComponent<UIHelper>().OpenUI("UISettings");
+		Object.FindObjectOfType<UISettings>().OnResetData();
+		Object.FindObjectOfType<UIMsgBoxYesNo>().OnButtonYes();
+		StandIn.Step(12);
+		UIMgr.Open("UISignChooser");
+		StandIn.Step(2);
+		Object.FindObjectOfType<UISignChooser>().OnPickSign("Virgo");
+
+		List<object> sent = null;
+		FlightSDK.Event.Query("signUpdate", true, true, "", (r, list) => sent = list);
+		Assert.Equal("Virgo", ((IDictionary<string, object>)((IDictionary<string, object>)Assert.Single(sent))["data"])["value"]);
+	}
+
+	[Fact]
 	public void PickingASignSavesAndSendsIt()
 	{
 		Boot(null);

@@ -34,6 +34,21 @@ public class InboxTests : World
 		Assert.DoesNotContain(MessageMgr.messages, m => m.requestId == "req-1");
 	}
 
+	// Each request reads as its kind; an accepted one stays gone on a new start.
+	[Fact]
+	public void AnAcceptedRequestDoesNotComeBackOnANewStart()
+	{
+		UIMessage[] rows = OpenInbox();
+		Assert.Equal(new[] { "Here is a life for you!", "Can you send me a life?" }, rows.Skip(1).Select(r => r.transform.Find("textMessage").GetComponent<UnityEngine.UI.Text>().text));
+		PlayerData.SetLife(3);
+		rows[1].OnAccept();
+		FBHelper.Logout();
+		StandIn.Reset();
+		Program.RegisterScenes();
+		Assert.Equal(2, OpenInbox().Length);
+		Assert.DoesNotContain(MessageMgr.messages, m => m.requestId == "req-1");
+	}
+
 	[Fact]
 	public void AcceptingAnAskSendsALifeAsAnAppRequest()
 	{
