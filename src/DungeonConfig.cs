@@ -53,9 +53,6 @@ public class DungeonConfig : ScriptableObject
             if (instance == null)
             {
                 instance = AssetBundleMgr.Load<DungeonConfig>("DungeonConfig");
-                // Rules are built only on the first load; Reload replaces the instance without
-                // calling InitRules, so rules stays null and OnWin, OnLose and OnComplete skip
-                // their rule hooks.
                 instance.InitRules();
             }
             return instance;
@@ -65,6 +62,7 @@ public class DungeonConfig : ScriptableObject
     public static void Reload()
     {
         instance = AssetBundleMgr.Load<DungeonConfig>("DungeonConfig");
+        instance.InitRules();
     }
 
     void InitRules()

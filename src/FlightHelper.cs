@@ -441,6 +441,7 @@ public class FlightHelper : MonoBehaviour
 		System.Action<FlightResponse> wipeOnlineData = (fr)=>{
 			if(string.IsNullOrEmpty(fr.Error)==false){
 				Log.Warning("FlightHelper::Load: Failed to wipe online data.");
+				loginInProgress = false;
 				return;
 			}
 

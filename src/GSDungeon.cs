@@ -40,9 +40,9 @@ public class GSDungeon : GameState {
     }
 
     public void OnDestroy() {
-        // Only the registered instance subscribes in Start, so only it unsubscribes here.
+        // Every instance subscribes in Start; only the registered one clears the static reference.
+        EventMgr.OnEvent -= OnEvent;
         if (instance == this) {
-            EventMgr.OnEvent -= OnEvent;
             instance = null;
         }
     }

@@ -152,7 +152,7 @@ public static class PlayerData {
     GlobalConfig config = GlobalConfig.Instance;
 
     // Data
-    inventory = new Inventory(new string[] { });
+    inventory = new Inventory(new string[] { "GEM", "COIN", "BST_FIRE", "BST_RAINBOW", "BST_BOMB", "BST_LINE", "BST_MOVES" });
     if(config != null) {
       life.Set(config.initialLife);
     }
@@ -451,6 +451,7 @@ public static class PlayerData {
     outDict["tutMBoxDone"] = tutMBoxDone;
 
     outDict["horoscopeSign"] = sign.ToString();
+    outDict["otherHoroscopeSign"] = otherSign.ToString();
 
     outDict["timeGateUnlock"] = timeGateUnlock;
     outDict["timeGateWaitSeconds"] = timeGateWaitSeconds;

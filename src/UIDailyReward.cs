@@ -144,7 +144,9 @@ public class UIDailyReward : MonoBehaviour
         Dictionary<string, string> payload = new Dictionary<string, string>();
         GameUtilSGX.AddPayloadProgress(ref payload);
         payload.Add("reward", productID);
-        SwrveHelper.Instance.NamedEvent(eventName, payload);
+        if (SwrveHelper.Instance != null && SwrveHelper.Instance.IsReady) {
+            SwrveHelper.Instance.NamedEvent(eventName, payload);
+        }
     }
     
     private IEnumerator OpenAndWaitForUICR(string uiName, Dictionary<string, object> payload)

@@ -77,6 +77,7 @@ public class UIDungeon : MonoBehaviour
     
     private void OnDestroy()
     {
+        FBHelper.OnUserLogin -= OnUserLogin;
         if (shareGroup != null) {
             Destroy(shareGroup);
         }

@@ -103,7 +103,7 @@ public class UIMapZoneGate : MonoBehaviour {
         // Marking the chunk by name in inventory stops the reward from being offered again, since
         // Init checks that entry.
         PlayerData.inventory.Inc("GEM", chunk.GetGemRewardValue());
-        PlayerData.inventory.Set(chunk.name, 1);
+        PlayerData.inventory.Set(chunk.name.Replace("(Clone)", string.Empty), 1);
         // Advances the current level past the zone gate and flags it so the map reacts when
         // refreshed.
         PlayerData.levelProgress.Current++;

@@ -205,7 +205,7 @@ public class UIStore : UITabbed {
 		if(contentHeight - scrollHeight == 0) return;
 
 		Vector2 pos = scrollRect.normalizedPosition;
-		pos.y = 1 - ( lastOffsetY / (contentHeight) );
+		pos.y = 1 - ( lastOffsetY / (contentHeight - scrollHeight) );
 		scrollRect.normalizedPosition = pos;
 	}
 

@@ -19,6 +19,7 @@ public class PlayerDataTests : World
 		PlayerData.SetLife(3);
 		PlayerData.SetLevelStar(1, 2);
 		PlayerData.SetSign("Leo");
+		PlayerData.SetTempSign("Aries");   // after the first save
 		PlayerData.Save();
 		Assert.DoesNotContain("COIN", File.ReadAllText(file));
 
@@ -33,6 +34,7 @@ public class PlayerDataTests : World
 		Assert.Equal(3, PlayerData.GetLife());
 		Assert.Equal(2, PlayerData.GetLevelStar(1));
 		Assert.Equal(Horoscope.Sign.Leo, PlayerData.GetSign());
+		Assert.Equal(Horoscope.Sign.Aries, PlayerData.GetTempSign());
 
 		PlayerData.Reset();
 		Assert.Equal(0, PlayerData.inventory.Get("COIN"));
