@@ -577,7 +577,7 @@ public class GSBubbleShoot : GameState {
         foreach (Animator animator in bucketAnimators) {
             Collider2D collider = animator.GetComponent<Collider2D>();
             if (collider == null) {
-                return;
+                continue;
             }
             collider.enabled = true;
         }
@@ -585,7 +585,7 @@ public class GSBubbleShoot : GameState {
         foreach (Animator animator in pachinkoAnimators) {
             Collider2D collider = animator.GetComponent<Collider2D>();
             if (collider == null) {
-                return;
+                continue;
             }
             collider.enabled = true;
         }

@@ -136,7 +136,12 @@ public class LayoutGrid
         // Repair width & height after changing the Hierarchy window.
         if (grid.Length != width * height)
         {
-            Resize(width, height);
+            // The inspector has already stored the new size while the cells keep the old one: the
+            // old width is taken from the length where the height divides it, else the old height.
+            int w = width, h = height;
+            if (h > 0 && grid.Length % h == 0) width = grid.Length / h;
+            else if (w > 0) height = grid.Length / w;
+            Resize(w, h);
         }
     }
 
@@ -214,6 +219,9 @@ public class LayoutGrid
         int pivotY = pivot.y;
         int offsetX = w - pivotX;
         int offsetY = h - pivotY;
+
+        // Clear the current grid first, as Copy does.
+        for (int i = 0; i < grid.Length; i++) grid[i] = 0;
 
         for (int i = 0; i < src.Height; i++)
         {
@@ -407,6 +415,13 @@ public class LayoutGrid
 
     public GridElem[] GetNeighbors(int x, int y)
     {
+        // A grid that Unity deserialized skipped the sized constructor, which fills the holder.
+        if (neighborsHolder == null || neighborsHolder[0] == null)
+        {
+            neighborsHolder = new GridElem[6];
+            for (int i = 0; i < neighborsHolder.Length; i++)
+                neighborsHolder[i] = new GridElem();
+        }
         // An odd row is shifted half a cell right, so its diagonal neighbours sit at x and x+1
         // instead of x-1 and x.
         neighborsHolder[0].SetXY(x - 1, y);

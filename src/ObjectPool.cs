@@ -70,7 +70,8 @@ public class ObjectPool : MonoBehaviour {
 		
 		GameObject go = free[free.Count-1]; // take tail elem
 		if (go == null) {
-			return null;
+			free.RemoveAt(free.Count-1); // drop the destroyed elem, try the next
+			return Get();
 		}
 		
 		free.RemoveAt(free.Count-1); // pop free elem

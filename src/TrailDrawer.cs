@@ -57,6 +57,7 @@ public class TrailDrawer : MonoBehaviour
     {
         foreach (GameObject go in pool)
         {
+            if (go == null) continue;
             go.transform.position = offScreen;
         }
     }
@@ -68,6 +69,7 @@ public class TrailDrawer : MonoBehaviour
 
         foreach (GameObject go in pool)
         {
+            if (go == null) continue;
             Animator anim = go.GetComponent<Animator>();
             if (anim != null)
                 anim.SetTrigger(type.ToString());
