@@ -66,10 +66,11 @@ public class GSMap : GameState
 
 	public void OnDestroy()
 	{
-		// Only the registered instance unsubscribes and clears the static reference.
+		// Every instance subscribes in Start; only the registered one clears the static reference.
+		Torrobex.Game.EventMgr.OnEvent -= OnEvent;
+		FlightHelper.OnLevelReachedUpdate -= OnLevelReachedUpdate;
 		if (instance == this)
 		{
-			Torrobex.Game.EventMgr.OnEvent -= OnEvent;
 			instance = null;
 		}
 	}
@@ -374,7 +375,7 @@ public class GSMap : GameState
 		}
 
 		Log.Debug("Wait for tutorial");
-		while (TutorialMgr.Instance.CurrentTutorial != null)
+		while (TutorialMgr.Instance != null && TutorialMgr.Instance.CurrentTutorial != null)
 		{
 			yield return new WaitForSeconds(.2f);
 		}

@@ -78,6 +78,7 @@ public class HoroscopeLoader : MonoBehaviour {
         }
 
         isDone = false;
+        error = null;
 
         int version = Horoscope.GetABVersion();
         string file = Horoscope.GetABFile();
@@ -100,6 +101,7 @@ public class HoroscopeLoader : MonoBehaviour {
 
         if (loadFromCache) {
                         // try to load old version cache (even though version number incremented)
+            if (www != null) www.Dispose();
             www = WWW.LoadFromCacheOrDownload(url, version);
             yield return www;
 
@@ -113,7 +115,7 @@ public class HoroscopeLoader : MonoBehaviour {
             }
 
             if (www.assetBundle == null) {
-                error = www.error;
+                error = "No asset bundle in " + url;
                 isDone = true;
                 Log.Error(error);
                 yield break;

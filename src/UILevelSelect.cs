@@ -121,6 +121,7 @@ public class UILevelSelect : MonoBehaviour {
     {
         AdsUtil.OnFinishedAd -= OnFinishedAd;
         PlayerData.onChanged -= OnDataChanged;
+        FBHelper.OnUserLogin -= OnUserLogin;
 
         // Paired with Register in Start; every event added in Start is removed here so no handler
         // outlives the screen.

@@ -85,11 +85,8 @@ public class UIMap : MonoBehaviour
     }
 
     //-------------------------------------------------------------------------
-    void Destroy()
+    void OnDestroy()
     {
-        // Unity never calls a method named Destroy as a message (the callback is OnDestroy), so
-        // these unsubscribes do not run on their own and the static events keep referencing this
-        // object.
         MessageMgr.OnMessagesUpdate -= OnMessagesUpdate;
         PlayerData.onChanged -= OnDataChanged;
     }
@@ -115,7 +112,7 @@ public class UIMap : MonoBehaviour
         // If player has played the game enough to reach
         // the minimum level to unlock timed reward,
         // then we activate it.
-        if(!PlayerData.TimedChestActive && 
+        if(!PlayerData.TimedChestActive && GlobalConfig.Instance != null &&
             PlayerData.levelProgress.Reached >= GlobalConfig.Instance.timedRewardLevel)
         {
             // Once set, the flag is never cleared here, so the reward button stays available even

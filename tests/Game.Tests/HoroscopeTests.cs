@@ -207,6 +207,7 @@ public class HoroscopeTests : World
 
 		Assert.Equal("Back online.", Child(ui, "textHoroscope").text);
 		Assert.Equal(version + 1, Horoscope.GetABVersion());
+		Assert.Null(HoroscopeLoader.Instance.Error);
 	}
 
 	[Fact]

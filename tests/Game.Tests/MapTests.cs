@@ -254,4 +254,27 @@ public class MapTests : World
 		howTo.OnBtnNext();
 		Assert.Equal(2, Field<int>(howTo, "index"));
 	}
+
+	static System.Delegate Handlers(System.Type type, string field)
+	{
+		return (System.Delegate)type.GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static).GetValue(null);
+	}
+
+	// A level's Play, its return to the map: the old map's objects keep no handler on the game's static events.
+	[Fact]
+	public void BackOnTheMapNoHandlerOfTheOldMapIsLeft()
+	{
+		StartToMap();
+		DismissTutorial();
+		GSMap.Instance.GetChunks()[0].GetNode(0).GetComponentInChildren<MapButton>().OnClick();
+		Object.FindObjectOfType<UILevelSelect>().OnPlay();
+		StandIn.Step(60);
+		GSBubbleShoot.Instance.ReturnToMap();
+		StandIn.Step(60);
+		Assert.Equal("Map", StandIn.ActiveScene);
+
+		foreach (System.Delegate events in new[] { PlayerData.onChanged, EventMgr.OnEvent,
+			Handlers(typeof(MessageMgr), "onMessagesUpdate"), Handlers(typeof(FlightHelper), "onLevelReachedUpdate") })
+			Assert.All(events.GetInvocationList(), h => Assert.False(h.Target is Object o && o == null));
+	}
 }
