@@ -25,7 +25,7 @@ public class AchievementsMgr
     public static void Reset()
     {
         // Clears in-memory state only. Nothing is saved.
-        achievementsProgress=new Dictionary<Achievement.Event, int>();;
+        achievementsProgress=new Dictionary<Achievement.Event, int>();
         achievementsDone=new List<string>();
     }
 
@@ -184,9 +184,9 @@ public class AchievementsMgr
         {
             achievementsDone = new List<string>();
         }
-        string item = AchievementToID(a);
-        achievementsDone.Add(item);
-        Log.Debug("Congratulations! You've accomplished {0} with id {1} and achievId {2}", I2LocUtil.Get(a.locName), item, a.gPlayGamesID);
+        string id = AchievementToID(a);
+        achievementsDone.Add(id);
+        Log.Debug("Congratulations! You've accomplished {0} with id {1} and achievId {2}", I2LocUtil.Get(a.locName), id, a.gPlayGamesID);
     }
 
     private static void CheckForAccomplish(Achievement.Event ae, int value)
@@ -205,7 +205,7 @@ public class AchievementsMgr
         {
             return;
         }
-        string text = null;
+        string id = null;
         if (achievementsDone == null)
         {
             achievementsDone = new List<string>();
@@ -213,21 +213,21 @@ public class AchievementsMgr
         // Each ID is accomplished once, and IDs already in the done list are skipped.
         foreach (Achievement item in achievements)
         {
-            text = AchievementToID(item);
-            bool flag = false;
-            using (List<string>.Enumerator enumerator2 = achievementsDone.GetEnumerator())
+            id = AchievementToID(item);
+            bool isDone = false;
+            using (List<string>.Enumerator enumerator = achievementsDone.GetEnumerator())
             {
-                while (enumerator2.MoveNext())
+                while (enumerator.MoveNext())
                 {
-                    if (!text.Equals(enumerator2.Current))
+                    if (!id.Equals(enumerator.Current))
                     {
                         continue;
                     }
-                    flag = true;
+                    isDone = true;
                     break;
                 }
             }
-            if (!flag)
+            if (!isDone)
             {
                 // Marked done before the report result arrives, so a failed report is not sent
                 // again from here. Entries without a Play Games ID are still marked done.
