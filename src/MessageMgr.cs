@@ -130,9 +130,9 @@ public static class MessageMgr
 		}
 
 		// add requests
-		for(int i1 = 0; i1 < Game.FBHelper.requests.Count; i1++)
+		for(int i = 0; i < Game.FBHelper.requests.Count; i++)
 		{
-			Game.FBHelper.RequestData request = Game.FBHelper.requests[i1];
+			Game.FBHelper.RequestData request = Game.FBHelper.requests[i];
 			if(request == null)
 				continue;
 
