@@ -74,8 +74,8 @@ public class APIMgr {
 			}
 
 			var response = request.response;
-			var dictTrial = Json.Deserialize(response.Text) as Dictionary<string, object>;
-			bool isCompatible = (bool)dictTrial["is_compatible"];
+			var dictVersion = Json.Deserialize(response.Text) as Dictionary<string, object>;
+			bool isCompatible = (bool)dictVersion["is_compatible"];
 			callback(apiResponse, isCompatible);
 		};
 
