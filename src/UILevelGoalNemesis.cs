@@ -24,8 +24,7 @@ public class UILevelGoalNemesis : MonoBehaviour {
     /// closes itself after secsToAutoClose seconds.
     /// </summary>
     void Start () {
-		GameObject go = firstLevelToast;
-		go.SetActive(true);
+		firstLevelToast.SetActive(true);
 		object message;
 		GetComponent<Torrobex.Game.UIHelper>().GetPayload().TryGetValue("message", out message);
 		toastMessage.text = message.ToString();

@@ -19,8 +19,7 @@ public class UILevelGoalNemesisModal : MonoBehaviour {
     /// Same as the Nemesis toast but with no timer, so it stays open until closed elsewhere.
     /// </summary>
     void Start () {
-		GameObject go = firstLevelToast;
-		go.SetActive(true);
+		firstLevelToast.SetActive(true);
 		object message;
 		GetComponent<Torrobex.Game.UIHelper>().GetPayload().TryGetValue("message", out message);
 		toastMessage.text = message.ToString();
