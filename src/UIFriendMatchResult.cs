@@ -90,7 +90,7 @@ public class UIFriendMatchResult : MonoBehaviour {
 		}
 
 		// create
-		shareGroup = GameObject.Instantiate(sharePrefab) as GameObject;
+		shareGroup = GameObject.Instantiate(sharePrefab);
 		if (shareGroup == null) {
 			return;
 		}

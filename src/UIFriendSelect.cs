@@ -152,7 +152,7 @@ public class UIFriendSelect : MonoBehaviour {
 
 			// Friends with no sign or an empty sign are left out, since no match can be made
 			// without one.
-			GameObject go = GameObject.Instantiate(friendPrefab.gameObject) as GameObject;
+			GameObject go = GameObject.Instantiate(friendPrefab.gameObject);
 			go.transform.SetParent(friendPrefab.transform.parent);
 			go.transform.ResetLocal();
 			go.SetActive(true);

@@ -72,7 +72,7 @@ public class UIGiftIdea : MonoBehaviour {
 		}
 		
 		// create
-		shareGroup = GameObject.Instantiate(sharePrefab) as GameObject;
+		shareGroup = GameObject.Instantiate(sharePrefab);
 		if (shareGroup == null) {
 			return;
 		}
