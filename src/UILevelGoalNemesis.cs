@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Torrobex.Game.Nemesis;
 using Torrobex.Game;
 using UnityEngine.UI;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Torrobex.Game.Nemesis;
 using UnityEngine.UI;
 
 public class UILevelGoalNemesisModal : MonoBehaviour {

@@ -187,5 +187,3 @@ public class Nemesis
 		if (OnGameOver != null) OnGameOver();
 	}
 }
-
-namespace Torrobex.Game.Nemesis { }
