@@ -158,7 +158,7 @@ public class GSDungeon : GameState {
 
     private void OnEvent(int id, object payload) {
         switch (id) {
-            case 1:
+            case EventType.MapButtonClick:
                 OnMapButtonClick((MapButtonClickArgs)payload);
                 break;
         }

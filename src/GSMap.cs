@@ -1037,7 +1037,7 @@ public class GSMap : GameState
 
 	private void OnEvent(int id, object payload)
 	{
-		if (id == 1)
+		if (id == EventType.MapButtonClick)
 		{
 			OnMapButtonClick((MapButtonClickArgs)payload);
 		}
