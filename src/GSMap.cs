@@ -771,7 +771,7 @@ public class GSMap : GameState
 			if (chunk == null)
 				continue;
 
-			GameObject go = (GameObject) Instantiate(prefab);
+			GameObject go = Instantiate(prefab);
 			MapChunk addedChunk = MapUtil.AddMapChunk(mapContent, go);
 			addedChunk.SetDecalSpawnerReference(decalSpawner);
 			addedChunk.IsDungeon = false;
@@ -817,7 +817,7 @@ public class GSMap : GameState
 		if (goAsset == null)
 			return null;
 	
-		GameObject goNew = (GameObject) Instantiate(goAsset);
+		GameObject goNew = Instantiate(goAsset);
 		if (goNew == null)
 			return null;
 
@@ -864,7 +864,7 @@ public class GSMap : GameState
 		if (assetEndBlocker == null)
 			return;
 		
-		GameObject goNew = (GameObject) Instantiate(assetEndBlocker);
+		GameObject goNew = Instantiate(assetEndBlocker);
 		MapChunk chunk = MapUtil.AddMapChunk(mapContent, goNew);
 		chunk.IsDungeon = false;
 		// The end blocker is added to chunks, so it takes part in level ranges and next-chunk
@@ -987,7 +987,7 @@ public class GSMap : GameState
 			if(Game.Util.Find(node.gameObject, "FriendMarker") != null)
 				continue;
 			
-			GameObject go = (GameObject) Instantiate(friendMarker.gameObject);
+			GameObject go = Instantiate(friendMarker.gameObject);
 			if (go == null)
 				continue;
 			

@@ -214,7 +214,7 @@ public class UIDungeon : MonoBehaviour
             if (prize == null) {
                 continue;
             }
-            GameObject obj = (GameObject)GameObject.Instantiate(prizeItem);
+            GameObject obj = GameObject.Instantiate(prizeItem);
             if (obj == null) {
                 continue;
             }

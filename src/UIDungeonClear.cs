@@ -89,7 +89,7 @@ public class UIDungeonClear : MonoBehaviour {
 			if (prize == null) {
 				continue;
 			}
-			GameObject go = GameObject.Instantiate(prizeItem) as GameObject;
+			GameObject go = GameObject.Instantiate(prizeItem);
 			if (go == null) {
 				continue;
 			}

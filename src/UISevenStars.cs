@@ -166,7 +166,7 @@ public class UISevenStars : MonoBehaviour
 		// for scrolling.
 		for (int count = 7, i = 0; i < count; i++)
 		{
-			GameObject go = Instantiate(levelPrefab) as GameObject;
+			GameObject go = Instantiate(levelPrefab);
 			if (go == null)
 			{
 				continue;
@@ -200,7 +200,7 @@ public class UISevenStars : MonoBehaviour
 		{
 			return;
 		}
-		shareGroup = Instantiate(sharePrefab) as GameObject;
+		shareGroup = Instantiate(sharePrefab);
 		if (shareGroup == null)
 		{
 			return;
@@ -264,7 +264,7 @@ public class UISevenStars : MonoBehaviour
 			}
 			else
 			{
-				GameObject go = Instantiate(goalsPrefab) as GameObject;
+				GameObject go = Instantiate(goalsPrefab);
 				go.transform.SetParent(contentGoals);
 				go.transform.ResetLocal();
 				goal = go.GetComponent<UISevenStarsGoal>();

@@ -43,7 +43,7 @@ public class UISevenStarsReward : MonoBehaviour
 			}
 			else
 			{
-				GameObject go = Instantiate(goalsPrefab) as GameObject;
+				GameObject go = Instantiate(goalsPrefab);
 				go.transform.SetParent(goalsParent);
 				go.transform.ResetLocal();
 				goal = go.GetComponent<UISevenStarsGoal>();
