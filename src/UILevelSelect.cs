@@ -207,8 +207,8 @@ public class UILevelSelect : MonoBehaviour {
             PlayerData.inventory.Inc("GEM", kv.Value);
             // Always takes back one unit even if more were bought, and the recorded cost is zero
             // for tutorial purchases.
-            PlayerData.inventory.Inc(kv.Key.ToString(), -1);
-            Log.Debug("UILevelSelect: refunding {0}, cost {1}", kv.Key.ToString(), kv.Value);
+            PlayerData.inventory.Inc(kv.Key, -1);
+            Log.Debug("UILevelSelect: refunding {0}, cost {1}", kv.Key, kv.Value);
         }
 
     }
@@ -321,7 +321,7 @@ public class UILevelSelect : MonoBehaviour {
 
         // Cost is item cost times quantity, e.g. 30 gems times 2 is 60; tutorial purchases cost
         // nothing.
-        int cost = (int)purchasing.cost * quantity;
+        int cost = purchasing.cost * quantity;
 
         // Charge only if this is not tutorial
         if (GameUtilSGX.IsBoostTutorial(param.type))
