@@ -151,9 +151,9 @@ public class UIMapZoneGate : MonoBehaviour {
         if (buttonClose != null)
             buttonClose.gameObject.SetActive(!canUnlock);
 
-        int stars_min = chunk.GetLevelMin();
-        int stars_max = chunk.GetLevelMax();
-        currentStars = PlayerData.CountStars (stars_min, stars_max);
+        int firstLevel = chunk.GetLevelMin();
+        int lastLevel = chunk.GetLevelMax();
+        currentStars = PlayerData.CountStars (firstLevel, lastLevel);
         chunkStars = chunk.GetStarsNeeded();
 
         // Prevent overflow
@@ -198,13 +198,13 @@ public class UIMapZoneGate : MonoBehaviour {
             if (currentStars < chunkStars)
             {
                 // Level range is shown one-based, as levelMax above.
-                int stars_min1 = chunk.GetLevelMin() + 1;
-                int stars_max1 = chunk.GetLevelMax() + 1;
+                int firstLevelShown = chunk.GetLevelMin() + 1;
+                int lastLevelShown = chunk.GetLevelMax() + 1;
                 textStarsLeft.text = I2LocUtil.GetParam (locStarsLeft, new string[]
                     {
                         (chunkStars - currentStars).ToString(),
-                        stars_min1.ToString(),
-                        stars_max1.ToString()
+                        firstLevelShown.ToString(),
+                        lastLevelShown.ToString()
                     }
                 );
                 textStarsLeft.gameObject.SetActive (true);
