@@ -208,10 +208,10 @@ public class UISevenStars : MonoBehaviour
 
 		share = shareGroup.GetComponentInChildren<UIDungeonShare>();
 
-		Camera sec = shareGroup.GetComponentInChildren<Camera>();
-		if (sec != null)
+		Camera cam = shareGroup.GetComponentInChildren<Camera>();
+		if (cam != null)
 		{
-			shareRT = sec.targetTexture;
+			shareRT = cam.targetTexture;
 		}
 
 		// The argument 50 is passed unchanged to FixTextsIfChinese.
