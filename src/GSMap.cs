@@ -1069,8 +1069,8 @@ public class GSMap : GameState
 			{
 				// The event number is one higher than the clicked level, so levels 0 to 9 fire
 				// events 1 to 10, each at most once.
-				string SwrveEvent = "Tutorial.Loadout." + ((level + 1));
-				swrveHelper.NamedEventTriggerOnce(SwrveEvent);
+				string swrveEvent = "Tutorial.Loadout." + (level + 1);
+				swrveHelper.NamedEventTriggerOnce(swrveEvent);
 			}
 		}
 		else // move marker to new level
