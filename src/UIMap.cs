@@ -277,7 +277,7 @@ public class UIMap : MonoBehaviour
         if(lifePlus != null)
             lifePlus.gameObject.SetActive(!isMax);
 
-        // NONE means no sign chosen; the quest image then keeps whatever sprite it already has.
+        // Sign.Null means no sign chosen; the quest image then keeps whatever sprite it already has.
         if(imageQuest != null && PlayerData.GetSign() != Horoscope.Sign.Null)
             imageQuest.sprite = HoroscopeConfig.Instance.GetSprite(PlayerData.GetSign());
     }
