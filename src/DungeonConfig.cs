@@ -85,8 +85,7 @@ public class DungeonConfig : ScriptableObject
     {
         SwrveHelper swrve = SwrveHelper.Instance;
         List<Prize> newPrizes = new List<Prize>();
-        if (swrve == null ||
-            newPrizes == null)
+        if (swrve == null)
         {
             return;
         }
@@ -94,28 +93,25 @@ public class DungeonConfig : ScriptableObject
         string attrGroup = "DungeonPrizes";
         // Prizes are read as Prize0Type/Prize0Count, Prize1..., and the loop stops at the first
         // index with no type or with a count of zero or less.
-        for (int i=-1; ;)
+        for (int i = 0; ; i++)
         {
-            i++;
-            {
-                string typeAttr = "Prize" + i + "Type";
-                string countAttr = "Prize" + i + "Count";
+            string typeAttr = "Prize" + i + "Type";
+            string countAttr = "Prize" + i + "Count";
 
-                string attrValueType = swrve.GetResourceAttribute(attrGroup, typeAttr, string.Empty);
-                int    attrValueCount = swrve.GetResourceAttribute(attrGroup, countAttr, 0);
-                if (string.IsNullOrEmpty(attrValueType))
-                {
-                    break;
-                }
-                if (attrValueCount <= 0)
-                {
-                    break;
-                }
-                Prize prize = new Prize();
-                prize.Type = this.ConvertToPrize(attrValueType);
-                prize.Count = attrValueCount;
-                newPrizes.Add(prize);
+            string attrValueType = swrve.GetResourceAttribute(attrGroup, typeAttr, string.Empty);
+            int    attrValueCount = swrve.GetResourceAttribute(attrGroup, countAttr, 0);
+            if (string.IsNullOrEmpty(attrValueType))
+            {
+                break;
             }
+            if (attrValueCount <= 0)
+            {
+                break;
+            }
+            Prize prize = new Prize();
+            prize.Type = this.ConvertToPrize(attrValueType);
+            prize.Count = attrValueCount;
+            newPrizes.Add(prize);
         }
         // An empty remote list keeps the prizes set in the asset.
         if (newPrizes.Count > 0)
