@@ -28,30 +28,26 @@ public class AchievementsConfig : ScriptableObject
     public List<Achievement> GetAchievements(Achievement.Event ae, int value, bool exactValue = false)
     {
         List<Achievement> list = new List<Achievement>();
-        using (List<Achievement>.Enumerator enumerator = achievements.GetEnumerator())
+        foreach (Achievement current in achievements)
         {
-            while (enumerator.MoveNext())
+            if (current == null)
             {
-                Achievement current = enumerator.Current;
-                if (current == null)
-                {
-                    continue;
-                }
-                if (current.eventType != ae)
-                {
-                    continue;
-                }
-                if (exactValue && current.intValue != value)
-                {
-                    continue;
-                }
-                if (current.intValue > value)
-                {
-                    continue;
-                }
-                list.Add(current);
+                continue;
             }
-            return list;
+            if (current.eventType != ae)
+            {
+                continue;
+            }
+            if (exactValue && current.intValue != value)
+            {
+                continue;
+            }
+            if (current.intValue > value)
+            {
+                continue;
+            }
+            list.Add(current);
         }
+        return list;
     }
 }

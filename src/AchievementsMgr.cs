@@ -89,10 +89,8 @@ public class AchievementsMgr
         {
             achievementsProgress = new Dictionary<Achievement.Event, int>();
         }
-        IDictionaryEnumerator enumerator = dict.GetEnumerator();
-        while (enumerator.MoveNext())
+        foreach (DictionaryEntry dictionaryEntry in dict)
         {
-            DictionaryEntry dictionaryEntry = (DictionaryEntry)enumerator.Current;
             // Keys must parse as events and values as integers. A bad key, a bad number or an
             // event already present throws, so load only into empty progress, for example after
             // Reset.
@@ -113,10 +111,8 @@ public class AchievementsMgr
             achievementsDone = new List<string>();
         }
         string text = string.Empty;
-        IEnumerator enumerator = list.GetEnumerator();
-        while (enumerator.MoveNext())
+        foreach (object current in list)
         {
-            object current = enumerator.Current;
             if (current == null)
             {
                 // A null entry stops the load. Later entries are skipped and the closing log is
@@ -215,17 +211,14 @@ public class AchievementsMgr
         {
             id = AchievementToID(item);
             bool isDone = false;
-            using (List<string>.Enumerator enumerator = achievementsDone.GetEnumerator())
+            foreach (string done in achievementsDone)
             {
-                while (enumerator.MoveNext())
+                if (!id.Equals(done))
                 {
-                    if (!id.Equals(enumerator.Current))
-                    {
-                        continue;
-                    }
-                    isDone = true;
-                    break;
+                    continue;
                 }
+                isDone = true;
+                break;
             }
             if (!isDone)
             {
