@@ -553,9 +553,7 @@ public class Cannon : MonoBehaviour {
 		BubbleType[] act = layout.GetUniqueTypes ();
 		BubbleType[] boostTypes = GameUtilSGX.GetBoostBubbleTypes ();
 
-		// Replaced by the result of Concat on the next line.
-		BubbleType[] actwBoost = new BubbleType[act.Length + boostTypes.Length];
-		actwBoost = act.Concat(boostTypes).ToArray();
+		BubbleType[] actwBoost = act.Concat(boostTypes).ToArray();
 
 		int count = actwBoost.Length;
 		if (count <= 0) {	//SGX uses boost bubble, count could be 0 if negative
