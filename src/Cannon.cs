@@ -544,7 +544,7 @@ public class Cannon : MonoBehaviour {
 		}
 	}
 
-	private void OnBubblesReduced(int poppped, int detached){
+	private void OnBubblesReduced(int popped, int detached){
 		//sanity check, if level is already win
 		if (layout.IsLevelWin())
 			return;
