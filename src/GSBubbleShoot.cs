@@ -183,16 +183,14 @@ public class GSBubbleShoot : GameState {
     void Start() {
         InitZoe();
 
-        bool singlePlayer = true;
+        bool isDuel = true;
         // Set on every scene load so a popup never sees the flag from a previous duel.
         hasFinishedLevel = false;  //initialize it here.
 
-        // The local flag is the reverse of the call. IsSinglePlayer() true sets it false, so the
-        // solo setup below runs.
         if (NemesisUtil.IsSinglePlayer()) {
-            singlePlayer = false;
+            isDuel = false;
         }
-        if (!singlePlayer) {
+        if (!isDuel) {
             // Cleared before subscribing so only quests finished during this level reach the win
             // screens.
             questsCompleted.Clear();
