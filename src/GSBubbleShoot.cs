@@ -1113,16 +1113,15 @@ public class GSBubbleShoot : GameState {
                     hasHoroscope = true;
 
                     // show horoscope quests as seen already
-                    Quest qTmp = q;
-                    qTmp.SetIsSeen(true);
+                    q.SetIsSeen(true);
                     if (payload != null) {
                         if (payload.ContainsKey("quest")) {
-                            payload["quest"] = qTmp;
+                            payload["quest"] = q;
                         } else {
-                            payload.Add("quest", qTmp);
+                            payload.Add("quest", q);
                         }
 
-                        payload["questHoroscope"] = qTmp;
+                        payload["questHoroscope"] = q;
                     }
 
                     // A player with no sign yet gets the starting gems and full lives, then picks
