@@ -157,18 +157,18 @@ public class LayoutGrid
             for (int j = 0; j < width && j < w; j++)
             {
                 // Starting index is independent of width.
-                int srcIdx = i * w + j;
+                int dstIdx = i * w + j;
 
                 // Clip the layout for odd rows.
                 if (i % 2 == 1 && j >= width - 1)
                 {
-                    newgrid[srcIdx] = 0;
+                    newgrid[dstIdx] = 0;
                     break;
                 }
 
-                // Destination index, may exceed the layout width.
-                int dstIdx = GetIndex(j, i);
-                newgrid[srcIdx] = grid[dstIdx];
+                // Source index, in the old width.
+                int srcIdx = GetIndex(j, i);
+                newgrid[dstIdx] = grid[srcIdx];
             }
         }
         grid = newgrid;
