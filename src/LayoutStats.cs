@@ -30,7 +30,7 @@ public class LayoutStats
     {
         // Non-normal types are not counted.
         if (!Bubble.IsNormalBubble(t)) return;
-        normalBubbles[(int)t] += (int)count;
+        normalBubbles[(int)t] += count;
     }
 
     public override string ToString()
