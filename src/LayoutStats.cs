@@ -65,10 +65,10 @@ public class LayoutStats
         set.Clear();
         for (int i = 2; i <= 6; i++)
         {
-            ValWeight<BubbleType> list = new ValWeight<BubbleType>();
-            list.val = (BubbleType)i;
-            list.weight = (uint)normalBubbles[i];
-            set.Add(list);
+            ValWeight<BubbleType> entry = new ValWeight<BubbleType>();
+            entry.val = (BubbleType)i;
+            entry.weight = (uint)normalBubbles[i];
+            set.Add(entry);
         }
     }
 }
