@@ -183,14 +183,14 @@ public class GSBubbleShoot : GameState {
     void Start() {
         InitZoe();
 
-        bool isDuel = true;
+        bool isNemesisGame = true;
         // Set on every scene load so a popup never sees the flag from a previous duel.
         hasFinishedLevel = false;  //initialize it here.
 
         if (NemesisUtil.IsSinglePlayer()) {
-            isDuel = false;
+            isNemesisGame = false;
         }
-        if (!isDuel) {
+        if (!isNemesisGame) {
             // Cleared before subscribing so only quests finished during this level reach the win
             // screens.
             questsCompleted.Clear();
