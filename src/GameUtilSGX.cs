@@ -72,7 +72,7 @@ public static partial class GameUtilSGX
         if (bgPrefab == null)
             return null;
 
-        GameObject bg = Object.Instantiate(bgPrefab) as GameObject;
+        GameObject bg = Object.Instantiate(bgPrefab);
         bg.SetActive(false);
         Object.DontDestroyOnLoad(bg);
         bgPool.Add(bg);

@@ -59,7 +59,7 @@ public class UICheat : MonoBehaviour
             return;
         }
         foreach (Tutorial t in tc.tutorials) {
-            GameObject go = (GameObject)GameObject.Instantiate(buttonPrefab.gameObject);
+            GameObject go = GameObject.Instantiate(buttonPrefab.gameObject);
             go.transform.SetParent(buttonsParent);
             go.transform.localScale = Vector3.one;
             // The object name carries the tutorial name, and OnTutorialClick strips the "Tutorial
@@ -114,7 +114,7 @@ public class UICheat : MonoBehaviour
             if (string.IsNullOrEmpty(uiName)) {
                 continue;
             }
-            GameObject go = (GameObject)GameObject.Instantiate(buttonPrefab.gameObject);
+            GameObject go = GameObject.Instantiate(buttonPrefab.gameObject);
             go.transform.SetParent(buttonsParent);
             go.transform.localScale = Vector3.one;
             go.name = "OpenUI" + uiName;
@@ -247,7 +247,7 @@ public class UICheat : MonoBehaviour
         for (int i = 0; i < tabs; i++) {
             tabsStr += "\t";
         }
-        Text t = GameObject.Instantiate(textTemplate) as Text;
+        Text t = GameObject.Instantiate(textTemplate);
         // With the defaults, label "Sign" and text "Leo" become "Sign:\t\t\t\tLeo".
         t.text = label + delimiter + tabsStr + text;
         t.resizeTextForBestFit = true;

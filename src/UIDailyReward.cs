@@ -84,7 +84,7 @@ public class UIDailyReward : MonoBehaviour
                 continue;
             }
             // Instantiate the prefab item.
-            GameObject obj = (GameObject)GameObject.Instantiate(itemPrefab);
+            GameObject obj = GameObject.Instantiate(itemPrefab);
             if (obj == null) { 
                 continue;
             }

@@ -24,7 +24,7 @@ public class UIPrizeGroup : MonoBehaviour
             Prize prize = prizes[i];
             if (prize == null)
                 continue;
-            GameObject go = (GameObject)Instantiate(itemTemplate.gameObject);
+            GameObject go = Instantiate(itemTemplate.gameObject);
             go.transform.SetParent(itemTemplate.transform.parent, false);
             go.GetComponent<UIPrizeItem>().Fill(IconConfig.Instance.GetIcon(prize.TypeID), prize.Count, i != prizes.Count - 1);
             go.SetActive(true);

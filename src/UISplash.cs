@@ -35,7 +35,7 @@ public class UISplash : MonoBehaviour
 		GameObject prefab = Resources.Load<GameObject>(uiLoadingPath);
 		if (prefab != null)
 		{
-			uiLoading = GameObject.Instantiate(prefab) as GameObject;
+			uiLoading = GameObject.Instantiate(prefab);
 			if (uiLoading != null)
 			{
 				uiLoading.SetActive(false);

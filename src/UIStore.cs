@@ -74,7 +74,7 @@ public class UIStore : UITabbed {
 
 
 			//Instantiate and add to relevant VerticalLayoutGroup
-			GameObject obj = (GameObject)GameObject.Instantiate(itemTemplate.gameObject);
+			GameObject obj = GameObject.Instantiate(itemTemplate.gameObject);
 			if(obj == null) continue;
 		
 			//Getting Item component fails?
