@@ -58,31 +58,31 @@ public class LevelProgress
 		if (dict == null)
 			return;
 		
-		IList list1 = null;
-		IList list2 = null;
+		IList progressList = null;
+		IList highScoreList = null;
         
         // A direct cast, so the stored value must be a boxed int; a long or double here throws.
         if (dict.Contains("current"))
             Current = (int)dict["current"];
         if (dict.Contains("progress"))
-			list1 = (IList)dict["progress"];
+			progressList = (IList)dict["progress"];
         if (dict.Contains("highScores"))
-			list2 = (IList)dict["highScores"];
+			highScoreList = (IList)dict["highScores"];
         
-        if (list1 != null)
+        if (progressList != null)
         {
             progress.Clear();
             // Each element is unboxed as int, so a list holding other number types throws.
-            foreach (int i in list1)
+            foreach (int i in progressList)
             {
                 progress.Add(i);
             }
         }
         
-        if (list2 != null)
+        if (highScoreList != null)
         {
             highScores.Clear();
-			foreach (int i in list2)
+			foreach (int i in highScoreList)
 			{
                 highScores.Add(new SecureInt(i));
 			}
