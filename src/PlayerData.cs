@@ -378,12 +378,12 @@ public static class PlayerData {
       otherSign = Horoscope.GetSign(otherSignName);
     }
 
-    IList levelProgDict = SaveUtil.Get<IList>(dict, "levelProg"),
-          highScoreDict = SaveUtil.Get<IList>(dict, "levelHighScore");
+    IList levelProgList = SaveUtil.Get<IList>(dict, "levelProg"),
+          highScoreList = SaveUtil.Get<IList>(dict, "levelHighScore");
     // Old saves that still hold levelProg and levelHighScore are converted; in that case
     // dungeonProgress is not loaded.
-    if(levelProgDict != null &&  highScoreDict != null) {
-      levelProgress.LoadLegacy(levelProgDict, highScoreDict, levelCurrent);
+    if(levelProgList != null &&  highScoreList != null) {
+      levelProgress.LoadLegacy(levelProgList, highScoreList, levelCurrent);
     } else {
       IDictionary progDict = SaveUtil.Get<IDictionary>(dict, "levelProgress");
       levelProgress.Load(progDict);
@@ -755,15 +755,15 @@ public static class PlayerData {
 
     // Clamps the requested life into the range 0 to config.maxLife. Without config, nothing is
     // changed.
-    int maxLife = value;
-    if (maxLife > config.maxLife) {
-      maxLife = config.maxLife;
+    int newLife = value;
+    if (newLife > config.maxLife) {
+      newLife = config.maxLife;
     }
-    if (maxLife < 0) {
-      maxLife = 0;
+    if (newLife < 0) {
+      newLife = 0;
     }
 
-    life.Set(maxLife);
+    life.Set(newLife);
 
     // An empty timestamp means the refill clock was idle because life was full; start it now so
     // the lost life begins refilling from this moment.
