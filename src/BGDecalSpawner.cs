@@ -24,7 +24,7 @@ public class BGDecalSpawner : MonoBehaviour
 		GameObject clone;
 		if (!spawned.TryGetValue(decal, out clone))
 		{
-			clone = (GameObject) Instantiate(decal);
+			clone = Instantiate(decal);
 			clone.transform.SetParent(transform);
 			clone.transform.ResetLocal();
 			spawned.Add(decal, clone);

@@ -32,7 +32,7 @@ public class ObjectPool : MonoBehaviour {
 	{
 		for (int i = 0; i < count; ++i) {
 			// create clone
-			GameObject clone = Instantiate(prefab) as GameObject;
+			GameObject clone = Instantiate(prefab);
 			if (clone == null) {
 				continue; // with next element
 			}
