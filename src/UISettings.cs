@@ -31,11 +31,11 @@ public class UISettings : MonoBehaviour
 		if (toggleMusic != null)
 		{
 			// A missing preference defaults to 1, so music and sound start on for a new install.
-			toggleMusic.isOn = PlayerPrefs.GetInt("BGM", 1) == 0 ? false : true;
+			toggleMusic.isOn = PlayerPrefs.GetInt("BGM", 1) != 0;
 		}
 		if (toggleSFX != null)
 		{
-			toggleSFX.isOn = PlayerPrefs.GetInt("SFX", 1) == 0 ? false : true;
+			toggleSFX.isOn = PlayerPrefs.GetInt("SFX", 1) != 0;
 		}
 
 		Refresh();
