@@ -48,7 +48,7 @@ namespace UnityEngine
 		static Store store;
 
 		static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
-		static Store S {
+		static Store Prefs {
 			get {
 				if (store == null) store = File.Exists(FilePath) ? JsonConvert.DeserializeObject<Store>(File.ReadAllText(FilePath)) : new Store();
 				return store;
@@ -56,14 +56,14 @@ namespace UnityEngine
 		}
 		internal static void Drop() { store = null; }
 
-		public static int GetInt(string key, int defaultValue = 0) { return S.ints.TryGetValue(key, out int v) ? v : defaultValue; }
-		public static string GetString(string key, string defaultValue = "") { return S.strings.TryGetValue(key, out string v) ? v : defaultValue; }
-		public static void SetInt(string key, int value) { Remove(key); S.ints[key] = value; Save(); }
-		public static void SetString(string key, string value) { Remove(key); S.strings[key] = value; Save(); }
-		public static bool HasKey(string key) { return S.ints.ContainsKey(key) || S.strings.ContainsKey(key); }
+		public static int GetInt(string key, int defaultValue = 0) { return Prefs.ints.TryGetValue(key, out int v) ? v : defaultValue; }
+		public static string GetString(string key, string defaultValue = "") { return Prefs.strings.TryGetValue(key, out string v) ? v : defaultValue; }
+		public static void SetInt(string key, int value) { Remove(key); Prefs.ints[key] = value; Save(); }
+		public static void SetString(string key, string value) { Remove(key); Prefs.strings[key] = value; Save(); }
+		public static bool HasKey(string key) { return Prefs.ints.ContainsKey(key) || Prefs.strings.ContainsKey(key); }
 		public static void DeleteAll() { store = new Store(); Save(); }
-		public static void Save() { File.WriteAllText(FilePath, JsonConvert.SerializeObject(S, Formatting.Indented)); }
-		static void Remove(string key) { S.ints.Remove(key); S.strings.Remove(key); }
+		public static void Save() { File.WriteAllText(FilePath, JsonConvert.SerializeObject(Prefs, Formatting.Indented)); }
+		static void Remove(string key) { Prefs.ints.Remove(key); Prefs.strings.Remove(key); }
 	}
 
 	public struct Touch
