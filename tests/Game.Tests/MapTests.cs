@@ -255,15 +255,21 @@ public class MapTests : World
 		Assert.Equal(2, Field<int>(howTo, "index"));
 	}
 
-	static System.Delegate Handlers(System.Type type, string field)
+	// The handlers on the game's static events that the map's objects hook.
+	static List<System.Delegate> StaticHandlers()
 	{
-		return (System.Delegate)type.GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static).GetValue(null);
+		var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static;
+		return new[] { PlayerData.onChanged, EventMgr.OnEvent, (System.Delegate)typeof(MessageMgr).GetField("onMessagesUpdate", flags).GetValue(null),
+			(System.Delegate)typeof(FlightHelper).GetField("onLevelReachedUpdate", flags).GetValue(null) }
+			.Where(d => d != null).SelectMany(d => d.GetInvocationList()).ToList();
 	}
 
-	// A level's Play, its return to the map: the old map's objects keep no handler on the game's static events.
+	// A level's Play, its return to the map: the old map's objects keep no handler on the game's static events
+	// (those left by earlier tests' worlds aside).
 	[Fact]
 	public void BackOnTheMapNoHandlerOfTheOldMapIsLeft()
 	{
+		var earlier = StaticHandlers();
 		StartToMap();
 		DismissTutorial();
 		GSMap.Instance.GetChunks()[0].GetNode(0).GetComponentInChildren<MapButton>().OnClick();
@@ -273,8 +279,6 @@ public class MapTests : World
 		StandIn.Step(60);
 		Assert.Equal("Map", StandIn.ActiveScene);
 
-		foreach (System.Delegate events in new[] { PlayerData.onChanged, EventMgr.OnEvent,
-			Handlers(typeof(MessageMgr), "onMessagesUpdate"), Handlers(typeof(FlightHelper), "onLevelReachedUpdate") })
-			Assert.All(events.GetInvocationList(), h => Assert.False(h.Target is Object o && o == null));
+		Assert.All(StaticHandlers().Except(earlier), h => Assert.False(h.Target is Object o && o == null));
 	}
 }
