@@ -110,7 +110,6 @@ public class AchievementsMgr
         {
             achievementsDone = new List<string>();
         }
-        string text = string.Empty;
         foreach (object current in list)
         {
             if (current == null)
@@ -119,7 +118,7 @@ public class AchievementsMgr
                 // not written.
                 return;
             }
-            text = Convert.ToString(current);
+            string text = Convert.ToString(current);
             if (!string.IsNullOrEmpty(text))
             {
                 achievementsDone.Add(text);
@@ -201,7 +200,6 @@ public class AchievementsMgr
         {
             return;
         }
-        string id = null;
         if (achievementsDone == null)
         {
             achievementsDone = new List<string>();
@@ -209,7 +207,7 @@ public class AchievementsMgr
         // Each ID is accomplished once, and IDs already in the done list are skipped.
         foreach (Achievement item in achievements)
         {
-            id = AchievementToID(item);
+            string id = AchievementToID(item);
             bool isDone = false;
             foreach (string done in achievementsDone)
             {

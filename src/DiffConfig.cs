@@ -142,8 +142,7 @@ public class DiffConfig : ScriptableObject
         char[] delimiterChars = { ' ', ',' };
 
         SwrveHelper swrve = SwrveHelper.Instance;
-        string str = string.Empty;
-        str = swrve.GetResourceAttribute(uid, attr, string.Empty);
+        string str = swrve.GetResourceAttribute(uid, attr, string.Empty);
         // Splitting on both space and comma turns "10, 20" into an empty token between them, which
         // TryParse rejects and the loop skips.
         string[] strValues = str.Split(delimiterChars);
